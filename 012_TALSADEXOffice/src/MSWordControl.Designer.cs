@@ -1,0 +1,50 @@
+using System.Windows.Forms;
+using System.ComponentModel;
+
+namespace TALSADEX.Office
+{
+    partial class MSWordControl
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            _wordDispose();
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // WordHostControl
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Name = "WordHostControl";
+            this.Load += new System.EventHandler(this.WordHostControl_Load);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+        
+    } // end class Office.Control
+} //end namespace Office.Word

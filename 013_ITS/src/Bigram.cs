@@ -1,0 +1,22 @@
+using EP.Unitext;
+using EP.Util;
+using ITS.Internal;
+
+namespace ITS
+{
+    /// <summary>
+    /// Определитель биграммы
+    /// </summary>
+    public class Bigram : DataItem
+    {
+        /// <summary>
+        /// Термин 1
+        /// </summary>
+        public int Id1;
+        /// <summary>
+        /// Термин 2
+        /// </summary>
+        public int Id2;
+
+    }
+}

@@ -1,0 +1,23 @@
+using EP.Util;
+
+namespace ITS.Ex
+{
+    /// <summary>
+    /// Тип источника значимости
+    /// </summary>
+    public enum SearchItemType
+    {
+        /// <summary>
+        /// Термин
+        /// </summary>
+        Term,
+        /// <summary>
+        /// Биграмма
+        /// </summary>
+        Bigram,
+        /// <summary>
+        /// Внешний термин
+        /// </summary>
+        ExtTerm,
+    };
+}
