@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using Dratalix.Morph;
+
+namespace Dratalix.Ner
+{
+    /// <summary>
+    /// Текст с разметкой найденных фрагментов и подсветкой выбранных
+    /// </summary>
+    public class TextControl1 : UserControl
+    {
+        public TextControl1()
+        {
+            m_Rich = new RichTextBox() { Dock = DockStyle.Fill, HideSelection = false, DetectUrls = false };
+            m_Rich.TextChanged += (s, e) => { if (m_Busy == 0) m_Edited = true; };
+            this.Controls.Add(m_Rich);
+        }
+
+        RichTextBox m_Rich;
+        string m_Text;
+        int[] m_Shift;
+        int m_Busy;
+        bool m_Edited;
+        List<TextAnnotation> m_Anns = new List<TextAnnotation>();
+        List<TextAnnotation> m_Highlighted = new List<TextAnnotation>();
+
+        static readonly Color AnnColor = Color.FromArgb(255, 255, 200);
+        static readonly Color HighColor = Color.FromArgb(255, 160, 160);
+
+        /// <summary>
+        /// Текст (в том виде, в каком его позиции отсчитывают аннотации)
+        /// </summary>
+        [Browsable(true), DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
+        public override string Text
+        {
+            get
+            {
+                if (m_Text != null && !m_Edited)
+                    return m_Text;
+                return m_Rich.Text.Replace("\r\n", "\n").Replace("\n", "\r\n");
+            }
+            set
+            {
+                this.SetText(value, null, null);
+            }
+        }
+
+        /// <summary>
+        /// Установить текст и разметить фрагменты (аннотации)
+        /// </summary>
+        /// <param name="text">текст</param>
+        /// <param name="anns">фрагменты для разметки (может быть null)</param>
+        /// <param name="lang">язык текста</param>
+        public void SetText(string text, List<TextAnnotation> anns, MorphLang lang)
+        {
+            m_Text = text ?? "";
+            // the box keeps "\n" for "\r\n": positions are shifted by the count of dropped "\r"
+            m_Shift = new int[m_Text.Length + 1];
+            for (int i = 0; i < m_Text.Length; i++)
+                m_Shift[i + 1] = m_Shift[i] + (m_Text[i] == '\r' && i + 1 < m_Text.Length && m_Text[i + 1] == '\n' ? 1 : 0);
+            m_Anns = anns ?? new List<TextAnnotation>();
+            m_Highlighted.Clear();
+            m_Busy++;
+            m_Rich.Text = m_Text;
+            m_Edited = false;
+            if (m_Rich.TextLength == m_Text.Length)
+                Array.Clear(m_Shift, 0, m_Shift.Length);
+            foreach (TextAnnotation a in m_Anns)
+                this.Paint(a, AnnColor);
+            m_Rich.Select(0, 0);
+            m_Busy--;
+        }
+
+        void Paint(TextAnnotation a, Color back)
+        {
+            int b = Math.Max(0, Math.Min(a.BeginChar, m_Text.Length));
+            int e = Math.Max(b, Math.Min(a.EndChar + 1, m_Text.Length));
+            m_Busy++;
+            m_Rich.Select(b - m_Shift[b], (e - m_Shift[e]) - (b - m_Shift[b]));
+            m_Rich.SelectionBackColor = back;
+            m_Busy--;
+        }
+
+        /// <summary>
+        /// Подсветить фрагменты (прежняя подсветка снимается) и прокрутить к первому
+        /// </summary>
+        public void HighlightTextFragments(List<TextAnnotation> anns)
+        {
+            if (m_Text == null || anns == null)
+                return;
+            foreach (TextAnnotation a in m_Highlighted)
+            {
+                this.Paint(a, m_Rich.BackColor);
+                foreach (TextAnnotation aa in m_Anns)
+                {
+                    if (aa.BeginChar <= a.EndChar && a.BeginChar <= aa.EndChar)
+                        this.Paint(aa, AnnColor);
+                }
+            }
+            m_Highlighted = new List<TextAnnotation>(anns);
+            foreach (TextAnnotation a in m_Highlighted)
+                this.Paint(a, HighColor);
+            if (m_Highlighted.Count > 0)
+            {
+                int b = Math.Max(0, Math.Min(m_Highlighted[0].BeginChar, m_Text.Length));
+                m_Rich.Select(b - m_Shift[b], 0);
+                m_Rich.ScrollToCaret();
+            }
+        }
+
+        /// <summary>
+        /// Подсветить один фрагмент
+        /// </summary>
+        public void HighlightTextFragments(TextAnnotation ann)
+        {
+            this.HighlightTextFragments(new List<TextAnnotation>() { ann });
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+
+namespace Dratalix.Ner
+{
+    /// <summary>
+    /// Пример: окно с одним OneTextMinControl
+    /// </summary>
+    public class ExampleForm : Form
+    {
+        public ExampleForm()
+        {
+            this.Text = "Dratalix.Ner: анализ текста";
+            this.ClientSize = new System.Drawing.Size(1200, 800);
+            this.Controls.Add(new OneTextMinControl() { Dock = DockStyle.Fill });
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            ProcessorService.Initialize();
+            Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+            Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
+            Application.Run(new ExampleForm());
+        }
+    }
+}

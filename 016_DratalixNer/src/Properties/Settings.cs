@@ -1,0 +1,35 @@
+using System.CodeDom.Compiler;
+using System.Configuration;
+using System.Diagnostics;
+
+namespace Dratalix.Ner.Properties
+{
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = ((Settings)(ApplicationSettingsBase.Synchronized(new Settings())));
+
+        public static Settings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        [UserScopedSetting()]
+        [DefaultSettingValue("")]
+        [DebuggerNonUserCode()]
+        public string TextDir
+        {
+            get
+            {
+                return ((string)(this["TextDir"]));
+            }
+            set
+            {
+                this["TextDir"] = value;
+            }
+        }
+    }
+}
