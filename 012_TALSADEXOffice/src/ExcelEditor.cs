@@ -150,16 +150,11 @@ namespace TALSADEX.Office
         {
             if (m_WordAppln != null)
             {
+                // Unhooked through the event interface, as ComAwareEventInfo is not implemented on Mono.
                 if (m_Open != null)
-                {
-                    System.Runtime.InteropServices.ComAwareEventInfo typeInfo = new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Interop.Excel.AppEvents_Event), "WorkbookOpen");
-                    typeInfo.RemoveEventHandler(m_WordAppln, (Delegate)m_Open);
-                }
+                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_WordAppln).WorkbookOpen -= m_Open;
                 if (m_Deactivate != null)
-                {
-                    System.Runtime.InteropServices.ComAwareEventInfo typeInfo = new System.Runtime.InteropServices.ComAwareEventInfo(typeof(Microsoft.Office.Interop.Excel.AppEvents_Event), "WindowDeactivate");
-                    typeInfo.RemoveEventHandler(m_WordAppln, (Delegate)m_Deactivate);
-                }
+                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_WordAppln).WindowDeactivate -= m_Deactivate;
                 m_Open = null;
                 m_Deactivate = null;
             }
