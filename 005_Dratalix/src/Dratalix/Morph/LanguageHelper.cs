@@ -24,12 +24,7 @@ namespace Dratalix.Morph
         /// </summary>
         public static bool IsCyrillic(string str)
         {
-            if (string.IsNullOrEmpty(str))
-                return false;
-            foreach (char ch in str)
-                if (char.IsLetter(ch) && !IsCyrillicChar(ch))
-                    return false;
-            return true;
+            return _allLetters(str, IsCyrillicChar);
         }
 
         /// <summary>
@@ -37,10 +32,15 @@ namespace Dratalix.Morph
         /// </summary>
         public static bool IsLatin(string str)
         {
+            return _allLetters(str, IsLatinChar);
+        }
+
+        static bool _allLetters(string str, Func<char, bool> isLang)
+        {
             if (string.IsNullOrEmpty(str))
                 return false;
             foreach (char ch in str)
-                if (char.IsLetter(ch) && !IsLatinChar(ch))
+                if (char.IsLetter(ch) && !isLang(ch))
                     return false;
             return true;
         }

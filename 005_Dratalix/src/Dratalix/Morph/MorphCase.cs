@@ -6,17 +6,11 @@ namespace Dratalix.Morph
     /// <summary>
     /// Падеж (набор возможных падежей)
     /// </summary>
-    public class MorphCase
+    public class MorphCase : MorphFlags
     {
-        public short Value;
-
         public MorphCase() { }
         public MorphCase(short val) { this.Value = val; }
 
-        bool Get(int i) { return (this.Value & (1 << i)) != 0; }
-        void Set(int i, bool v) { if (v) this.Value |= (short)(1 << i); else this.Value &= (short)~(1 << i); }
-
-        public bool IsUndefined { get { return this.Value == 0; } }
         public bool IsNominative { get { return this.Get(0); } set { this.Set(0, value); } }
         public bool IsGenitive { get { return this.Get(1); } set { this.Set(1, value); } }
         public bool IsDative { get { return this.Get(2); } set { this.Set(2, value); } }
@@ -36,27 +30,18 @@ namespace Dratalix.Morph
 
         public static MorphCase operator |(MorphCase a, MorphCase b)
         {
-            return new MorphCase((short)((a == null ? 0 : a.Value) | (b == null ? 0 : b.Value)));
+            return new MorphCase(Or(a, b));
         }
         public static MorphCase operator &(MorphCase a, MorphCase b)
         {
-            return new MorphCase((short)((a == null ? 0 : a.Value) & (b == null ? 0 : b.Value)));
+            return new MorphCase(And(a, b));
         }
 
-        public override bool Equals(object obj)
-        {
-            return (obj is MorphCase) && (obj as MorphCase).Value == this.Value;
-        }
-        public override int GetHashCode() { return this.Value; }
 
         static readonly string[] m_Names = new string[] { "им.", "род.", "дат.", "вин.", "твор.", "пр.", "зват." };
         public override string ToString()
         {
-            string res = "";
-            for (int i = 0; i < m_Names.Length; i++)
-                if (this.Get(i))
-                    res += (res.Length > 0 ? "|" : "") + m_Names[i];
-            return res;
+            return this.ToString(m_Names, "|");
         }
     }
 }

@@ -6,17 +6,11 @@ namespace Dratalix.Morph
     /// <summary>
     /// Часть речи (набор возможных)
     /// </summary>
-    public class MorphClass
+    public class MorphClass : MorphFlags
     {
-        public short Value;
-
         public MorphClass() { }
         public MorphClass(short val) { this.Value = val; }
 
-        bool Get(int i) { return (this.Value & (1 << i)) != 0; }
-        void Set(int i, bool v) { if (v) this.Value |= (short)(1 << i); else this.Value &= (short)~(1 << i); }
-
-        public bool IsUndefined { get { return this.Value == 0; } }
         public bool IsNoun { get { return this.Get(0); } set { this.Set(0, value); } }
         public bool IsAdjective { get { return this.Get(1); } set { this.Set(1, value); } }
         public bool IsVerb { get { return this.Get(2); } set { this.Set(2, value); } }
@@ -44,32 +38,19 @@ namespace Dratalix.Morph
 
         public static MorphClass operator |(MorphClass a, MorphClass b)
         {
-            return new MorphClass((short)((a == null ? 0 : a.Value) | (b == null ? 0 : b.Value)));
+            return new MorphClass(Or(a, b));
         }
         public static MorphClass operator &(MorphClass a, MorphClass b)
         {
-            return new MorphClass((short)((a == null ? 0 : a.Value) & (b == null ? 0 : b.Value)));
+            return new MorphClass(And(a, b));
         }
-        public static bool operator ==(MorphClass a, MorphClass b)
-        {
-            if (ReferenceEquals(a, b))
-                return true;
-            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
-                return false;
-            return a.Value == b.Value;
-        }
+        public static bool operator ==(MorphClass a, MorphClass b) { return object.Equals(a, b); }
         public static bool operator !=(MorphClass a, MorphClass b) { return !(a == b); }
-        public override bool Equals(object obj) { return (obj is MorphClass) && this == (obj as MorphClass); }
-        public override int GetHashCode() { return this.Value; }
 
         static readonly string[] m_Names = new string[] { "существ.", "прилаг.", "глагол", "наречие", "местоим.", "разное", "предлог", "союз", "собств.", "фамилия", "имя", "отч.", "геогр.", "личн.местоим." };
         public override string ToString()
         {
-            string res = "";
-            for (int i = 0; i < m_Names.Length; i++)
-                if (this.Get(i))
-                    res += (res.Length > 0 ? "|" : "") + m_Names[i];
-            return res;
+            return this.ToString(m_Names, "|");
         }
     }
 }

@@ -6,19 +6,13 @@ namespace Dratalix.Morph
     /// <summary>
     /// Язык (набор возможных языков)
     /// </summary>
-    public class MorphLang
+    public class MorphLang : MorphFlags
     {
-        public short Value;
-
         public MorphLang() { }
         public MorphLang(short val) { this.Value = val; }
 
         static readonly string[] m_Names = new string[] { "RU", "UA", "BY", "EN", "IT", "KZ" };
 
-        bool Get(int i) { return (this.Value & (1 << i)) != 0; }
-        void Set(int i, bool v) { if (v) this.Value |= (short)(1 << i); else this.Value &= (short)~(1 << i); }
-
-        public bool IsUndefined { get { return this.Value == 0; } }
         public bool IsRu { get { return this.Get(0); } set { this.Set(0, value); } }
         public bool IsUa { get { return this.Get(1); } set { this.Set(1, value); } }
         public bool IsBy { get { return this.Get(2); } set { this.Set(2, value); } }
@@ -52,31 +46,18 @@ namespace Dratalix.Morph
 
         public static MorphLang operator |(MorphLang a, MorphLang b)
         {
-            return new MorphLang((short)((a == null ? 0 : a.Value) | (b == null ? 0 : b.Value)));
+            return new MorphLang(Or(a, b));
         }
         public static MorphLang operator &(MorphLang a, MorphLang b)
         {
-            return new MorphLang((short)((a == null ? 0 : a.Value) & (b == null ? 0 : b.Value)));
+            return new MorphLang(And(a, b));
         }
-        public static bool operator ==(MorphLang a, MorphLang b)
-        {
-            if (ReferenceEquals(a, b))
-                return true;
-            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
-                return false;
-            return a.Value == b.Value;
-        }
+        public static bool operator ==(MorphLang a, MorphLang b) { return object.Equals(a, b); }
         public static bool operator !=(MorphLang a, MorphLang b) { return !(a == b); }
-        public override bool Equals(object obj) { return (obj is MorphLang) && this == (obj as MorphLang); }
-        public override int GetHashCode() { return this.Value; }
 
         public override string ToString()
         {
-            string res = "";
-            for (int i = 0; i < m_Names.Length; i++)
-                if (this.Get(i))
-                    res += (res.Length > 0 ? ";" : "") + m_Names[i];
-            return res;
+            return this.ToString(m_Names, ";");
         }
     }
 }

@@ -47,73 +47,44 @@ namespace Dratalix.Ner
             m_Class = null;
         }
 
+        short _union(Func<MorphBaseInfo, short> get)
+        {
+            short res = 0;
+            foreach (MorphBaseInfo it in m_Items)
+                res |= get(it);
+            return res;
+        }
+
+        /// <summary>
+        /// Части речи всех вариантов (если не заданы явно)
+        /// </summary>
         public MorphClass Class
         {
-            get
-            {
-                if (m_Class != null)
-                    return m_Class;
-                MorphClass res = new MorphClass();
-                foreach (MorphBaseInfo it in m_Items)
-                    res |= it.Class;
-                return res;
-            }
+            get { return m_Class ?? new MorphClass(this._union(it => it.Class.Value)); }
             set { m_Class = value; }
         }
 
         public MorphCase Case
         {
-            get
-            {
-                if (m_Case != null)
-                    return m_Case;
-                MorphCase res = new MorphCase();
-                foreach (MorphBaseInfo it in m_Items)
-                    res |= it.Case;
-                return res;
-            }
+            get { return m_Case ?? new MorphCase(this._union(it => it.Case.Value)); }
             set { m_Case = value; }
         }
 
         public MorphLang Language
         {
-            get
-            {
-                if (m_Lang != null)
-                    return m_Lang;
-                MorphLang res = new MorphLang();
-                foreach (MorphBaseInfo it in m_Items)
-                    res |= it.Language;
-                return res;
-            }
+            get { return m_Lang ?? new MorphLang(this._union(it => it.Language.Value)); }
             set { m_Lang = value; }
         }
 
         public MorphGender Gender
         {
-            get
-            {
-                if (m_Gender.HasValue)
-                    return m_Gender.Value;
-                MorphGender res = MorphGender.Undefined;
-                foreach (MorphBaseInfo it in m_Items)
-                    res |= it.Gender;
-                return res;
-            }
+            get { return m_Gender ?? (MorphGender)this._union(it => (short)it.Gender); }
             set { m_Gender = value; }
         }
 
         public MorphNumber Number
         {
-            get
-            {
-                if (m_Number.HasValue)
-                    return m_Number.Value;
-                MorphNumber res = MorphNumber.Undefined;
-                foreach (MorphBaseInfo it in m_Items)
-                    res |= it.Number;
-                return res;
-            }
+            get { return m_Number ?? (MorphNumber)this._union(it => (short)it.Number); }
             set { m_Number = value; }
         }
 
