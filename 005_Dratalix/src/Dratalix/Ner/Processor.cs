@@ -168,7 +168,7 @@ namespace Dratalix.Ner
             return res;
         }
 
-        Referent _createReferent(string typ)
+        internal Referent _createReferent(string typ)
         {
             foreach (Analyzer a in m_Analyzers)
             {
