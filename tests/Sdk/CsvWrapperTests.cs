@@ -39,7 +39,7 @@ namespace Dratalix.Tests.Sdk
             {
                 Assert.True(csv.ReadNext());
                 Assert.Equal("x;y", csv.Record["A"]);
-                Assert.Equal("he said \"hi\"next", csv.Record["B"]);
+                Assert.Equal("he said \"hi\"\r\nnext", csv.Record["B"]);
                 Assert.Equal("\"x;y\";\"he said \"\"hi\"\"\r\nnext\";dup", csv.Line);
             }
         }

@@ -105,8 +105,8 @@ namespace File2Csv
                         }
                         string ad = addrs[i];
                         if (ad.IndexOf('\r') >= 0) ad = ad.Replace('\r', ' ');
-                        if (ad.IndexOf('\n') > 0) ad = ad.Replace('\n', ' ');
-                        byte[] dat = Encoding.UTF8.GetBytes(addrs[i] + "\r\n");
+                        if (ad.IndexOf('\n') >= 0) ad = ad.Replace('\n', ' ');
+                        byte[] dat = Encoding.UTF8.GetBytes(ad + "\r\n");
                         outp.Write(dat, 0, dat.Length);
                         cou++;
                         // A file is closed once it holds max lines. The exception is when fewer

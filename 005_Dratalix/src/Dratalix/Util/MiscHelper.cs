@@ -25,5 +25,20 @@ namespace Dratalix.Util
         {
             return val.ToString(NumberFormatInfo.InvariantInfo);
         }
+
+        /// <summary>
+        /// Подготовить значение для записи в ячейку CSV с разделителем ';'
+        /// </summary>
+        /// <param name="txt">значение</param>
+        /// <param name="singleLine">заменить переходы на новую строку пробелами</param>
+        /// <returns>значение, при необходимости в кавычках; null для пустого</returns>
+        public static string CorrectCsvValue(string txt, bool singleLine)
+        {
+            if (string.IsNullOrEmpty(txt))
+                return null;
+            if (singleLine)
+                txt = txt.Trim().Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ');
+            return Dratalix.Address.Internal.CsvWrapper.CorrectCsvValue(txt);
+        }
     }
 }

@@ -276,6 +276,7 @@ namespace Dratalix.Address.Internal
                 if (!inq) break;
                 line = m_Reader.ReadLine();
                 if (line == null) break;
+                tmp.Append("\r\n");
                 Line = string.Format("{0}\r\n{1}", Line, line);
             }
             if (tmp.Length > 0 && cur < Fields.Count)
