@@ -81,23 +81,25 @@ namespace Dratalix.Unitext
 
         protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
         {
-            bool setPos = pars != null && pars.SetPositions;
             int begin = res.Length;
-            if (setPos && this.StyledFragment != null)
-                this.StyledFragment.ResetPositions();
             if (this.Content != null)
                 this.Content.GetPlaintext(res, pars);
-            if (setPos && this.StyledFragment != null)
+            if (pars != null && pars.SetPositions && this.StyledFragment != null)
             {
+                // позиции фрагментов - по связанным с ними элементам (после FromXml связей нет, позиции сохраняются)
                 List<UnitextItem> all = new List<UnitextItem>();
                 this.GetAllItems(all, 0);
-                foreach (UnitextItem it in all)
+                all.RemoveAll(it => it.StyledFrag == null);
+                if (all.Count > 0)
                 {
-                    if (it.StyledFrag != null)
+                    this.StyledFragment.ResetPositions();
+                    foreach (UnitextItem it in all)
+                    {
                         it.StyledFrag.Extend(it.BeginChar, it.EndChar);
+                    }
+                    this.StyledFragment.BeginChar = begin;
+                    this.StyledFragment.EndChar = res.Length - 1;
                 }
-                this.StyledFragment.BeginChar = begin;
-                this.StyledFragment.EndChar = res.Length - 1;
             }
             if (pars != null && pars.UseInnerDocuments)
             {
