@@ -62,28 +62,12 @@ namespace Dratalix.Unitext
             return this.Children;
         }
 
-        protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
-        {
-            foreach (UnitextItem it in this.Children)
-            {
-                it.GetPlaintext(res, pars);
-            }
-        }
-
         protected override void WriteXmlAttrs(XmlWriter xml)
         {
             if (this.Typ != UnitextContainerType.Undefined)
                 xml.WriteAttributeString("typ", this.Typ.ToString().ToLower());
             if (this.Data != null)
                 xml.WriteAttributeString("data", this.Data);
-        }
-
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            foreach (UnitextItem it in this.Children)
-            {
-                it.GetXml(xml);
-            }
         }
 
         public override void FromXml(XmlNode xml)

@@ -32,18 +32,6 @@ namespace Dratalix.Unitext
             yield return this.Content;
         }
 
-        protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
-        {
-            if (this.Content != null)
-                this.Content.GetPlaintext(res, pars);
-        }
-
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            if (this.Content != null)
-                this.Content.GetXml(xml);
-        }
-
         public override void FromXml(XmlNode xml)
         {
             base.FromXml(xml);
@@ -150,39 +138,18 @@ namespace Dratalix.Unitext
     }
 
     /// <summary>
-    /// Секция страниц документа с колонтитулами
+    /// Элемент со списком однотипных вложенных элементов
     /// </summary>
-    public class UnitextPagesection : UnitextItem
+    public abstract class UnitextItemsOwner<T> : UnitextItem where T : UnitextItem
     {
         /// <summary>
-        /// Колонтитулы
+        /// Вложенные элементы
         /// </summary>
-        public List<UnitextPagesectionItem> Items = new List<UnitextPagesectionItem>();
-
-        internal override string XmlName
-        {
-            get { return "pagesection"; }
-        }
+        public List<T> Items = new List<T>();
 
         internal override IEnumerable<UnitextItem> GetChildren()
         {
             return this.Items;
-        }
-
-        protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
-        {
-            foreach (UnitextPagesectionItem it in this.Items)
-            {
-                it.GetPlaintext(res, pars);
-            }
-        }
-
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            foreach (UnitextPagesectionItem it in this.Items)
-            {
-                it.GetXml(xml);
-            }
         }
 
         public override void FromXml(XmlNode xml)
@@ -190,9 +157,20 @@ namespace Dratalix.Unitext
             base.FromXml(xml);
             foreach (XmlNode x in xml.ChildNodes)
             {
-                if (UnitextItem.CreateFromXml(x, this) is UnitextPagesectionItem it)
+                if (UnitextItem.CreateFromXml(x, this) is T it)
                     this.Items.Add(it);
             }
+        }
+    }
+
+    /// <summary>
+    /// Секция страниц документа с колонтитулами (Items)
+    /// </summary>
+    public class UnitextPagesection : UnitextItemsOwner<UnitextPagesectionItem>
+    {
+        internal override string XmlName
+        {
+            get { return "pagesection"; }
         }
 
         public override string ToString()

@@ -86,8 +86,15 @@ namespace Dratalix.Unitext
             return res.ToString();
         }
 
+        /// <summary>
+        /// Добавить текст элемента (по умолчанию - тексты вложенных элементов)
+        /// </summary>
         protected virtual void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
         {
+            foreach (UnitextItem ch in this.GetChildren())
+            {
+                ch?.GetPlaintext(res, pars);
+            }
         }
 
         /// <summary>
@@ -173,8 +180,15 @@ namespace Dratalix.Unitext
         {
         }
 
+        /// <summary>
+        /// Записать содержимое элемента (по умолчанию - вложенные элементы)
+        /// </summary>
         protected virtual void WriteXmlContent(XmlWriter xml)
         {
+            foreach (UnitextItem ch in this.GetChildren())
+            {
+                ch?.GetXml(xml);
+            }
         }
 
         /// <summary>

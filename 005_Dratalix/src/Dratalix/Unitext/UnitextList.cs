@@ -6,15 +6,10 @@ using System.Xml;
 namespace Dratalix.Unitext
 {
     /// <summary>
-    /// Список
+    /// Список (Items - его элементы)
     /// </summary>
-    public class UnitextList : UnitextItem
+    public class UnitextList : UnitextItemsOwner<UnitextListitem>
     {
-        /// <summary>
-        /// Элементы списка
-        /// </summary>
-        public List<UnitextListitem> Items = new List<UnitextListitem>();
-
         internal override string XmlName
         {
             get { return "list"; }
@@ -23,37 +18,6 @@ namespace Dratalix.Unitext
         internal override bool IsBlock
         {
             get { return true; }
-        }
-
-        internal override IEnumerable<UnitextItem> GetChildren()
-        {
-            return this.Items;
-        }
-
-        protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
-        {
-            foreach (UnitextListitem it in this.Items)
-            {
-                it.GetPlaintext(res, pars);
-            }
-        }
-
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            foreach (UnitextListitem it in this.Items)
-            {
-                it.GetXml(xml);
-            }
-        }
-
-        public override void FromXml(XmlNode xml)
-        {
-            base.FromXml(xml);
-            foreach (XmlNode x in xml.ChildNodes)
-            {
-                if (UnitextItem.CreateFromXml(x, this) is UnitextListitem it)
-                    this.Items.Add(it);
-            }
         }
 
         public override string ToString()

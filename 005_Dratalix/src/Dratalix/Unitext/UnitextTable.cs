@@ -106,14 +106,6 @@ namespace Dratalix.Unitext
             xml.WriteAttributeString("cols", this.ColsCount.ToString());
         }
 
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            foreach (UnitextTablecell c in this.Cells)
-            {
-                c.GetXml(xml);
-            }
-        }
-
         public override void FromXml(XmlNode xml)
         {
             base.FromXml(xml);
@@ -135,43 +127,21 @@ namespace Dratalix.Unitext
     /// <summary>
     /// Ячейка таблицы (может занимать несколько строк и столбцов)
     /// </summary>
-    public class UnitextTablecell : UnitextItem
+    public class UnitextTablecell : UnitextContentItem
     {
         public int RowBegin;
         public int RowEnd;
         public int ColBegin;
         public int ColEnd;
-        /// <summary>
-        /// Содержимое
-        /// </summary>
-        public UnitextItem Content;
-
-        internal void SetContent(UnitextItem content)
-        {
-            this.Content = content;
-            if (content != null)
-                content.Parent = this;
-        }
 
         internal override string XmlName
         {
             get { return "cell"; }
         }
 
-        public override bool IsWhitespaces
-        {
-            get { return this.Content == null || this.Content.IsWhitespaces; }
-        }
-
-        internal override IEnumerable<UnitextItem> GetChildren()
-        {
-            yield return this.Content;
-        }
-
         protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
         {
-            if (this.Content != null)
-                this.Content.GetPlaintext(res, pars);
+            base.AddPlaintext(res, pars);
             // переходы на новую строку в конце ячейки не нужны
             while (res.Length > 0 && (res[res.Length - 1] == '\n' || res[res.Length - 1] == '\r'))
                 res.Length--;
@@ -187,12 +157,6 @@ namespace Dratalix.Unitext
                 xml.WriteAttributeString("colspan", (this.ColEnd - this.ColBegin + 1).ToString());
         }
 
-        protected override void WriteXmlContent(XmlWriter xml)
-        {
-            if (this.Content != null)
-                this.Content.GetXml(xml);
-        }
-
         public override void FromXml(XmlNode xml)
         {
             base.FromXml(xml);
@@ -200,11 +164,6 @@ namespace Dratalix.Unitext
             this.ColBegin = UnitextItem.GetIntAttr(xml, "col");
             this.RowEnd = this.RowBegin + Math.Max(UnitextItem.GetIntAttr(xml, "rowspan"), 1) - 1;
             this.ColEnd = this.ColBegin + Math.Max(UnitextItem.GetIntAttr(xml, "colspan"), 1) - 1;
-            foreach (XmlNode x in xml.ChildNodes)
-            {
-                if (this.Content == null)
-                    this.Content = UnitextItem.CreateFromXml(x, this);
-            }
         }
 
         public override string ToString()

@@ -40,7 +40,15 @@ namespace Dratalix.Unitext.Internal
                 using (WordprocessingDocument wd = WordprocessingDocument.Open(ms, false))
                 {
                     rd.m_Main = wd.MainDocumentPart;
-                    rd.ReadAttrs(wd.PackageProperties);
+                    var pp = wd.PackageProperties;
+                    rd.AddAttr("title", pp.Title);
+                    rd.AddAttr("subject", pp.Subject);
+                    rd.AddAttr("author", pp.Creator);
+                    rd.AddAttr("keywords", pp.Keywords);
+                    rd.AddAttr("description", pp.Description);
+                    rd.AddAttr("lastmodifiedby", pp.LastModifiedBy);
+                    rd.AddAttr("created", pp.Created?.ToString("yyyy-MM-dd HH:mm:ss"));
+                    rd.AddAttr("modified", pp.Modified?.ToString("yyyy-MM-dd HH:mm:ss"));
                     if (loadStructure)
                         rd.m_Doc.StyledFragment = rd.m_Frag = new UnitextStyledFragment() { Typ = UnitextStyledFragmentType.Document };
                     UnitextContainer cnt = new UnitextContainer();
@@ -58,18 +66,6 @@ namespace Dratalix.Unitext.Internal
                 }
             }
             return rd.m_Doc;
-        }
-
-        void ReadAttrs(IPackageProperties pp)
-        {
-            this.AddAttr("title", pp.Title);
-            this.AddAttr("subject", pp.Subject);
-            this.AddAttr("author", pp.Creator);
-            this.AddAttr("keywords", pp.Keywords);
-            this.AddAttr("description", pp.Description);
-            this.AddAttr("lastmodifiedby", pp.LastModifiedBy);
-            this.AddAttr("created", pp.Created?.ToString("yyyy-MM-dd HH:mm:ss"));
-            this.AddAttr("modified", pp.Modified?.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         void AddAttr(string name, string val)
