@@ -27,8 +27,11 @@ namespace Dratalix.Ner
         List<TextAnnotation> m_Anns = new List<TextAnnotation>();
         List<TextAnnotation> m_Highlighted = new List<TextAnnotation>();
 
+        // фон и цвет шрифта (фон не везде отображается, поэтому меняется и цвет)
         static readonly Color AnnColor = Color.FromArgb(255, 255, 200);
+        static readonly Color AnnForeColor = Color.Blue;
         static readonly Color HighColor = Color.FromArgb(255, 160, 160);
+        static readonly Color HighForeColor = Color.Red;
 
         /// <summary>
         /// Текст (в том виде, в каком его позиции отсчитывают аннотации)
@@ -81,6 +84,7 @@ namespace Dratalix.Ner
             m_Busy++;
             m_Rich.Select(b - m_Shift[b], (e - m_Shift[e]) - (b - m_Shift[b]));
             m_Rich.SelectionBackColor = back;
+            m_Rich.SelectionColor = back == HighColor ? HighForeColor : (back == AnnColor ? AnnForeColor : m_Rich.ForeColor);
             m_Busy--;
         }
 

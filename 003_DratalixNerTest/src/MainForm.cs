@@ -16,9 +16,14 @@ namespace Dratalix.Ner.Test
             TabPage one = new TabPage("Один текст");
             one.Controls.Add(this.OneText = new OneTextControl() { Dock = DockStyle.Fill });
             tabs.TabPages.Add(one);
+            TabPage tests = new TabPage("Регрессионные тесты");
+            tests.Controls.Add(this.Tests = new MainTestsControl() { Dock = DockStyle.Fill });
+            tabs.TabPages.Add(tests);
             this.Controls.Add(tabs);
+            this.FormClosing += (s, e) => e.Cancel = !this.Tests.MainFormClosing();
         }
 
         internal OneTextControl OneText;
+        internal MainTestsControl Tests;
     }
 }

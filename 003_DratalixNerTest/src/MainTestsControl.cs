@@ -14,6 +14,8 @@ using Dratalix.Util;
 
 namespace Dratalix.Ner.Test
 {
+    using Test = Dratalix.Ner.Testing.Test;
+
     public partial class MainTestsControl : UserControl
     {
         string DataDir;
