@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using CLASS.Internal;
 using System.ComponentModel;
-using EP.Util;
+using Dratalix.Util;
 using ITS;
 
 namespace CLASS
@@ -85,37 +85,37 @@ namespace CLASS
                     else if (xml.LocalName == "MaxTextLength")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             m_MaxTextLength = (int)val;
                     }
                     else if (xml.LocalName == "SecIndexCoef")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             m_SecIndexCoef = (int)val;
                     }
                     else if (xml.LocalName == "CoefTP")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             cfg.Search.CoefTP=m_CoefTP = val;
                     }
                     else if (xml.LocalName == "CoefBP")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             cfg.Search.CoefBP=m_CoefBP = val;
                     }
                     else if (xml.LocalName == "PercentFirstSecond")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             m_PercentFirstSecond = val;
                     }
                     else if (xml.LocalName == "DeltaFirstSecond")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
                             m_DeltaFirstSecond = val;
                     }
                     else if (xml.LocalName == "Correction")
@@ -129,7 +129,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubMinTp.ContainsKey(rub))
                                 RubMinTp.Add(rub, val);
@@ -144,7 +144,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubMinBp.ContainsKey(rub))
                                 RubMinBp.Add(rub, val);
@@ -159,7 +159,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubLev.ContainsKey(rub))
                                 RubLev.Add(rub, val);

@@ -1,20 +1,20 @@
 using System;
-using EP.Ner;
-using EP.Ner.Money;
-using EP.Ner.Uri;
-using EP.Ner.Phone;
-using EP.Ner.Date;
-using EP.Ner.Bank;
-using EP.Ner.Keyword;
-using EP.Ner.Denomination;
-using EP.Ner.Geo;
-using EP.Ner.Address;
-using EP.Ner.Org;
-using EP.Ner.Person;
+using Dratalix.Ner;
+using Dratalix.Ner.Money;
+using Dratalix.Ner.Uri;
+using Dratalix.Ner.Phone;
+using Dratalix.Ner.Date;
+using Dratalix.Ner.Bank;
+using Dratalix.Ner.Keyword;
+using Dratalix.Ner.Denomination;
+using Dratalix.Ner.Geo;
+using Dratalix.Ner.Address;
+using Dratalix.Ner.Org;
+using Dratalix.Ner.Person;
 using ITS;
-using EP.Util;
+using Dratalix.Util;
 using CLASS.Internal;
-using EP.Morph;
+using Dratalix.Morph;
 
 namespace CLASS
 {
@@ -93,7 +93,7 @@ namespace CLASS
         {
             try
             {
-                return EP.Util.TextHelper.ExtractText(fileName, content, true);
+                return Dratalix.Util.TextHelper.ExtractText(fileName, content, true);
             }
             catch(Exception)
             {

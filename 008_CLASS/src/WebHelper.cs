@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Specialized;
 using System.IO;
-using EP.Util;
+using Dratalix.Util;
 using CLASS.Internal;
 
 namespace CLASS

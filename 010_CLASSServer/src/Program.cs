@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using CLASS;
 using CLASS.Server.Properties;
-using EP.Util;
+using Dratalix.Util;
 
 namespace CLASS.Server {
     class Program {
@@ -14,6 +14,8 @@ namespace CLASS.Server {
         static HttpListener m_Listener;
         static Thread m_Thread;
         static Boolean m_Break;
+        // The configured output format; a request's "out" parameter applies to that request only.
+        static bool m_OutJson;
 
         static void Main(string[] args) {
 
@@ -49,7 +51,7 @@ namespace CLASS.Server {
 
             ConsoleHelper.Write("Initializing engine version {0} ... ", EngineService.Version);
             EngineService.Initialize();
-            WebHelper.OutJson = string.Compare(out_format, "json", true) == 0;
+            WebHelper.OutJson = m_OutJson = string.Compare(out_format, "json", true) == 0;
 
             ConsoleHelper.Write(" OK, outformat {0} ", WebHelper.OutJson ? "json" : "xml");
 
@@ -189,10 +191,13 @@ namespace CLASS.Server {
                         }
                     }
 
+                    WebHelper.OutJson = m_OutJson;
                     String response = WebHelper.Process(pars, r.InputStream);
-                    // When Stop is set the loop exits without writing or closing the response for
-                    // this request.
+                    // When Stop is set the request is closed with no body and the listener stops
+                    // serving.
                     if (WebHelper.Stop) {
+                        resp.Close();
+                        m_Listener.Stop();
                         break;
                     }
 

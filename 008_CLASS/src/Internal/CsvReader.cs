@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Stat = System.IO.FileStream;
-using EP.Unitext;
-using EP.Util;
+using Dratalix.Unitext;
+using Dratalix.Util;
 
 namespace CLASS.Internal
 {
@@ -94,18 +94,23 @@ namespace CLASS.Internal
         {
             List<Byte> res = new List<Byte>();
             int b;
-            while (m_Stream.Position < m_Stream.Length)
+            while (true)
             {
                 b=m_Stream.ReadByte();
                 if (b == '\r' || b == '\n' || b<0)
                 {
+                    // the last line may have no line break after it
                     if (res.Count == 0)
+                    {
+                        if (b < 0)
+                            return false;
                         continue;
+                    }
                     byte[] bytes = res.ToArray();
                     if (m_Encode == null)
                     {
                         int len=0;
-                        m_Encode = TextHelper.CheckEncoding(bytes, ref len);
+                        m_Encode = EncodingWrapper.CheckEncoding(bytes, out len);
                         if (m_Encode != null && len > 0)
                         {
                             res.RemoveRange(0, len);
@@ -133,7 +138,6 @@ namespace CLASS.Internal
                 }
                 res.Add((byte)b);
             }
-            return false;
         }
 
         public void Dispose()

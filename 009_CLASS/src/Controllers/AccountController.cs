@@ -3,8 +3,8 @@ using System.Web.Mvc;
 using CLASS.Models;
 using System.Web.Security;
 using System.Web;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 
 namespace CLASS.Controllers
 {

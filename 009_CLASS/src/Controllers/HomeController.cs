@@ -4,8 +4,8 @@ using System.Web.Mvc;
 using System;
 using System.Text;
 using System.IO;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 
 namespace CLASS.Controllers
 {

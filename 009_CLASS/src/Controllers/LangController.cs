@@ -1,8 +1,8 @@
 using System.Web;
 using System.Web.Mvc;
 using System;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 
 namespace CLASS.Controllers
 {

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.Mvc;
 using System;
 using System.Text;
-using EP.Util;
+using Dratalix.Util;
 
 namespace CLASS.Controllers
 {

@@ -4,9 +4,9 @@ using System.Web.Mvc;
 using System;
 using System.Text;
 using System.IO;
-using EP.Util;
+using Dratalix.Util;
 using System.Threading;
-using EP.Unitext;
+using Dratalix.Unitext;
 
 namespace CLASS.Controllers
 {

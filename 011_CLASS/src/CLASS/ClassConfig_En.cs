@@ -5,7 +5,7 @@ using System.Xml;
 using System.Text;
 using System.ComponentModel;
 
-using EP.Util;
+using Dratalix.Util;
 using ITS;
 
 

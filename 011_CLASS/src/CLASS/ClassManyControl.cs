@@ -10,14 +10,11 @@ using System.Windows.Forms;
 using ITS;
 using CLASS.Internal;
 using CLASS.Properties;
-using EP.WF;
-using EP.Data;
-using EP.Util;
+using Dratalix.Util;
 using EP.Gui;
-using EP.Unitext;
+using Dratalix.Unitext;
 
 using System.IO;
-using EP.Core;
 
 using Microsoft.Glee.Drawing;
 using System.Data;

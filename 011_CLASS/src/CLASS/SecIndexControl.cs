@@ -101,10 +101,10 @@ SetTooltips();
 
             if (openFileDialogCsv.ShowDialog() != DialogResult.OK) return;
 
-            EP.Unitext.FileFormat ff = EP.Util.FileFormatsHelper.AnalizeFileFormat(openFileDialogCsv.FileName, null);
+            Dratalix.Unitext.FileFormat ff = Dratalix.Util.FileFormatsHelper.AnalizeFileFormat(openFileDialogCsv.FileName, null);
             // Files detected as the Test format are accepted alongside CSV; anything else is
             // refused before the saved path is overwritten.
-            if (ff != EP.Unitext.FileFormat.Csv && ff != EP.Unitext.FileFormat.Test)
+            if (ff != Dratalix.Unitext.FileFormat.Csv && ff != Dratalix.Unitext.FileFormat.Test)
             {
                 MessageBox.Show(string.Format(EP.Gui.MultilangGuiService.GetString("Данный формат ({0}) не поддержан: нужен CSV"), ff));
                 return;
@@ -247,7 +247,7 @@ SetTooltips();
 
                     try
                     {
-                        string txt = EP.Util.TextHelper.ExtractText(fn, null, true);
+                        string txt = Dratalix.Util.TextHelper.ExtractText(fn, null, true);
                         // Empty or unreadable-to-text files are skipped without stopping the run
                         // and add nothing to the total length.
                         if (string.IsNullOrEmpty(txt)) continue;

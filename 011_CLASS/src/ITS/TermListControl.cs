@@ -500,7 +500,7 @@ namespace ITS {
             float val;
             // If the text cannot be parsed, nothing is stored. Refresh then repaints the cell from
             // the stored or engine value, so the typed text is discarded.
-            if (EP.Util.MiscHelper.TryParseFloat(value, out val))
+            if (Dratalix.Util.MiscHelper.TryParseFloat(value, out val))
             {
                 if (Correction.TermsCoef.ContainsKey(term.Id))
                     Correction.TermsCoef[term.Id] = val;

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Text;
 
 namespace Dratalix.Util
 {
@@ -24,6 +25,44 @@ namespace Dratalix.Util
         public static string OutDouble(this double val)
         {
             return val.ToString(NumberFormatInfo.InvariantInfo);
+        }
+
+        /// <summary>
+        /// Подготовить строку для значения XML: спецсимволы заменяются сущностями, недопустимые в XML символы опускаются
+        /// </summary>
+        public static string CorrectXmlValue(this string txt)
+        {
+            if (txt == null) return null;
+            StringBuilder res = new StringBuilder(txt.Length);
+            foreach (char ch in txt)
+            {
+                if (ch == '&') res.Append("&amp;");
+                else if (ch == '<') res.Append("&lt;");
+                else if (ch == '>') res.Append("&gt;");
+                else if (ch == '"') res.Append("&quot;");
+                else if (ch == '\'') res.Append("&apos;");
+                else if (ch >= 0x20 || ch == '\t' || ch == '\r' || ch == '\n') res.Append(ch);
+            }
+            return res.ToString();
+        }
+
+        /// <summary>
+        /// Подготовить строку для значения JSON (в кавычках): экранируются кавычки, обратная косая черта и управляющие символы
+        /// </summary>
+        public static string CorrectJsonValue(this string txt)
+        {
+            if (txt == null) return null;
+            StringBuilder res = new StringBuilder(txt.Length);
+            foreach (char ch in txt)
+            {
+                if (ch == '"' || ch == '\\') res.Append('\\').Append(ch);
+                else if (ch == '\r') res.Append("\\r");
+                else if (ch == '\n') res.Append("\\n");
+                else if (ch == '\t') res.Append("\\t");
+                else if (ch < 0x20) res.AppendFormat("\\u{0:X4}", (int)ch);
+                else res.Append(ch);
+            }
+            return res.ToString();
         }
     }
 }

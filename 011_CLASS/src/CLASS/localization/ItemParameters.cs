@@ -3,9 +3,9 @@ using System.ComponentModel;
 using ITS;
 using ITS.Ex;
 using ITS.Logic;
-using EP;
+using Dratalix;
 
-using EP.Morphology;
+using Dratalix.Morph;
 
 namespace CLASS.localization
 {
