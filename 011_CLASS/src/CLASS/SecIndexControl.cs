@@ -369,7 +369,7 @@ SetTooltips();
         /// This always goes to the progress form, so it is meaningful only after WaitBegin with
         /// useProgress set.
         /// </summary>
-        public static bool WaitPercent(int percent, string msg)
+        public static bool WaitPercent(int percent, string msg = null)
         {
             return ProgressForm.WaitPercent(percent, msg);
         }

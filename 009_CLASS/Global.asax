@@ -1,0 +1,1 @@
+<%@ Application Inherits="CLASS.MvcApplication" Language="C#" %>

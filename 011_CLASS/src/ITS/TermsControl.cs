@@ -1,0 +1,9 @@
+namespace ITS
+{
+    /// <summary>
+    /// Список термов движка с корректировкой значимости (это TermListControl под своим именем)
+    /// </summary>
+    public class TermsControl : TermListControl
+    {
+    }
+}
