@@ -79,43 +79,43 @@ namespace CLASS
                     else if (xml.LocalName == "SpecTerms")
                         cfg.Loading.UserTerms = m_SpecTermsList = xml.InnerText;
                     else if (xml.LocalName == "BigrammControl")
-                        cfg.Loading.BigramTyp = ((BigrammMorphcontrol = xml.InnerText == "true") ? ITS.LoadConfig.BigramManageType.MorhCont : ITS.LoadConfig.BigramManageType.All); 
+                        cfg.Loading.BigramTyp = ((BigrammMorphcontrol = xml.InnerText == "true") ? ITS.LoadConfig.BigramManageType.MorphControl : ITS.LoadConfig.BigramManageType.Any); 
                     else if (xml.LocalName == "UseDerivates")
                         cfg.Loading.UseDerivateNormalization = m_UseDerivates = xml.InnerText == "true";
                     else if (xml.LocalName == "MaxTextLength")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             m_MaxTextLength = (int)val;
                     }
                     else if (xml.LocalName == "SecIndexCoef")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             m_SecIndexCoef = (int)val;
                     }
                     else if (xml.LocalName == "CoefTP")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             cfg.Search.CoefTP=m_CoefTP = val;
                     }
                     else if (xml.LocalName == "CoefBP")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             cfg.Search.CoefBP=m_CoefBP = val;
                     }
                     else if (xml.LocalName == "PercentFirstSecond")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             m_PercentFirstSecond = val;
                     }
                     else if (xml.LocalName == "DeltaFirstSecond")
                     {
                         float val = 0;
-                        if (MiscHelper.TryParseFloat(xml.InnerText, out val))
+                        if (MiscHelper.TryParseFloat(xml.InnerText, ref val))
                             m_DeltaFirstSecond = val;
                     }
                     else if (xml.LocalName == "Correction")
@@ -177,7 +177,7 @@ namespace CLASS
                 IgnorePropernames = cfg.Loading.IgnoreProperNames;
                 UseDerivates = cfg.Loading.UseDerivateNormalization;
                 AlgoClass = cfg.Search.AlgoClass;
-                BigrammMorphcontrol = cfg.Loading.BigramTyp == ITS.LoadConfig.BigramManageType.MorhCont;
+                BigrammMorphcontrol = cfg.Loading.BigramTyp == ITS.LoadConfig.BigramManageType.MorphControl;
                 CoefBP = cfg.Search.CoefBP;
                 CoefTP = cfg.Search.CoefTP;
                 Save();
@@ -484,7 +484,7 @@ namespace CLASS
                 cfg.Loading.NonzeroSignificAlgorithm = SignNotZero;
                 cfg.Loading.UserTerms = SpecTermsList;
                 cfg.Loading.UseDerivateNormalization = UseDerivates;
-                cfg.Loading.BigramTyp = BigrammMorphcontrol ? ITS.LoadConfig.BigramManageType.MorhCont : ITS.LoadConfig.BigramManageType.All;
+                cfg.Loading.BigramTyp = BigrammMorphcontrol ? ITS.LoadConfig.BigramManageType.MorphControl : ITS.LoadConfig.BigramManageType.Any;
                 cfg.Search.AlgoClass=AlgoClass;
                 cfg.Search.CoefBP=CoefBP;
                 cfg.Search.CoefTP=CoefTP;

@@ -61,7 +61,7 @@ namespace CLASS
 
         // One scratch value shared by every numeric element; a failed parse leaves the current
         // property untouched.
-        float x;
+        float x = 0;
         foreach (XmlNode node in doc.DocumentElement.ChildNodes)
         {
           // Element order does not matter and unknown elements are skipped; a boolean is true only
@@ -79,29 +79,29 @@ namespace CLASS
           else if (node.LocalName == "MaxTextLength")
           {
             // Integer settings are parsed as floats and truncated, so "12.7" becomes 12.
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) this.MaxTextLength = (int)x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) this.MaxTextLength = (int)x;
           }
           else if (node.LocalName == "SecIndexCoef")
           {
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) this.SecIndexCoef = (int)x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) this.SecIndexCoef = (int)x;
           }
           else if (node.LocalName == "CoefTP")
           {
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) cfg.Search.CoefTP = this.CoefTP = x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) cfg.Search.CoefTP = this.CoefTP = x;
           }
           else if (node.LocalName == "CoefBP")
           {
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) cfg.Search.CoefBP = this.CoefBP = x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) cfg.Search.CoefBP = this.CoefBP = x;
           }
           else if (node.LocalName == "PercentFirstSecond")
           {
             // These two thresholds live only in this object; nothing here copies them to the
             // engine config.
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) this.PercentFirstSecond = x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) this.PercentFirstSecond = x;
           }
           else if (node.LocalName == "DeltaFirstSecond")
           {
-            if (MiscHelper.TryParseFloat(node.InnerText, out x)) this.DeltaFirstSecond = x;
+            if (MiscHelper.TryParseFloat(node.InnerText, ref x)) this.DeltaFirstSecond = x;
           }
           else if (node.LocalName == "Correction")
           {
@@ -118,7 +118,7 @@ namespace CLASS
             {
               string rubric = node.Attributes["rubric"].Value;
               double val = 0d;
-              if (!MiscHelper.TryParseDouble(node.Attributes["val"].Value, ref val)) continue;
+              if (!MiscHelper.TryParseDouble(node.Attributes["val"].Value, out val)) continue;
               // When a rubric is listed more than once, the first value wins.
               if (!this.RubMinTp.ContainsKey(rubric)) this.RubMinTp.Add(rubric, val);
             }
@@ -130,7 +130,7 @@ namespace CLASS
             {
               string rubric = node.Attributes["rubric"].Value;
               double val = 0d;
-              if (!MiscHelper.TryParseDouble(node.Attributes["val"].Value, ref val)) continue;
+              if (!MiscHelper.TryParseDouble(node.Attributes["val"].Value, out val)) continue;
               if (!this.RubMinBp.ContainsKey(rubric)) this.RubMinBp.Add(rubric, val);
             }
             catch (Exception) { }

@@ -83,7 +83,7 @@ namespace ITS
             SortedDictionary<int, float> dic;
             if (!this.Correction.BigrsCoef.TryGetValue(b.Id1, out dic))
                 this.Correction.BigrsCoef.Add(b.Id1, dic = new SortedDictionary<int, float>());
-            float val;
+            float val = 0;
             // Пустое значение снимает корректировку
             if (string.IsNullOrEmpty(cell.Value as string))
             {
@@ -91,7 +91,7 @@ namespace ITS
                 cell.Value = b.Signific;
                 cell.Style.BackColor = this.m_Grid.DefaultCellStyle.BackColor;
             }
-            else if (Dratalix.Util.MiscHelper.TryParseFloat(cell.Value.ToString(), out val))
+            else if (Dratalix.Util.MiscHelper.TryParseFloat(cell.Value.ToString(), ref val))
             {
                 dic[b.Id2] = val;
                 cell.Style.BackColor = System.Drawing.Color.LightGreen;

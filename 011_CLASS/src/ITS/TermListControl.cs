@@ -497,10 +497,10 @@ namespace ITS {
             }
 
             // ввели обычное значение
-            float val;
+            float val = 0;
             // If the text cannot be parsed, nothing is stored. Refresh then repaints the cell from
             // the stored or engine value, so the typed text is discarded.
-            if (Dratalix.Util.MiscHelper.TryParseFloat(value, out val))
+            if (Dratalix.Util.MiscHelper.TryParseFloat(value, ref val))
             {
                 if (Correction.TermsCoef.ContainsKey(term.Id))
                     Correction.TermsCoef[term.Id] = val;
