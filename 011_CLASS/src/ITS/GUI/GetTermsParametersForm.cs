@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using CLASS.localization;
+using ITS.Ex;
 
 namespace ITS.GUI
 {
