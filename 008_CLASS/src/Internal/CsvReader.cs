@@ -110,7 +110,7 @@ namespace CLASS.Internal
                     if (m_Encode == null)
                     {
                         int len=0;
-                        m_Encode = EncodingWrapper.CheckEncoding(bytes, out len);
+                        m_Encode = TextHelper.CheckEncoding(bytes, ref len);
                         if (m_Encode != null && len > 0)
                         {
                             res.RemoveRange(0, len);
