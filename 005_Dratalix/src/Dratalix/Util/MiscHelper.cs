@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 
 namespace Dratalix.Util
 {
@@ -24,6 +26,43 @@ namespace Dratalix.Util
         public static string OutDouble(this double val)
         {
             return val.ToString(NumberFormatInfo.InvariantInfo);
+        }
+
+        /// <summary>
+        /// Разобрать вещественное число (допускается и точка, и запятая); при неудаче res не меняется
+        /// </summary>
+        public static bool TryParseFloat(string str, ref float res)
+        {
+            double d;
+            if (!TryParseDouble(str, out d)) return false;
+            res = (float)d;
+            return true;
+        }
+
+        /// <summary>
+        /// Сжать данные (GZip)
+        /// </summary>
+        public static byte[] FlateGZip(byte[] data)
+        {
+            using (MemoryStream res = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(res, CompressionMode.Compress))
+                    zip.Write(data, 0, data.Length);
+                return res.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Распаковать данные, сжатые FlateGZip
+        /// </summary>
+        public static byte[] Deflate(byte[] data)
+        {
+            using (MemoryStream res = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+                    zip.CopyTo(res);
+                return res.ToArray();
+            }
         }
     }
 }
