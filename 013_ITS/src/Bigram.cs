@@ -1,5 +1,5 @@
-using EP.Unitext;
-using EP.Util;
+using Dratalix.Unitext;
+using Dratalix.Util;
 using ITS.Internal;
 
 namespace ITS

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 using ITS.Internal;
 
 namespace ITS

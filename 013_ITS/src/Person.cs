@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 using ITS.Internal;
 
 namespace ITS

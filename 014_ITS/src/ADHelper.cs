@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using EP.Morph;
-using EP.Ner;
-using EP.Ner.Person;
+using Dratalix.Morph;
+using Dratalix.Ner;
+using Dratalix.Ner.Person;
 
 namespace ITS
 {
@@ -14,7 +14,7 @@ namespace ITS
         static ADHelper()
         {
             m_Delims = new char[] {' ', '.'};
-            m_Proc = EP.Ner.ProcessorService.CreateEmptyProcessor();
+            m_Proc = Dratalix.Ner.ProcessorService.CreateEmptyProcessor();
             m_Proc.AddAnalyzer(new PersonAnalyzer());
         }
         /// <summary>
@@ -130,7 +130,7 @@ namespace ITS
                 // morphology of each token.
                 if (fam == null)
                 {
-                    List<EP.Morph.MorphToken> mts = EP.Morph.Morphology.Process(ss, null, null);
+                    List<Dratalix.Morph.MorphToken> mts = Dratalix.Morph.Morphology.Process(ss, null, null);
                     // ищем ФИО
                     if (mts != null && mts.Count >= 2)
                     {
@@ -226,7 +226,7 @@ namespace ITS
             }
             return res;
         }
-        static bool IsSurname(EP.Morph.MorphToken mt, bool inDict = false)
+        static bool IsSurname(Dratalix.Morph.MorphToken mt, bool inDict = false)
         {
             if (mt.Term.Length < 2)
                 return false;
@@ -240,7 +240,7 @@ namespace ITS
             }
             return false;
         }
-        static bool IsName(EP.Morph.MorphToken mt, bool inDict)
+        static bool IsName(Dratalix.Morph.MorphToken mt, bool inDict)
         {
             foreach (MorphWordForm wf in mt.WordForms)
             {
@@ -252,7 +252,7 @@ namespace ITS
             }
             return false;
         }
-        static bool IsSecname(EP.Morph.MorphToken mt, bool inDict = false)
+        static bool IsSecname(Dratalix.Morph.MorphToken mt, bool inDict = false)
         {
             foreach (MorphWordForm wf in mt.WordForms)
             {
@@ -307,11 +307,11 @@ namespace ITS
         }
         static bool IsRus(string s)
         {
-            return EP.Morph.LanguageHelper.IsCyrillic(s);
+            return Dratalix.Morph.LanguageHelper.IsCyrillic(s);
         }
         static bool IsLat(string s)
         {
-            return EP.Morph.LanguageHelper.IsLatin(s);
+            return Dratalix.Morph.LanguageHelper.IsLatin(s);
         }
         public static List<ITS.Internal.ILoadObject> LoadUsersFromXml(string fname)
         {
@@ -365,7 +365,7 @@ namespace ITS
             // callers must check for null.
             if (string.Compare(System.Environment.MachineName, System.Environment.UserDomainName, true) == 0)
             {
-                EP.Util.ConsoleHelper.Write("\r\nWe are not in domain");
+                Dratalix.Util.ConsoleHelper.Write("\r\nWe are not in domain");
                 return null;
             }
             using (System.DirectoryServices.DirectoryEntry de = new System.DirectoryServices.DirectoryEntry(

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 
-using EP.Util;
+using Dratalix.Util;
 using EP.Repository;
 
 using ITS.Load;

@@ -10,14 +10,13 @@ using ITS.Load;
 using ITS.Repository;
 using ITS.Internal;
 
-using ITS.Logic.WebSite;
 
 using ITS.Tags;
 
-using EP.Util;
-using EP.Morphology.Net;
-using EP.Unitext;
-using EP.Text;
+using Dratalix.Util;
+using Dratalix.Morph;
+using Dratalix.Unitext;
+using Dratalix.Unitext;
 
 using FixRecordsBuffer = EP.Repository.FixRecordBaseTable.FixRecordsBuffer;
 

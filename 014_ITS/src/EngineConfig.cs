@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 
-using EP.Utils;
+using Dratalix.Util;
 
 namespace ITS
 {

@@ -1,7 +1,7 @@
 namespace ITS
 {
   using System.Collections.Generic;
-  using EP.Morphology;
+  using Dratalix.Morph;
   using ITS.Load;
   using ITS.Ex;
 

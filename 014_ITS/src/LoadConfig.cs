@@ -1,9 +1,8 @@
 namespace ITS
 {
   using System;
-  using EP.Analyzer;
+  using Dratalix.Ner;
   using System.Configuration;
-  using ITS.PersonAnalyzer;
   using ITS.Ex;
       public class LoadConfig
     {

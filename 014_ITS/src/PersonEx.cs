@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using EP.Ner.Person;
-using EP.Ner;
+using Dratalix.Ner.Person;
+using Dratalix.Ner;
 using ITS.Load;
 
 namespace ITS
@@ -147,7 +147,7 @@ namespace ITS
                     // phone or user name.
                     if (r1.Slots.Count >= 2 && r2.Slots.Count >= 2)
                     {
-                        if (r1.CanBeEquals(r2, EP.Ner.Referent.EqualType.WithinOneText))
+                        if (r1.CanBeEquals(r2, Dratalix.Ner.Referent.EqualType.WithinOneText))
                         {
                             if (FindAttr(Person.AttrSecname, false) != null && p.FindAttr(Person.AttrSecname, false) != null)
                                 return 1;
@@ -164,7 +164,7 @@ namespace ITS
                         return -1;
                     }
                     // With fewer name slots, only an identical full name gives a 1.
-                    if (!r1.CanBeEquals(r2, EP.Ner.Referent.EqualType.WithinOneText))
+                    if (!r1.CanBeEquals(r2, Dratalix.Ner.Referent.EqualType.WithinOneText))
                         return -1;
                     string fio = FindAttr(Person.AttrFullname, false);
                     if (fio != null)

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using EP.Core;
-using EP.Explanatory;
-using EP.Unitext;
+using Dratalix.Ner.Core;
+using Dratalix.Morph;
+using Dratalix.Unitext;
 using EP.Repository;
-using EP.Util;
-using EP.Morphology;
+using Dratalix.Util;
+using Dratalix.Morph;
 using ITS.Ex;
 using ITS.Repository;
 using ITS.Internal;

@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net.Sockets;
 
-using EP.Morph;
-using EP.Ner;
-using EP.Ner.Core;
-using EP.Ner.Uri;
-using EP.Ner.Phone;
-using EP.Ner.Date;
-using EP.Ner.Geo;
-using EP.Ner.Org;
-using EP.Ner.Person;
-using EP.Ner.Keyword;
-using EP.Ner.Address;
-using EP.Ner.Money;
+using Dratalix.Morph;
+using Dratalix.Ner;
+using Dratalix.Ner.Core;
+using Dratalix.Ner.Uri;
+using Dratalix.Ner.Phone;
+using Dratalix.Ner.Date;
+using Dratalix.Ner.Geo;
+using Dratalix.Ner.Org;
+using Dratalix.Ner.Person;
+using Dratalix.Ner.Keyword;
+using Dratalix.Ner.Address;
+using Dratalix.Ner.Money;
 
-using EP.Util;
+using Dratalix.Util;
 
 namespace ITS
 {
@@ -42,17 +42,17 @@ namespace ITS
                 // The processor service is initialized before the analyzers that register with it.
                 // An exception here is only written to the console and startup continues.
                 ProcessorService.Initialize();
-                EP.Ner.Money.MoneyAnalyzer.Initialize();
-                EP.Ner.Denomination.DenominationAnalyzer.Initialize();
-                EP.Ner.Uri.UriAnalyzer.Initialize();
-                EP.Ner.Phone.PhoneAnalyzer.Initialize();
-                EP.Ner.Date.DateAnalyzer.Initialize();
-                EP.Ner.Bank.BankAnalyzer.Initialize();
-                EP.Ner.Geo.GeoAnalyzer.Initialize();
-                EP.Ner.Address.AddressAnalyzer.Initialize();
-                EP.Ner.Org.OrganizationAnalyzer.Initialize();
-                EP.Ner.Person.PersonAnalyzer.Initialize();
-                EP.Ner.Keyword.KeywordAnalyzer.Initialize();
+                Dratalix.Ner.Money.MoneyAnalyzer.Initialize();
+                Dratalix.Ner.Denomination.DenominationAnalyzer.Initialize();
+                Dratalix.Ner.Uri.UriAnalyzer.Initialize();
+                Dratalix.Ner.Phone.PhoneAnalyzer.Initialize();
+                Dratalix.Ner.Date.DateAnalyzer.Initialize();
+                Dratalix.Ner.Bank.BankAnalyzer.Initialize();
+                Dratalix.Ner.Geo.GeoAnalyzer.Initialize();
+                Dratalix.Ner.Address.AddressAnalyzer.Initialize();
+                Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+                Dratalix.Ner.Person.PersonAnalyzer.Initialize();
+                Dratalix.Ner.Keyword.KeywordAnalyzer.Initialize();
                 ConsoleHelper.Write(" OK ");
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ITS
                 {
                     if (t.IsValue("ДАННЫЙ"))
                     {
-                        NounPhraseToken npt = EP.Ner.Core.NounPhraseHelper.TryParse(t);
+                        NounPhraseToken npt = Dratalix.Ner.Core.NounPhraseHelper.TryParse(t);
                         if (npt != null && npt.Adjectives.Count > 0) return null;
                     }
                     else return null;
@@ -250,7 +250,7 @@ namespace ITS
                 Referent r = t.GetReferent();
                 // These referents become terms of their own, or are excluded, so their inner words
                 // are not added as text tokens.
-                if (r is DateReferent || r is UriReferent || r is PhoneReferent || r is EP.Ner.Denomination.DenominationReferent) return;
+                if (r is DateReferent || r is UriReferent || r is PhoneReferent || r is Dratalix.Ner.Denomination.DenominationReferent) return;
                 if (r is GeoReferent && config.UseGeoAsTerm) return;
 
                 MetaToken mt = t as MetaToken;
@@ -321,7 +321,7 @@ namespace ITS
             if(m_ProcForPhone == null)
             {
                 m_ProcForPhone = ProcessorService.CreateEmptyProcessor();
-                m_ProcForPhone.AddAnalyzer(new EP.Ner.Phone.PhoneAnalyzer());
+                m_ProcForPhone.AddAnalyzer(new Dratalix.Ner.Phone.PhoneAnalyzer());
             }
 
             List<string> res = new List<string>();
@@ -395,7 +395,7 @@ namespace ITS
             if (m_ProcForMails == null)
             {
                 m_ProcForMails = ProcessorService.CreateEmptyProcessor();
-                m_ProcForMails.AddAnalyzer(new EP.Ner.Uri.UriAnalyzer());
+                m_ProcForMails.AddAnalyzer(new Dratalix.Ner.Uri.UriAnalyzer());
             }
 
             List<string> res = new List<string>();

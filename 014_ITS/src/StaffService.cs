@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using EP.Ner;
-using EP.Ner.Core;
-using EP.Util;
+using Dratalix.Ner;
+using Dratalix.Ner.Core;
+using Dratalix.Util;
 using ITS.Repository;
 
 namespace ITS
@@ -317,7 +317,7 @@ namespace ITS
             /// <summary>
             /// Словарь с базовыми онтологиями и id
             /// </summary>
-        Dictionary<int, EP.Ner.ExtOntologyItem> m_PersonsOntos = new Dictionary<int, EP.Ner.ExtOntologyItem>();
+        Dictionary<int, Dratalix.Ner.ExtOntologyItem> m_PersonsOntos = new Dictionary<int, Dratalix.Ner.ExtOntologyItem>();
         /// <summary>
         /// Коллекция онтологий
         /// </summary>
@@ -481,7 +481,7 @@ namespace ITS
                 // ambiguous returns null without trying external ids or surnames.
                 if (this.m_PersonsByExtIds.TryGetValue(addr, out po))
                     return po;
-                string abs0 = EP.Ner.Core.MiscHelper.GetAbsoluteNormalValue(addr.ToUpper(), false);
+                string abs0 = Dratalix.Ner.Core.MiscHelper.GetAbsoluteNormalValue(addr.ToUpper(), false);
                 if (abs0 != null && this.m_PersonsBySurname.TryGetValue(abs0, out li))
                 {
                     int cou = 0;
@@ -616,7 +616,7 @@ namespace ITS
             {
                 if (a.Name == PersonBase.AttrSurname)
                 {
-                    string s_abs = EP.Ner.Core.MiscHelper.GetAbsoluteNormalValue((a.Value.ToUpper()), false) ?? a.Value.ToUpper();
+                    string s_abs = Dratalix.Ner.Core.MiscHelper.GetAbsoluteNormalValue((a.Value.ToUpper()), false) ?? a.Value.ToUpper();
                     List <PersonEx> li =null;
                     if (!this.m_PersonsBySurname.TryGetValue(s_abs, out li))
                         this.m_PersonsBySurname.Add(s_abs, li = new List<PersonEx>());
@@ -663,10 +663,10 @@ namespace ITS
             // Id, so a person with Id 0 shares one slot.
             if (this.m_Config.PersonsTermsDist > 0)
             {
-                EP.Ner.Person.PersonReferent pr = PersonEx.CreateReferent(p);
+                Dratalix.Ner.Person.PersonReferent pr = PersonEx.CreateReferent(p);
                 if (pr != null)
                 {
-                    EP.Ner.ExtOntologyItem oi;
+                    Dratalix.Ner.ExtOntologyItem oi;
                     if (!this.m_PersonsOntos.TryGetValue(p.Id, out oi))
                     {
                         oi = this.PersonsOntology.AddReferent(p.Id, pr);
@@ -701,7 +701,7 @@ namespace ITS
             {
                 if (a.Name == PersonBase.AttrSurname)
                 {
-                    String s_ = EP.Ner.Core.MiscHelper.GetAbsoluteNormalValue(a.Value.ToUpper(), false) ?? a.Value.ToUpper();
+                    String s_ = Dratalix.Ner.Core.MiscHelper.GetAbsoluteNormalValue(a.Value.ToUpper(), false) ?? a.Value.ToUpper();
                     List<PersonEx> li;
                     if (this.m_PersonsBySurname.TryGetValue(s_, out li))
                     {
@@ -812,7 +812,7 @@ namespace ITS
                 else if (pers.Attrs[i].Name == PersonBase.AttrName || pers.Attrs[i].Name == PersonBase.AttrSurname || pers.Attrs[i].Name == PersonBase.AttrSecname
                     || pers.Attrs[i].Name == PersonBase.AttrFullname)
                 {
-                    pers.Attrs[i].Value = EP.Ner.Core.MiscHelper.ConvertFirstCharUpperAndOtherLower(pers.Attrs[i].Value);
+                    pers.Attrs[i].Value = Dratalix.Ner.Core.MiscHelper.ConvertFirstCharUpperAndOtherLower(pers.Attrs[i].Value);
                 }
             }
 
@@ -846,7 +846,7 @@ namespace ITS
             {
                 if (a.Name == PersonBase.AttrSurname)
                 {
-                    string s_ = EP.Ner.Core.MiscHelper.GetAbsoluteNormalValue(a.Value.ToUpper(), false) ?? a.Value.ToUpper();
+                    string s_ = Dratalix.Ner.Core.MiscHelper.GetAbsoluteNormalValue(a.Value.ToUpper(), false) ?? a.Value.ToUpper();
                     List<PersonEx> li;
                     if (this.m_PersonsBySurname.TryGetValue(s_, out li))
                     {

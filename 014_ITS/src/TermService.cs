@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Diagnostics;
-using EP.Ner.Core;
-using EP.Morph;
-using EP.Ner;
+using Dratalix.Ner.Core;
+using Dratalix.Morph;
+using Dratalix.Ner;
 using EP.Repository;
 using ITS.Repository;
 using ITS.Ex;
@@ -166,7 +166,7 @@ namespace ITS
             m_Timer.Reset();
             m_Timer.Start();
 
-            EP.Util.ConsoleHelper.Write("\r\nInitializing TermService ...");
+            Dratalix.Util.ConsoleHelper.Write("\r\nInitializing TermService ...");
 
             // загружаем обсценную лексику
             m_CurseWords = new Dictionary<string, bool>();
@@ -202,7 +202,7 @@ namespace ITS
                 LoadUserDenoms(cfg.UserTerms);
 
             m_Timer.Stop();
-            EP.Util.ConsoleHelper.Write(" {0} terms by {1} sec ", m_SpellingId.Count, m_Timer.Elapsed.TotalSeconds);
+            Dratalix.Util.ConsoleHelper.Write(" {0} terms by {1} sec ", m_SpellingId.Count, m_Timer.Elapsed.TotalSeconds);
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace ITS
                         ei = e;
                         // If the stored record cannot be loaded, the term is handled below as a
                         // new one.
-                        if (!m_Index.Terms.LoadTerm(ei))
+                        if (!m_Index.Terms.LoadTerm(ei, false))
                             ei = null;
                         else
                             m_TempBufTerms.Add(r.Spelling, ei);
@@ -309,7 +309,7 @@ namespace ITS
                     {
                         lock (m_Index.Terms)
                         {
-                            m_Index.Terms.UploadTerm(ei);
+                            m_Index.Terms.UploadTerm(ei, false);
                             m_Index.Terms.Flush();
                         }
                         m_Changed = true;
@@ -324,7 +324,7 @@ namespace ITS
                     ei.IsCurse = true;
                 lock (m_Index.Terms)
                 {
-                    m_Index.Terms.UploadTerm(ei);
+                    m_Index.Terms.UploadTerm(ei, false);
                     m_Index.Terms.Flush();
                 }
                 m_Changed = true;

@@ -8,15 +8,15 @@ using System.DirectoryServices;
 using ITS.Repository;
 using ITS.Load;
 
-using EP.Util;
-using EP.Morphology.Internal;
-using EP.Unitext;
-using EP.Analyzer;
-using EP.Explanatory;
+using Dratalix.Util;
+using Dratalix.Morph;
+using Dratalix.Unitext;
+using Dratalix.Ner;
+using Dratalix.Morph;
 using EP.Repository;
-using EP.Ner;
-using EP.Ner.Person;
-using EP.Ner.Person.Internal;
+using Dratalix.Ner;
+using Dratalix.Ner.Person;
+using Dratalix.Ner.Person.Internal;
 using FixRecordsBuffer = EP.Repository.FixRecordBaseTable.FixRecordsBuffer;
 
 namespace ITS
@@ -1573,13 +1573,13 @@ namespace ITS
         {
             int maxKey = m_Engine.Index.EntityPersonsCommunications0.GetMaxKey();
 
-            EP.Ner.Processor proc = EP.Ner.ProcessorService.CreateProcessor();
-            EP.Ner.ExtOntology ext = new EP.Ner.ExtOntology(null);
+            Dratalix.Ner.Processor proc = Dratalix.Ner.ProcessorService.CreateProcessor();
+            Dratalix.Ner.ExtOntology ext = new Dratalix.Ner.ExtOntology(null);
             foreach (Person per in m_Engine.GetPersons())
             {
                 if (m_Engine.Config.Loading.IgnoreExpiredPersons && per.IsExpired)
                     continue;
-                PersonReferent pr = per.CreateReferent();
+                PersonReferent pr = PersonEx.CreateReferent(per);
                 if (pr != null)
                     ext.AddReferent(per.Id, pr);
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EP.Util;
+using Dratalix.Util;
 
 using ITS.Load;
 

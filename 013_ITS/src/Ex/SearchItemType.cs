@@ -1,4 +1,4 @@
-using EP.Util;
+using Dratalix.Util;
 
 namespace ITS.Ex
 {
@@ -18,6 +18,6 @@ namespace ITS.Ex
         /// <summary>
         /// Внешний термин
         /// </summary>
-        ExtTerm,
+        TermTerm,
     };
 }

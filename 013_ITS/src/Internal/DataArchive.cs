@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using EP.Util;
+using Dratalix.Util;
 
 namespace ITS.Internal
 {

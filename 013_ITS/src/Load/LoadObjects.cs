@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ITS.Internal;
-using EP.Util;
+using Dratalix.Util;
 
 namespace ITS.Load
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EP.Ner;
-using EP.Ner.Core;
+using Dratalix.Ner;
+using Dratalix.Ner.Core;
 
 namespace ITS.Internal {
     /// <summary>

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using ITS;
-using EP.Ner;
-using EP.Morph;
-using EP.Ner.Core;
-using EP.Ner.Keyword;
-using EP.Ner.Person;
-using EP.Ner.Repository;
+using Dratalix.Ner;
+using Dratalix.Morph;
+using Dratalix.Ner.Core;
+using Dratalix.Ner.Keyword;
+using Dratalix.Ner.Person;
+using Dratalix.Ner.Repository;
 
 namespace ITS.Internal
 {
@@ -90,12 +90,12 @@ namespace ITS.Internal
                 {
                     // Date, URI, phone and denomination analyzers are always on when config is
                     // given.
-                    if (a is EP.Ner.Date.DateAnalyzer || a is EP.Ner.Uri.UriAnalyzer || a is EP.Ner.Phone.PhoneAnalyzer || a is EP.Ner.Denomination.DenominationAnalyzer)
+                    if (a is Dratalix.Ner.Date.DateAnalyzer || a is Dratalix.Ner.Uri.UriAnalyzer || a is Dratalix.Ner.Phone.PhoneAnalyzer || a is Dratalix.Ner.Denomination.DenominationAnalyzer)
                     {
                         a.IgnoreThisAnalyzer = false;
                         continue;
                     }
-                    else if (a is EP.Ner.Person.PersonAnalyzer || a is EP.Ner.Org.OrganizationAnalyzer)
+                    else if (a is Dratalix.Ner.Person.PersonAnalyzer || a is Dratalix.Ner.Org.OrganizationAnalyzer)
                     {
                         // Persons and organizations need PersonsTermsDist above zero. Geo also
                         // runs when UseGeoAsTerm is set. Any other analyzer is switched off.
@@ -105,7 +105,7 @@ namespace ITS.Internal
                             continue;
                         }
                     }
-                    else if (a is EP.Ner.Geo.GeoAnalyzer)
+                    else if (a is Dratalix.Ner.Geo.GeoAnalyzer)
                     {
                         if (config.PersonsTermsDist > 0 || config.UseGeoAsTerm)
                         {
@@ -155,7 +155,7 @@ namespace ITS.Internal
             // together. Each field counts at most one of them, the first address winning.
             if (tsk1 && tsk2)
             {
-                EP.Util.ConsoleHelper.Write(", text ignored");
+                Dratalix.Util.ConsoleHelper.Write(", text ignored");
                 return;
             }
 
@@ -210,12 +210,12 @@ namespace ITS.Internal
                 if (textListFull.Count > 1)
                 {
                     jj++;
-                    EP.Util.ConsoleHelper.Write(" part {0}/{1} ({2} chars)... ", jj, textListFull.Count, text.Length);
+                    Dratalix.Util.ConsoleHelper.Write(" part {0}/{1} ({2} chars)... ", jj, textListFull.Count, text.Length);
                 }
                 SourceOfAnalysis sofa = new SourceOfAnalysis(text) { ClearDust = true };
                 // Keyword mode uses the second processor, whose priorities differ.
                 Processor pr = config.UseKeywordsAsTerms ? m_Processor2 : m_Processor;
-                EP.Ner.AnalysisResult ar = pr.Process(sofa, personsOnto, null);
+                Dratalix.Ner.AnalysisResult ar = pr.Process(sofa, personsOnto, null);
                 if (ar == null)
                     continue;
                 List<EntityEx> prEnts = new List<EntityEx>();
@@ -229,11 +229,11 @@ namespace ITS.Internal
                     EntityEx ee = null;
                     if (ee == null)
                     {
-                        if (rr is EP.Ner.Geo.GeoReferent)
+                        if (rr is Dratalix.Ner.Geo.GeoReferent)
                             ee = new EntityEx() { Typ = "GEO" };
-                        else if (rr is EP.Ner.Denomination.DenominationReferent)
+                        else if (rr is Dratalix.Ner.Denomination.DenominationReferent)
                             continue;
-                        else if (rr is EP.Ner.Org.OrganizationReferent)
+                        else if (rr is Dratalix.Ner.Org.OrganizationReferent)
                             ee = new EntityEx() { Typ = "ORGANIZATION" };
                         else if (rr is PersonReferent)
                         {
@@ -352,9 +352,9 @@ namespace ITS.Internal
                             else
                             {
                                 List<ReferentToken> toks = SemanticHelper.GetReferentTokens(t);
-                                if (toks[0].Referent is EP.Ner.Denomination.DenominationReferent)
+                                if (toks[0].Referent is Dratalix.Ner.Denomination.DenominationReferent)
                                 {
-                                    EP.Ner.Denomination.DenominationReferent den = toks[0].Referent as EP.Ner.Denomination.DenominationReferent;
+                                    Dratalix.Ner.Denomination.DenominationReferent den = toks[0].Referent as Dratalix.Ner.Denomination.DenominationReferent;
                                     string sDen = den.Value;
                                     // Denominations ending in this suffix are never stored as
                                     // terms.
@@ -440,7 +440,7 @@ namespace ITS.Internal
                 lastWordIndex = 1;
 
                 // биграммы
-                if (config.BigramTyp != LoadConfig.BigramManageType.NoBigrams)
+                if (config.BigramTyp != LoadConfig.BigramManageType.No)
                 {
                     Token t0 = ar.FirstToken;
                     while (t0 != null && t0.Next != null)
@@ -557,7 +557,7 @@ namespace ITS.Internal
         // доделано для случаев "письмо и телефон" и в конце фразы типа "сегодня три"
         private static bool _canBeBigram(Token t0, ref Token t1, LoadConfig config)
         {
-            if (t0 == null || t1 == null || config.BigramTyp == LoadConfig.BigramManageType.NoBigrams)
+            if (t0 == null || t1 == null || config.BigramTyp == LoadConfig.BigramManageType.No)
                 return false;
             if (t0 is TextToken && !(t0.Chars.IsLetter && !t0.Morph.Class.IsConjunction && !t0.Morph.Class.IsPreposition))
                 return false;
@@ -609,7 +609,7 @@ namespace ITS.Internal
             if (string.IsNullOrEmpty(text)) return null;
 
             SourceOfAnalysis sofa = new SourceOfAnalysis(text);
-            EP.Ner.AnalysisResult ar = (config.UseKeywordsAsTerms ? m_Processor2.Process(sofa, null, null) : m_Processor.Process(sofa, null, null));
+            Dratalix.Ner.AnalysisResult ar = (config.UseKeywordsAsTerms ? m_Processor2.Process(sofa, null, null) : m_Processor.Process(sofa, null, null));
             if (ar == null) return null;
 
             List<TermEntryEx> res = new List<TermEntryEx>();
@@ -696,9 +696,9 @@ namespace ITS.Internal
                         }
                         else
                         {
-                            if (t.GetReferent() is EP.Ner.Denomination.DenominationReferent)
+                            if (t.GetReferent() is Dratalix.Ner.Denomination.DenominationReferent)
                             {
-                                string sDen = (t.GetReferent() as EP.Ner.Denomination.DenominationReferent).Value;
+                                string sDen = (t.GetReferent() as Dratalix.Ner.Denomination.DenominationReferent).Value;
                                 sDen = SemanticHelper.CorrectLatinTransliteralToRussian(sDen);
                                 Term tmp1 = terms.FindTermBySpelling(sDen);
                                 if (tmp1 != null)
@@ -746,7 +746,7 @@ namespace ITS.Internal
             }
 
             // биграммы
-            if (config.BigramTyp != LoadConfig.BigramManageType.NoBigrams)
+            if (config.BigramTyp != LoadConfig.BigramManageType.No)
             {
                 for (Token t0 = ar.FirstToken; t0 != null; t0 = t0.Next)
                 {

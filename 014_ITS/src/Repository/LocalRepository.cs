@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using EP.Repository;
-using EP.Util;
+using Dratalix.Util;
 using System.Xml;
 
 namespace ITS.Repository
@@ -94,7 +94,7 @@ namespace ITS.Repository
 
             if (!Directory.Exists(this.BaseDir))
             {
-                EP.Util.ConsoleHelper.Write("\r\nWARNING: Index path '{0}' not exists and created ", this.BaseDir);
+                Dratalix.Util.ConsoleHelper.Write("\r\nWARNING: Index path '{0}' not exists and created ", this.BaseDir);
                 Directory.CreateDirectory(this.BaseDir);
             }
 
