@@ -173,6 +173,7 @@ namespace ITS
                 ConsoleHelper.LogFileName = f;
             }
             ConsoleHelper.RemoveLogsOlderThisDays = config.ClearLogFilesDays;
+            ConsoleHelper.HideConsoleOutput = config.HideConsoleOutput;
             ConsoleHelper.Clear(config.ClearLogFilesDays > 0);
         }
         /// <summary>

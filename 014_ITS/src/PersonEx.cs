@@ -147,7 +147,7 @@ namespace ITS
                     // phone or user name.
                     if (r1.Slots.Count >= 2 && r2.Slots.Count >= 2)
                     {
-                        if (r1.CanBeEquals(r2, Dratalix.Ner.Referent.EqualType.WithinOneText))
+                        if (r1.CanBeEquals(r2, Dratalix.Ner.Core.ReferentsEqualType.WithinOneText))
                         {
                             if (FindAttr(Person.AttrSecname, false) != null && p.FindAttr(Person.AttrSecname, false) != null)
                                 return 1;
@@ -164,7 +164,7 @@ namespace ITS
                         return -1;
                     }
                     // With fewer name slots, only an identical full name gives a 1.
-                    if (!r1.CanBeEquals(r2, Dratalix.Ner.Referent.EqualType.WithinOneText))
+                    if (!r1.CanBeEquals(r2, Dratalix.Ner.Core.ReferentsEqualType.WithinOneText))
                         return -1;
                     string fio = FindAttr(Person.AttrFullname, false);
                     if (fio != null)

@@ -219,7 +219,7 @@ namespace ITS
                     }
                 }
                 if (res == null)
-                    res = r.ToString(true, MorphLang.Unknown, 0);
+                    res = r.ToStringEx(true, MorphLang.Unknown, 0);
                 res = res.ToUpper();
             }
 

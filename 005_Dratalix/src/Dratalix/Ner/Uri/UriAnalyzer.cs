@@ -1,0 +1,115 @@
+// Stand-in for the SDK's URI analyzer: finds e-mail addresses and web addresses (scheme://..., www....) by a
+// regular expression, with nothing of the full analyzer's other URI kinds.
+using System;
+using System.Text.RegularExpressions;
+using Dratalix.Ner.Core;
+
+namespace Dratalix.Ner.Uri
+{
+    /// <summary>
+    /// URI (e-mail, web-адрес)
+    /// </summary>
+    public class UriReferent : Referent
+    {
+        public const string OBJ_TYPENAME = "URI";
+        public const string ATTR_VALUE = "VALUE";
+        public const string ATTR_SCHEME = "SCHEME";
+
+        public UriReferent() : base(OBJ_TYPENAME)
+        {
+        }
+
+        /// <summary>
+        /// Схема (mailto, http, https, ftp ...)
+        /// </summary>
+        public string Scheme
+        {
+            get { return this.GetStringValue(ATTR_SCHEME); }
+            set { this.AddSlot(ATTR_SCHEME, value, true); }
+        }
+
+        /// <summary>
+        /// Значение без схемы (для почты - адрес)
+        /// </summary>
+        public string Value
+        {
+            get { return this.GetStringValue(ATTR_VALUE); }
+            set { this.AddSlot(ATTR_VALUE, value, true); }
+        }
+
+        public override string ToStringEx(bool shortVariant, Dratalix.Morph.MorphLang lang = null, int lev = 0)
+        {
+            return this.Scheme == "mailto" ? this.Value : string.Format("{0}://{1}", this.Scheme, this.Value);
+        }
+    }
+
+    /// <summary>
+    /// Анализатор URI (заглушка: e-mail и web-адреса)
+    /// </summary>
+    public class UriAnalyzer : Analyzer
+    {
+        public const string ANALYZER_NAME = "URI";
+
+        public override string Name { get { return ANALYZER_NAME; } }
+
+        public override string Caption { get { return "URI"; } }
+
+        static readonly Regex m_Regex = new Regex(@"(?<mail>[\w.+-]+@[\w-]+(\.[\w-]+)+)|(?<scheme>https?|ftp)://(?<val>[^\s<>""']+[^\s<>""'.,;:!?)])|(?<val>www\.[\w-]+(\.[\w-]+)+(/[^\s<>""']*[^\s<>""'.,;:!?)])?)",
+            RegexOptions.IgnoreCase);
+
+        public static void Initialize()
+        {
+            ProcessorService.RegisterAnalyzer(new UriAnalyzer());
+        }
+
+        public override void Process(AnalysisKit kit)
+        {
+            EmbedMatches(this, kit, m_Regex, m =>
+            {
+                UriReferent r = new UriReferent();
+                if (m.Groups["mail"].Success)
+                {
+                    r.Scheme = "mailto";
+                    r.Value = m.Value.ToLower();
+                }
+                else
+                {
+                    r.Scheme = m.Groups["scheme"].Success ? m.Groups["scheme"].Value.ToLower() : "http";
+                    r.Value = m.Groups["val"].Value;
+                }
+                return r;
+            });
+        }
+
+        /// <summary>
+        /// Для каждого совпадения, начинающегося и кончающегося на границах токенов, создать сущность и
+        /// встроить в цепочку её метатокен
+        /// </summary>
+        internal static void EmbedMatches(Analyzer analyzer, AnalysisKit kit, Regex regex, Func<Match, Referent> create)
+        {
+            AnalyzerData ad = kit.GetAnalyzerData(analyzer);
+            foreach (Match m in regex.Matches(kit.Sofa.Text))
+            {
+                int end = m.Index + m.Length - 1;
+                Token b = null, e = null;
+                for (Token t = kit.FirstToken; t != null && t.BeginChar <= end; t = t.Next)
+                {
+                    if (t.EndChar < m.Index)
+                        continue;
+                    if (b == null)
+                        b = t;
+                    e = t;
+                }
+                if (b == null || b.BeginChar != m.Index || e.EndChar != end)
+                    continue;
+                Referent r = create(m);
+                if (r == null)
+                    continue;
+                r = ad.RegisterReferent(r);
+                ReferentToken rt = new ReferentToken(r, b, e, kit);
+                r.AddOccurenceOfRefTok(rt);
+                kit.EmbedToken(rt);
+            }
+        }
+    }
+}
