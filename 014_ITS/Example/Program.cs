@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
 using ITS.Ex;
 
 namespace ITS.Example
@@ -13,7 +15,9 @@ namespace ITS.Example
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("ItsExample -index DIR [-load FILE]... [-upload] [-search TEXT]... [-info] [-log]");
+                Console.WriteLine("ItsExample -index DIR [-uploadindexhours H] [-load FILE]... [-mail FROM TO TEXT FILE|-] [-doc AUTHOR FILE]");
+                Console.WriteLine("  [-call FROM TO SECONDS] [-ad] [-upload] [-wait SECONDS] [-search TEXT] [-searchfile FILE] [-info]");
+                Console.WriteLine("  [-person VALUE] [-term SPELLING] [-contacts] [-exports] [-log]");
                 return 1;
             }
             EngineConfig cfg = new EngineConfig();
@@ -36,6 +40,35 @@ namespace ITS.Example
                         _search(engine, next);
                     else if (args[i] == "-info")
                         _info(engine);
+                    else if (args[i] == "-mail" && i + 4 < args.Length)
+                    {
+                        bool att = args[i + 4] != "-";
+                        Console.WriteLine("Mail loaded: {0}", engine.LoadMail(args[i + 1], args[i + 2], DateTime.Now, args[i + 3],
+                            att ? new List<string>() { args[i + 4] } : null, att ? new List<byte[]>() { File.ReadAllBytes(args[i + 4]) } : null));
+                    }
+                    else if (args[i] == "-doc" && i + 2 < args.Length)
+                        Console.WriteLine("Document loaded: {0}", engine.LoadDocument(args[i + 1], DateTime.Now, args[i + 2], File.ReadAllBytes(args[i + 2])));
+                    else if (args[i] == "-call" && i + 3 < args.Length)
+                        Console.WriteLine("Call loaded: {0}", engine.LoadCall(args[i + 1], args[i + 2], DateTime.Now, int.Parse(args[i + 3])));
+                    else if (args[i] == "-ad")
+                    {
+                        engine.LoadPersonsFromActiveDirectory();
+                        Console.WriteLine("Active Directory: {0}", string.Join(" ", Engine.LogGetLastLines().FindAll(l => l.Contains("domain"))));
+                    }
+                    else if (args[i] == "-wait" && next != null)
+                        Thread.Sleep(int.Parse(next) * 1000);
+                    else if (args[i] == "-searchfile" && next != null)
+                        _print((engine.SearchFileExperts(next, File.ReadAllBytes(next)) ?? new List<Person>()).ConvertAll(x => string.Format("{0:0.###} {1}", x.Rank, x.Spelling)));
+                    else if (args[i] == "-person" && next != null)
+                        _person(engine, engine.FindPerson(next));
+                    else if (args[i] == "-term" && next != null)
+                        _term(engine, next);
+                    else if (args[i] == "-contacts")
+                        _print(engine.GetContacts(new GetContactsParameters()));
+                    else if (args[i] == "-exports")
+                        Console.WriteLine("Exports: terms-persons {0}, bigrams-persons {1}, terms-persons-persons {2}, terms-terms {3}, terms-text-persons {4}",
+                            _count(engine.GetTermsPersonsInfo(1, 0)), _count(engine.GetBigramsPersonsInfo(1, 0)), _count(engine.GetTermsPersonsPersonsInfo(1, 0)),
+                            _count(engine.GetTermsTermsInfo(1, 0)), _count(engine.GetTermsTextPersonsInfo(1, 0)));
                 }
             }
             finally
@@ -61,6 +94,49 @@ namespace ITS.Example
                     items.Add(string.Format("{0} {1:0.##}", it.Item.Spelling, it.Coef));
                 Console.WriteLine("  {0:0.###} {1} [{2}]", ex.Rank, ex.Spelling, string.Join("; ", items));
             }
+        }
+
+        static int _count<T>(List<T> list)
+        {
+            return list == null ? 0 : list.Count;
+        }
+
+        static void _print<T>(IEnumerable<T> list)
+        {
+            if (list != null)
+                foreach (T x in list)
+                    Console.WriteLine("  {0}", x);
+        }
+
+        static void _person(Engine engine, Person p)
+        {
+            if (p == null)
+            {
+                Console.WriteLine("Person not found");
+                return;
+            }
+            Console.WriteLine("Person {0}: {1}", p.Id, p.ToStringFull());
+            Department dep = engine.GetDepartments().Find(d => d.Id == p.DepartmentId);
+            byte[] photo = engine.GetPersonPhoto(p.Id, true);
+            Console.WriteLine("  department: {0}, thumbnail: {1} bytes", dep == null ? null : dep.Name, photo == null ? 0 : photo.Length);
+            Console.WriteLine("  significant items:");
+            _print(engine.GetPersonSignificItems(p.Id, 0, 10));
+            Console.WriteLine("  links:");
+            _print(engine.GetPersonLinks(p.Id));
+        }
+
+        static void _term(Engine engine, string spelling)
+        {
+            Term t = (engine.GetTerms(new GetItemsParameters() { Substring = spelling }) ?? new List<Term>()).Find(x => x.Spelling == spelling);
+            if (t == null)
+            {
+                Console.WriteLine("Term {0} not found", spelling);
+                return;
+            }
+            Console.WriteLine("Term {0} ({1}): persons", t.Spelling, t.Id);
+            _print((engine.GetTermPersons(t.Id) ?? new List<Person>()).ConvertAll(x => string.Format("{0} {1:0.##}", x.Spelling, x.Rank)));
+            Console.WriteLine("  near terms:");
+            _print((engine.GetTermTerms(t.Id) ?? new List<Term>()).ConvertAll(x => string.Format("{0} {1:0.##}", x.Spelling, x.Coef)));
         }
 
         static void _info(Engine engine)

@@ -17,6 +17,11 @@ namespace ITS
     {
         protected Engine m_Engine;
         private UploadIndexService m_Upload;
+        private Timer m_Timer;
+        private bool m_NeedUpload;
+        private object m_TickLock = new object();
+        private int m_UploadHourDone = -1;
+        private int m_AdHourDone = -1;
 
         /// <summary>
         /// Входная папка
@@ -24,11 +29,11 @@ namespace ITS
         public string InputPath;
 
         /// <summary>
-        /// Идёт индексирование (загрузка ждёт его окончания)
+        /// Индексирование идёт или запрошено
         /// </summary>
         public bool IsUploadRegim
         {
-            get { return this.m_Upload != null; }
+            get { return this.m_Upload != null || this.m_NeedUpload; }
         }
 
         /// <summary>
@@ -45,17 +50,81 @@ namespace ITS
             this.InputPath = Path.GetFullPath(inputPath);
             if (!Directory.Exists(this.InputPath))
                 Directory.CreateDirectory(this.InputPath);
+            this.m_Timer = new Timer(o => this._tick(), null, TickPeriod, TickPeriod);
         }
 
         /// <summary>
-        /// Индексировать загруженное: immediate - сейчас же в этом потоке, иначе в фоне
+        /// Период проверки входной папки и расписания (мс)
+        /// </summary>
+        public static int TickPeriod = 2000;
+
+        /// <summary>
+        /// Входит ли текущий час в расписание (часы через ';' или ',')
+        /// </summary>
+        static bool _isHour(string hours, int hour)
+        {
+            if (string.IsNullOrEmpty(hours)) return false;
+            foreach (string h in hours.Split(';', ',', ' '))
+            {
+                int i;
+                if (int.TryParse(h.Trim(), out i) && i == hour) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Загрузить файлы входной папки (старше секунды), затем - индексирование и импорт пользователей
+        /// по запросу и расписанию
+        /// </summary>
+        private void _tick()
+        {
+            if (!Monitor.TryEnter(this.m_TickLock)) return;
+            try
+            {
+                if (this.m_Timer == null) return;
+                foreach (string f in Directory.GetFiles(this.InputPath))
+                {
+                    if (File.GetLastWriteTime(f) > DateTime.Now.AddSeconds(-1)) continue;
+                    this.LoadFile(f, null);
+                    File.Delete(f);
+                }
+                LoadConfig cfg = this.m_Engine.Config.Loading;
+                int hour = DateTime.Now.Hour;
+                if (hour != this.m_AdHourDone && _isHour(cfg.UploadAdUsersHours, hour))
+                {
+                    this.m_AdHourDone = hour;
+                    this.DoLoadAdUsers();
+                }
+                if (hour != this.m_UploadHourDone && _isHour(cfg.UploadIndexHours, hour))
+                {
+                    this.m_UploadHourDone = hour;
+                    this.m_NeedUpload = true;
+                }
+                if (this.m_NeedUpload)
+                {
+                    this.m_NeedUpload = false;
+                    this._uploadIndex();
+                }
+            }
+            catch (Exception ex)
+            {
+                ConsoleHelper.Write("\r\nERROR: {0}", ex.Message);
+            }
+            finally
+            {
+                Monitor.Exit(this.m_TickLock);
+            }
+        }
+
+        /// <summary>
+        /// Индексировать загруженное: immediate - сейчас же в этом потоке, иначе при ближайшей проверке в фоне
         /// </summary>
         public void DoUploadIndex(bool immediate)
         {
             if (immediate)
                 this._uploadIndex();
             else
-                ThreadPool.QueueUserWorkItem(o => this._uploadIndex());
+                this.m_NeedUpload = true;
         }
 
         private void _uploadIndex()
@@ -184,12 +253,16 @@ namespace ITS
 
         public virtual void Dispose()
         {
+            if (this.m_Timer != null)
+                this.m_Timer.Dispose();
+            this.m_Timer = null;
             UploadIndexService up = this.m_Upload;
             if (up != null)
                 up.StopProcess();
-            lock (this)
-            {
-            }
+            lock (this.m_TickLock)
+                lock (this)
+                {
+                }
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the SDK's person analyzer: it finds only a full name written as three capitalised words, one of
-// them a patronymic (Фамилия Имя Отчество or Имя Отчество Фамилия), with no name dictionary.
+// them a patronymic (Фамилия Имя Отчество or Имя Отчество Фамилия), with a lower-case word right before it (a
+// post) in its occurrence, and no name dictionary.
 using System;
 using System.Text;
 using Dratalix.Morph;
@@ -130,7 +131,10 @@ namespace Dratalix.Ner.Person
                 else
                     continue;
                 r = ad.RegisterReferent(r) as PersonReferent;
-                ReferentToken rt = new ReferentToken(r, t, t3, kit);
+                // стоящее прямо перед именем слово в нижнем регистре (должность, "сотрудник") входит в вхождение
+                TextToken prev = t.Previous as TextToken;
+                Token begin = prev != null && prev.Chars.IsLetter && prev.Chars.IsAllLower && LanguageHelper.IsCyrillic(prev.Term) ? prev : t;
+                ReferentToken rt = new ReferentToken(r, begin, t3, kit);
                 r.AddOccurenceOfRefTok(rt);
                 kit.EmbedToken(rt);
                 t = rt;
@@ -147,7 +151,7 @@ namespace Dratalix.Ner.Person
         static bool _isSecname(Token t)
         {
             string s = (t as TextToken).Term;
-            return s.EndsWith("ВИЧ") || s.EndsWith("ВНА") || s.EndsWith("ИЧНА");
+            return s.EndsWith("ИЧ") || s.EndsWith("ВНА") || s.EndsWith("ИЧНА");
         }
     }
 }

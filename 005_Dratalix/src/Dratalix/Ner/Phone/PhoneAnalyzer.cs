@@ -1,5 +1,5 @@
-// Stand-in for the SDK's phone analyzer: finds phone numbers written with a code in brackets, hyphens or
-// spaces (at least 7 digits), with a country code and an extension, by a regular expression.
+// Stand-in for the SDK's phone analyzer: finds phone numbers (7 to 11 digits, or groups with a code in brackets,
+// hyphens or spaces), with a country code and an extension, by a regular expression.
 using System.Text;
 using System.Text.RegularExpressions;
 using Dratalix.Ner.Core;
@@ -70,7 +70,7 @@ namespace Dratalix.Ner.Phone
 
         public override string Caption { get { return "Телефоны"; } }
 
-        static readonly Regex m_Regex = new Regex(@"(?<!\d)(?:\+\s?(?<cc>\d{1,3})[\s-]*|(?<tr>8)[\s-]*(?=\(|\d{3}[\s-]*\d))?(?:\(\s*(?<code>\d{3,5})\s*\)[\s-]*|(?<code>\d{3,5})[\s-]+)?(?<num>\d{1,3}[\s-]?\d{2}[\s-]?\d{2})(?!\d)(?:\s*(?:доб|ext)\.?\s*(?<add>\d{1,5}))?",
+        static readonly Regex m_Regex = new Regex(@"(?<!\d)(?:\+\s?(?<cc>\d{1,3})[\s-]*|(?<tr>8)[\s-]*(?=\(|\d{3}[\s-]*\d))?(?:\(\s*(?<code>\d{3,5})\s*\)[\s-]*|(?<code>\d{3,5})[\s-]+)?(?<num>\d{7,11}|\d{1,3}[\s-]?\d{2}[\s-]?\d{2})(?!\d)(?:\s*(?:доб|ext)\.?\s*(?<add>\d{1,5}))?",
             RegexOptions.IgnoreCase);
 
         public static void Initialize()
@@ -86,6 +86,8 @@ namespace Dratalix.Ner.Phone
                 // без разделителей и кода короткие числа - не телефоны
                 if (num.Length < 7 && !Regex.IsMatch(m.Groups["num"].Value, @"\d[\s-]\d"))
                     return null;
+                if (num.Length == 11 && (num[0] == '7' || num[0] == '8'))
+                    num = num.Substring(1);
                 PhoneReferent r = new PhoneReferent() { Number = num };
                 if (m.Groups["cc"].Success)
                     r.CountryCode = m.Groups["cc"].Value;
