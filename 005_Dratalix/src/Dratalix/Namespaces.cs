@@ -19,3 +19,13 @@ namespace Dratalix.Ner.Decree
 {
     static class NamespaceHolder { }
 }
+
+namespace Dratalix.Morph.Net
+{
+    static class NamespaceHolder { }
+}
+
+namespace Dratalix.Morph.Internal
+{
+    static class NamespaceHolder { }
+}
