@@ -107,6 +107,13 @@ namespace Dratalix.Ner.Person
             ProcessorService.RegisterAnalyzer(new PersonAnalyzer());
         }
 
+        public override Referent CreateReferent(string type)
+        {
+            if (type == PersonReferent.OBJ_TYPENAME)
+                return new PersonReferent();
+            return type == PersonPropertyReferent.OBJ_TYPENAME ? new PersonPropertyReferent() : null;
+        }
+
         public override void Process(AnalysisKit kit)
         {
             AnalyzerData ad = kit.GetAnalyzerData(this);
