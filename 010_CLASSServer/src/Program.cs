@@ -180,7 +180,7 @@ namespace CLASS.Server {
                                 try {
                                     // If unescaping throws, the raw value is still added after the
                                     // error is logged.
-                                    string unescapeVal = Uri.UnescapeDataString(val);
+                                    string unescapeVal = Uri.UnescapeDataString(val.Replace('+', ' '));
                                     val = unescapeVal;
                                 }
                                 catch (Exception) {

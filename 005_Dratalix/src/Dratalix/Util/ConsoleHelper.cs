@@ -71,9 +71,9 @@ namespace Dratalix.Util
             }
         }
 
-        public static void WriteLine(string str)
+        public static void WriteLine(string str, params object[] args)
         {
-            Write((str ?? "") + "\r\n");
+            Write((str ?? "") + "\r\n", args);
         }
 
         /// <summary>

@@ -94,7 +94,6 @@ namespace Dratalix.Util
                 else if (ch == '<') res.Append("&lt;");
                 else if (ch == '>') res.Append("&gt;");
                 else if (ch == '"') res.Append("&quot;");
-                else if (ch == '\'') res.Append("&apos;");
                 else if (ch >= 0x20 || ch == '\t' || ch == '\r' || ch == '\n') res.Append(ch);
             }
             return res.ToString();
