@@ -187,7 +187,7 @@ namespace CLASS.Controllers
 
                     uploadFile.SaveAs(path);
                     txt = TextHelper.ExtractText(path, null, true);
-                    File.Delete(path);
+                    System.IO.File.Delete(path);
                 }
             }
             catch (Exception ex)

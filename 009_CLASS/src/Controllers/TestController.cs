@@ -235,8 +235,8 @@ namespace CLASS.Controllers
                 string appPath = MvcApplication.AppPath;
                 string path = Path.Combine(appPath, m_FileName);
 
-                if (File.Exists(path))
-                    File.Delete(path);
+                if (System.IO.File.Exists(path))
+                    System.IO.File.Delete(path);
                 uploadFile.SaveAs(path);
 
                 if (m_Tread != null)

@@ -2,7 +2,6 @@ using System.ComponentModel;
 
 using ITS;
 using ITS.Ex;
-using ITS.Logic;
 using Dratalix;
 
 using Dratalix.Morph;
