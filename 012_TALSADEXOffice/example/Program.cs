@@ -45,19 +45,26 @@ namespace TALSADEX.Office.Example
             tools.Items.Add("Save", null, (s, e) =>
             {
                 // screen updating stays off while the document is written
-                if (excel)
+                try
                 {
-                    book.BanUpdating();
-                    book.Document.Save();
-                    book.Update();
+                    if (excel)
+                    {
+                        book.BanUpdating();
+                        book.Document.Save();
+                        book.Update();
+                    }
+                    else
+                    {
+                        word.BanUpdating();
+                        word.Document.Save();
+                        word.Update();
+                    }
+                    status.Text = "Saved " + name();
                 }
-                else
+                catch (Exception ex)
                 {
-                    word.BanUpdating();
-                    word.Document.Save();
-                    word.Update();
+                    status.Text = "Not saved: " + ex.Message;
                 }
-                status.Text = "Saved " + name();
             });
             if (excel)
                 book.DocumentOpened += opened;
