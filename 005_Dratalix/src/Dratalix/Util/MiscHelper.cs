@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 
 namespace Dratalix.Util
 {
@@ -24,6 +26,58 @@ namespace Dratalix.Util
         public static string OutDouble(this double val)
         {
             return val.ToString(NumberFormatInfo.InvariantInfo);
+        }
+
+        /// <summary>
+        /// Разобрать вещественное число (допускается и точка, и запятая); при неудаче res не меняется
+        /// </summary>
+        public static bool TryParseFloat(string str, ref float res)
+        {
+            double d;
+            if (!TryParseDouble(str, out d)) return false;
+            res = (float)d;
+            return true;
+        }
+
+        /// <summary>
+        /// Сжать данные (GZip)
+        /// </summary>
+        public static byte[] FlateGZip(byte[] data)
+        {
+            using (MemoryStream res = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(res, CompressionMode.Compress))
+                    zip.Write(data, 0, data.Length);
+                return res.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Распаковать данные, сжатые FlateGZip
+        /// </summary>
+        public static byte[] Deflate(byte[] data)
+        {
+            using (MemoryStream res = new MemoryStream())
+            {
+                using (GZipStream zip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+                    zip.CopyTo(res);
+                return res.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Подготовить значение для записи в ячейку CSV с разделителем ';'
+        /// </summary>
+        /// <param name="txt">значение</param>
+        /// <param name="singleLine">заменить переходы на новую строку пробелами</param>
+        /// <returns>значение, при необходимости в кавычках; null для пустого</returns>
+        public static string CorrectCsvValue(string txt, bool singleLine)
+        {
+            if (string.IsNullOrEmpty(txt))
+                return null;
+            if (singleLine)
+                txt = txt.Trim().Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ');
+            return Dratalix.Address.Internal.CsvWrapper.CorrectCsvValue(txt);
         }
     }
 }
