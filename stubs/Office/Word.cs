@@ -1,7 +1,8 @@
 // Stand-in for the Microsoft Word object model (Microsoft.Office.Interop.Word, part of Microsoft Office),
 // with only the members that 012 calls. Word itself cannot be had here: this stand-in has no window and
-// keeps each open document as its plain text. Open reads docx (DocumentFormat.OpenXml, with its protection)
-// and text files; Save and SaveAs write docx, html or text; Range.Copy and Paste go through the clipboard.
+// keeps each open document as its plain text. Open reads what the SDK's readers read (docx, html, pdf, text),
+// and the protection of a docx; Save and SaveAs write docx (DocumentFormat.OpenXml), html or text;
+// Range.Copy and Paste go through the clipboard.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,7 @@ using System.Text;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
+using Dratalix.Unitext;
 using Microsoft.Office.Core;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
@@ -276,36 +278,29 @@ namespace Microsoft.Office.Interop.Word
                 this.m_App.m_ActiveWindow = list.Count > 0 ? list[list.Count - 1].ActiveWindow : null;
         }
 
+        /// <summary>Reads the file's text with the SDK's readers, and the protection of a docx.</summary>
         internal static Document Load(Application app, string path, bool readOnly)
         {
-            string ext = Path.GetExtension(path).ToLowerInvariant();
-            if (ext == ".txt")
-            {
-                // the last line break is the document's last paragraph mark
-                string text = File.ReadAllText(path).Replace("\r\n", "\r").Replace('\n', '\r');
-                if (text.EndsWith("\r"))
-                    text = text.Substring(0, text.Length - 1);
-                return new Document(app, path, path, text, readOnly, WdProtectionType.wdNoProtection);
-            }
-            if (ext != ".docx" && ext != ".docm" && ext != ".dotx" && ext != ".dotm")
-                throw StandIn.Error("The stand-in of Word cannot open " + ext + " files: " + path);
-            using (WordprocessingDocument pkg = WordprocessingDocument.Open(path, false))
-            {
-                W.Body body = pkg.MainDocumentPart.Document.Body;
-                string text = string.Join("\r", body.Descendants<W.Paragraph>().Select(p => p.InnerText));
-                W.DocumentProtection prot = pkg.MainDocumentPart.DocumentSettingsPart?.Settings?.GetFirstChild<W.DocumentProtection>();
-                WdProtectionType type = WdProtectionType.wdNoProtection;
-                if (prot != null && prot.Enforcement != null && prot.Enforcement.Value && prot.Edit != null)
+            UnitextDocument source = UnitextService.CreateDocument(path, null, null);
+            if (source.ErrorMessage != null)
+                throw StandIn.Error("Word cannot open " + path + ": " + source.ErrorMessage);
+            string text = source.GetPlaintextString().Replace("\r\n", "\r").Replace('\n', '\r').TrimEnd('\r');
+            WdProtectionType type = WdProtectionType.wdNoProtection;
+            if (source.SourceFormat == FileFormat.Docx)
+                using (WordprocessingDocument pkg = WordprocessingDocument.Open(path, false))
                 {
-                    W.DocumentProtectionValues edit = prot.Edit.Value;
-                    type = edit == W.DocumentProtectionValues.ReadOnly ? WdProtectionType.wdAllowOnlyReading
-                        : edit == W.DocumentProtectionValues.Comments ? WdProtectionType.wdAllowOnlyComments
-                        : edit == W.DocumentProtectionValues.TrackedChanges ? WdProtectionType.wdAllowOnlyRevisions
-                        : edit == W.DocumentProtectionValues.Forms ? WdProtectionType.wdAllowOnlyFormFields
-                        : WdProtectionType.wdNoProtection;
+                    W.DocumentProtection prot = pkg.MainDocumentPart.DocumentSettingsPart?.Settings?.GetFirstChild<W.DocumentProtection>();
+                    if (prot != null && prot.Enforcement != null && prot.Enforcement.Value && prot.Edit != null)
+                    {
+                        W.DocumentProtectionValues edit = prot.Edit.Value;
+                        type = edit == W.DocumentProtectionValues.ReadOnly ? WdProtectionType.wdAllowOnlyReading
+                            : edit == W.DocumentProtectionValues.Comments ? WdProtectionType.wdAllowOnlyComments
+                            : edit == W.DocumentProtectionValues.TrackedChanges ? WdProtectionType.wdAllowOnlyRevisions
+                            : edit == W.DocumentProtectionValues.Forms ? WdProtectionType.wdAllowOnlyFormFields
+                            : WdProtectionType.wdNoProtection;
+                    }
                 }
-                return new Document(app, path, path, text, readOnly, type);
-            }
+            return new Document(app, path, path, text, readOnly, type);
         }
 
         private static int FormatOf(string path)
