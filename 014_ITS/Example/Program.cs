@@ -16,7 +16,7 @@ namespace ITS.Example
             if (args.Length < 2)
             {
                 Console.WriteLine("ItsExample -index DIR [-uploadindexhours H] [-load FILE]... [-mail FROM TO TEXT FILE|-] [-doc AUTHOR FILE]");
-                Console.WriteLine("  [-call FROM TO SECONDS] [-ad] [-upload] [-wait SECONDS] [-search TEXT] [-searchfile FILE] [-info]");
+                Console.WriteLine("  [-call FROM TO SECONDS] [-ad] [-upload] [-wait SECONDS] [-search TEXT] [-searchfile FILE] [-textitems TEXT] [-info]");
                 Console.WriteLine("  [-person VALUE] [-term SPELLING] [-contacts] [-exports] [-log]");
                 return 1;
             }
@@ -63,6 +63,8 @@ namespace ITS.Example
                         _person(engine, engine.FindPerson(next));
                     else if (args[i] == "-term" && next != null)
                         _term(engine, next);
+                    else if (args[i] == "-textitems" && next != null)
+                        _print(engine.GetTextItems(next, null, null, 10));
                     else if (args[i] == "-contacts")
                         _print(engine.GetContacts(new GetContactsParameters()));
                     else if (args[i] == "-exports")
