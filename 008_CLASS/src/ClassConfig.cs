@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using CLASS.Internal;
 using System.ComponentModel;
-using EP.Util;
+using Dratalix.Util;
 using ITS;
 
 namespace CLASS
@@ -79,7 +79,7 @@ namespace CLASS
                     else if (xml.LocalName == "SpecTerms")
                         cfg.Loading.UserTerms = m_SpecTermsList = xml.InnerText;
                     else if (xml.LocalName == "BigrammControl")
-                        cfg.Loading.BigramTyp = ((BigrammMorphcontrol = xml.InnerText == "true") ? ITS.LoadConfig.BigramManageType.MorhCont : ITS.LoadConfig.BigramManageType.All); 
+                        cfg.Loading.BigramTyp = ((BigrammMorphcontrol = xml.InnerText == "true") ? ITS.LoadConfig.BigramManageType.MorphControl : ITS.LoadConfig.BigramManageType.Any); 
                     else if (xml.LocalName == "UseDerivates")
                         cfg.Loading.UseDerivateNormalization = m_UseDerivates = xml.InnerText == "true";
                     else if (xml.LocalName == "MaxTextLength")
@@ -129,7 +129,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubMinTp.ContainsKey(rub))
                                 RubMinTp.Add(rub, val);
@@ -144,7 +144,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubMinBp.ContainsKey(rub))
                                 RubMinBp.Add(rub, val);
@@ -159,7 +159,7 @@ namespace CLASS
                         {
                             string rub = xml.Attributes["rubric"].Value;
                             double val = 0;
-                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, ref val))
+                            if (!MiscHelper.TryParseDouble(xml.Attributes["val"].Value, out val))
                                 continue;
                             if (!RubLev.ContainsKey(rub))
                                 RubLev.Add(rub, val);
@@ -177,7 +177,7 @@ namespace CLASS
                 IgnorePropernames = cfg.Loading.IgnoreProperNames;
                 UseDerivates = cfg.Loading.UseDerivateNormalization;
                 AlgoClass = cfg.Search.AlgoClass;
-                BigrammMorphcontrol = cfg.Loading.BigramTyp == ITS.LoadConfig.BigramManageType.MorhCont;
+                BigrammMorphcontrol = cfg.Loading.BigramTyp == ITS.LoadConfig.BigramManageType.MorphControl;
                 CoefBP = cfg.Search.CoefBP;
                 CoefTP = cfg.Search.CoefTP;
                 Save();
@@ -484,7 +484,7 @@ namespace CLASS
                 cfg.Loading.NonzeroSignificAlgorithm = SignNotZero;
                 cfg.Loading.UserTerms = SpecTermsList;
                 cfg.Loading.UseDerivateNormalization = UseDerivates;
-                cfg.Loading.BigramTyp = BigrammMorphcontrol ? ITS.LoadConfig.BigramManageType.MorhCont : ITS.LoadConfig.BigramManageType.All;
+                cfg.Loading.BigramTyp = BigrammMorphcontrol ? ITS.LoadConfig.BigramManageType.MorphControl : ITS.LoadConfig.BigramManageType.Any;
                 cfg.Search.AlgoClass=AlgoClass;
                 cfg.Search.CoefBP=CoefBP;
                 cfg.Search.CoefTP=CoefTP;
