@@ -15,7 +15,7 @@ namespace Dratalix.Ner.Org.Internal
             this.AddFeature(OrganizationReferent.ATTR_NAME, "Название", 0, 0);
             this.AddFeature(OrganizationReferent.ATTR_TYPE, "Тип", 0, 0);
             this.AddFeature(OrganizationReferent.ATTR_NUMBER, "Номер", 0, 1);
-            this.AddFeature(OrganizationReferent.ATTR_HIGHER, "Вышестоящая организация", 0, 1).ShowAsParent = true;
+            this.AddFeature(OrganizationReferent.ATTR_HIGHER, "Вышестоящая организация", 0, 1);
             Feature f = this.AddFeature(OrganizationReferent.ATTR_PROFILE, "Профиль", 0, 0);
             f.AddValue(OrgProfile.Unit.ToString(), "Подразделение", "Підрозділ", "Unit");
             f.AddValue(OrgProfile.Enterprise.ToString(), "Предприятие", "Підприємство", "Enterprise");
