@@ -24,7 +24,6 @@ namespace Dratalix.Ner.Test
         {
             ProcessorService.Initialize();
             Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
-            //LIT Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
             GuiHelper.ProgramName = "Dratalix.Ner.Test";
         }
     }
