@@ -36,7 +36,9 @@ namespace Dratalix.Tests.Ner
             Assert.Equal(1, li[7].WhitespacesBeforeCount);
             Assert.True(li[9].IsValue("ОН") && li[9].Morph.Class.IsPersonalPronoun);
             Assert.Equal(MorphGender.Masculine, li[9].Morph.Gender);
-            Assert.True(li[8].GetMorphClassInDictionary().IsUndefined);
+            Assert.True(li[4].GetMorphClassInDictionary().IsUndefined);
+            Assert.True(li[8].GetMorphClassInDictionary().IsVerb);
+            Assert.Equal(MorphGender.Masculine, li[8].Morph.Gender);
             BracketSequenceToken br = BracketHelper.TryParse(li[3], BracketParseAttr.No, 10);
             Assert.Same(li[5], br.EndToken);
             Assert.True(MiscHelper.CanBeStartOfSentence(li[3]));

@@ -1,5 +1,6 @@
 // Заменитель морфологического словаря: словаря нет, слово само является своей нормальной формой.
-// Известны только служебные слова (предлоги, союзы, местоимения, частицы и некоторые наречия).
+// Известны только служебные слова (предлоги, союзы, местоимения, частицы и некоторые наречия)
+// и правильные формы глаголов прошедшего времени единственного числа (по окончанию -л, -ла).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -148,8 +149,36 @@ namespace Dratalix.Morph
                     mt.WordForms.Add(wf);
             }
             else
-                mt.WordForms.Add(new MorphWordForm() { NormalCase = term, NormalFull = term, Language = mt.Language });
+            {
+                MorphWordForm verb = mt.CharInfo.IsAllLower && mt.CharInfo.IsCyrillicLetter ? _pastVerb(term) : null;
+                mt.WordForms.Add(verb ?? new MorphWordForm() { NormalCase = term, NormalFull = term, Language = mt.Language });
+            }
             return mt;
+        }
+
+        // существительные с такими же окончаниями, как у глаголов прошедшего времени
+        static readonly HashSet<string> m_NotVerbs = new HashSet<string>(("ОТДЕЛ РАЗДЕЛ ПРЕДЕЛ ЗАЛ ВОКЗАЛ КАНАЛ ЖУРНАЛ СИГНАЛ КАПИТАЛ МАТЕРИАЛ ФИНАЛ ИДЕАЛ " +
+            "ПЕРСОНАЛ ФИЛИАЛ ГЕНЕРАЛ АДМИРАЛ ОРИГИНАЛ ИНТЕРВАЛ ПОДВАЛ ПЕРЕВАЛ СТУЛ ГУЛ КАРАУЛ ТЫЛ ПЫЛ ШКОЛА СИЛА ДЕЛА СКАЛА СТРЕЛА ПЧЕЛА " +
+            "ПИЛА ЖИЛА ШКАЛА МОГИЛА ЮЛА").Split(' '));
+
+        /// <summary>
+        /// Форма глагола прошедшего времени единственного числа по окончанию (СКАЗАЛ, СКАЗАЛА, УЛЫБНУЛСЯ), иначе null
+        /// </summary>
+        static MorphWordForm _pastVerb(string term)
+        {
+            string s = term.EndsWith("СЯ") || term.EndsWith("СЬ") ? term.Substring(0, term.Length - 2) : term;
+            MorphGender gen;
+            if (s.Length >= 3 && s.EndsWith("Л") && ("АЯЕИЫУ".IndexOf(s[s.Length - 2]) >= 0 || s.EndsWith("ШЁЛ") || s.EndsWith("ШЕЛ")))
+                gen = MorphGender.Masculine;
+            else if (s.Length >= 4 && s.EndsWith("ЛА") && ("АЯЕИЫУО".IndexOf(s[s.Length - 3]) >= 0 || s.EndsWith("ШЛА")))
+                gen = MorphGender.Feminie;
+            else
+                return null;
+            if (m_NotVerbs.Contains(s) || (gen == MorphGender.Feminie && m_NotVerbs.Contains(s.Substring(0, s.Length - 1))))
+                return null;
+            MorphWordForm res = new MorphWordForm() { NormalCase = term, NormalFull = term, IsInDictionary = true, Gender = gen, Number = MorphNumber.Singular, Language = MorphLang.RU };
+            res.Class.IsVerb = true;
+            return res;
         }
     }
 
