@@ -4,8 +4,8 @@ using System.Web.Mvc;
 using System;
 using System.Text;
 using System.IO;
-using EP.Util;
-using EP.Unitext;
+using Dratalix.Util;
+using Dratalix.Unitext;
 
 namespace CLASS.Controllers
 {
@@ -187,7 +187,7 @@ namespace CLASS.Controllers
 
                     uploadFile.SaveAs(path);
                     txt = TextHelper.ExtractText(path, null, true);
-                    File.Delete(path);
+                    System.IO.File.Delete(path);
                 }
             }
             catch (Exception ex)
