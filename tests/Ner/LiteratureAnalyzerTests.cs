@@ -72,6 +72,20 @@ namespace Dratalix.Tests.Ner
         }
 
         [Fact]
+        public void ObliqueFirstMentionIsNamedInNominativeAndLinkedByPossessive()
+        {
+            AnalysisResult ar = Run("Глава 1\n\nУ Ивана была собака по кличке Жучка. Жучка лаяла громко.\n" +
+                "Иван позвал Жучку, и собака прибежала. Его брат Степан смеялся.\n— Степан, не смейся! — сказал Иван.\n" +
+                "Степан замолчал. Он ушёл домой, а Иван остался с Жучкой.\n");
+            CharacterReferent ivan = Character(ar, "ИВАН");
+            Assert.Equal("ИВАН", ivan.GetStringValue("FIRSTNAME"));
+            Assert.Equal(new[] { "Ивана", "Иван", "Иван", "Иван" }, ivan.Occurrence.Select(o => o.GetText()));
+            LinkReferent link = Character(ar, "СТЕПАН").Slots.Select(x => x.Value).OfType<LinkReferent>().Single();
+            Assert.Equal("брат", link.Name);
+            Assert.Same(ivan, link.GetValue("CHAR"));
+        }
+
+        [Fact]
         public void DashLinesAreDialogue()
         {
             AnalysisKit kit = new AnalysisKit(new SourceOfAnalysis("Он молчал.\n— Как здоровье? — спросил Кузнецов.\n"));

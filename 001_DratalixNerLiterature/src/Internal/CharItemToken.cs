@@ -100,6 +100,9 @@ namespace Dratalix.Ner.Literature.Internal
         public bool CanBeFirstName;
         public bool CanBeLastName;
         public bool CanBeMiddleName;
+        /// <summary>
+        /// Имя стоит после "по имени", "по кличке" ...
+        /// </summary>
         public bool IsAfterByName;
         public bool IsInitial;
         /// <summary>
@@ -276,8 +279,6 @@ namespace Dratalix.Ner.Literature.Internal
                 CharItemToken it = (res == null ? _tryParseAttr(tt) : null) ?? _tryParseName(tt);
                 if (it == null)
                     break;
-                if (res != null && res[res.Count - 1].Typ == CharItemType.Name)
-                    it.IsAfterByName = it.Typ == CharItemType.Name && res[res.Count - 1].CanBeFirstName && it.CanBeLastName;
                 (res ?? (res = new List<CharItemToken>())).Add(it);
                 int names = res.FindAll(x => x.Typ == CharItemType.Name).Count;
                 tt = it.EndToken.Next;
@@ -347,6 +348,10 @@ namespace Dratalix.Ner.Literature.Internal
                     return null;
             }
             CharItemToken res = new CharItemToken(tt, tt) { Typ = CharItemType.Name, CanBeFirstName = first, CanBeLastName = last, CanBeMiddleName = middle };
+            // имя после "по имени", "по кличке", "по прозвищу", "по фамилии"
+            if (tt.Previous != null && tt.Previous.Previous != null && tt.Previous.Previous.IsValue("ПО")
+                && (tt.Previous.IsValue("ИМЕНИ") || tt.Previous.IsValue("КЛИЧКЕ") || tt.Previous.IsValue("ПРОЗВИЩУ") || tt.Previous.IsValue("ФАМИЛИИ")))
+                res.IsAfterByName = true;
             res.Morph = new MorphCollection();
             MorphGender nomGen = MorphGender.Undefined, allGen = MorphGender.Undefined;
             foreach (MorphWordForm wf in forms)

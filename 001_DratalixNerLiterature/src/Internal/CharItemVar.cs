@@ -269,9 +269,8 @@ namespace Dratalix.Ner.Literature.Internal
 
         public void AddOccures(CharItemVar civ)
         {
-            // Merging a variant equal to this one (including itself) is skipped so its occurrences
-            // are not counted twice.
-            if (IsEquals(civ, this))
+            // Merging the variant into itself is skipped so its occurrences are not counted twice.
+            if (object.ReferenceEquals(civ, this))
                 return;
             foreach (CharItemToken o in civ.Occures.Occurs)
             {

@@ -14,13 +14,3 @@ namespace Dratalix.Ner.Decree
 {
     static class NamespaceHolder { }
 }
-
-namespace Dratalix.Morph.Net
-{
-    static class NamespaceHolder { }
-}
-
-namespace Dratalix.Morph.Internal
-{
-    static class NamespaceHolder { }
-}
