@@ -24,6 +24,7 @@ namespace Dratalix.Ner.Test
         {
             ProcessorService.Initialize();
             Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+            Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
             GuiHelper.ProgramName = "Dratalix.Ner.Test";
         }
     }

@@ -21,6 +21,7 @@ namespace Dratalix.Ner
             Application.EnableVisualStyles();
             ProcessorService.Initialize();
             Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+            Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
             Application.Run(new ExampleForm());
         }
     }
