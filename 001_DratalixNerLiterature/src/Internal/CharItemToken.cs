@@ -215,9 +215,9 @@ namespace Dratalix.Ner.Literature.Internal
                     return a;
                 string stem = GetStem(w);
                 // беглая гласная: ОТЕЦ - ОТЦА
-                if (stem.EndsWith("ЕЦ"))
+                if (stem.EndsWith("ЕЦ", StringComparison.Ordinal))
                     stem = stem.Substring(0, stem.Length - 2) + "Ц";
-                if (term.StartsWith(stem) && Array.IndexOf(m_NounEndings, term.Substring(stem.Length)) >= 0 && term.Length > stem.Length)
+                if (term.StartsWith(stem, StringComparison.Ordinal) && Array.IndexOf(m_NounEndings, term.Substring(stem.Length)) >= 0 && term.Length > stem.Length)
                     return a;
             }
             return null;
@@ -396,11 +396,11 @@ namespace Dratalix.Ner.Literature.Internal
             foreach (string e in endings)
             {
                 string[] pp = e.Split(':');
-                if (!term.EndsWith(pp[0]))
+                if (!term.EndsWith(pp[0], StringComparison.Ordinal))
                     continue;
                 string stem = term.Substring(0, term.Length - pp[0].Length);
                 foreach (string b in bases)
-                    if (stem.EndsWith(b) && stem.Length > b.Length + 1)
+                    if (stem.EndsWith(b, StringComparison.Ordinal) && stem.Length > b.Length + 1)
                     {
                         _add(res, stem + normalEnding, gen, pp[1], cla);
                         ok = true;
@@ -421,13 +421,13 @@ namespace Dratalix.Ner.Literature.Internal
                 | _tryBase(res, term, new string[] { "ВН", "ИЧН" }, m_FemEndings, MorphGender.Feminie, 2, "А");
             if (middle)
                 return res;
-            if (term.EndsWith("СКИЙ") || term.EndsWith("ЦКИЙ"))
+            if (term.EndsWith("СКИЙ", StringComparison.Ordinal) || term.EndsWith("ЦКИЙ", StringComparison.Ordinal))
             {
                 _add(res, term, MorphGender.Masculine, "0", 3);
                 last = true;
                 return res;
             }
-            if (term.EndsWith("СКАЯ") || term.EndsWith("ЦКАЯ"))
+            if (term.EndsWith("СКАЯ", StringComparison.Ordinal) || term.EndsWith("ЦКАЯ", StringComparison.Ordinal))
             {
                 _add(res, term, MorphGender.Feminie, "0", 3);
                 last = true;
@@ -451,12 +451,12 @@ namespace Dratalix.Ner.Literature.Internal
                 _add(res, stem + (ch == 'У' ? "А" : "Я"), MorphGender.Feminie, "3", 1);
                 _add(res, ch == 'У' ? stem : stem + "Й", MorphGender.Masculine, "2", 1);
             }
-            else if (term.EndsWith("ОЙ") || term.EndsWith("ИЕЙ"))
-                _add(res, term.Substring(0, term.Length - 2) + (term.EndsWith("ОЙ") ? "А" : "Я"), MorphGender.Feminie, "4", 1);
-            else if (term.EndsWith("ОМ") || term.EndsWith("ЕМ") || term.EndsWith("ЁМ"))
+            else if (term.EndsWith("ОЙ", StringComparison.Ordinal) || term.EndsWith("ИЕЙ", StringComparison.Ordinal))
+                _add(res, term.Substring(0, term.Length - 2) + (term.EndsWith("ОЙ", StringComparison.Ordinal) ? "А" : "Я"), MorphGender.Feminie, "4", 1);
+            else if (term.EndsWith("ОМ", StringComparison.Ordinal) || term.EndsWith("ЕМ", StringComparison.Ordinal) || term.EndsWith("ЁМ", StringComparison.Ordinal))
             {
                 string st = term.Substring(0, term.Length - 2);
-                _add(res, term.EndsWith("ОМ") ? st : st + "Й", MorphGender.Masculine, "4", 1);
+                _add(res, term.EndsWith("ОМ", StringComparison.Ordinal) ? st : st + "Й", MorphGender.Masculine, "4", 1);
             }
             else if (ch == 'Ы' || ch == 'И')
                 _add(res, stem + ("ГКХ".IndexOf(stem[stem.Length - 1]) >= 0 || ch == 'Ы' ? "А" : "Я"), MorphGender.Feminie, "1", 1);

@@ -24,17 +24,17 @@ namespace Dratalix.Ner.Literature.Internal
             if (!tt.GetMorphClassInDictionary().IsUndefined)
                 return null;
             string s = tt.Term;
-            if (s.EndsWith("СЯ") || s.EndsWith("СЬ"))
+            if (s.EndsWith("СЯ", StringComparison.Ordinal) || s.EndsWith("СЬ", StringComparison.Ordinal))
                 s = s.Substring(0, s.Length - 2);
             if (s.Length < 3)
                 return null;
-            if (s.EndsWith("Л") && LanguageHelper.IsCyrillicVowel(s[s.Length - 2]) || s.EndsWith("ШЕЛ") || s.EndsWith("ШЁЛ"))
+            if (s.EndsWith("Л", StringComparison.Ordinal) && LanguageHelper.IsCyrillicVowel(s[s.Length - 2]) || s.EndsWith("ШЕЛ", StringComparison.Ordinal) || s.EndsWith("ШЁЛ", StringComparison.Ordinal))
                 return MorphGender.Masculine;
-            if (s.EndsWith("ЛА") && (LanguageHelper.IsCyrillicVowel(s[s.Length - 3]) || s.EndsWith("ШЛА")))
+            if (s.EndsWith("ЛА", StringComparison.Ordinal) && (LanguageHelper.IsCyrillicVowel(s[s.Length - 3]) || s.EndsWith("ШЛА", StringComparison.Ordinal)))
                 return MorphGender.Feminie;
-            if (s.EndsWith("ЛО") && LanguageHelper.IsCyrillicVowel(s[s.Length - 3]))
+            if (s.EndsWith("ЛО", StringComparison.Ordinal) && LanguageHelper.IsCyrillicVowel(s[s.Length - 3]))
                 return MorphGender.Neuter;
-            if (s.EndsWith("ЛИ") && LanguageHelper.IsCyrillicVowel(s[s.Length - 3]))
+            if (s.EndsWith("ЛИ", StringComparison.Ordinal) && LanguageHelper.IsCyrillicVowel(s[s.Length - 3]))
                 return MorphGender.Undefined;
             return null;
         }

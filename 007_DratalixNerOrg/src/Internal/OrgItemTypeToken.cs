@@ -88,7 +88,7 @@ namespace Dratalix.Ner.Org.Internal
             string stem = word;
             while (stem.Length > 3 && ("АЕИОУЫЭЮЯЬЙІЇЄ".IndexOf(stem[stem.Length - 1]) >= 0))
                 stem = stem.Substring(0, stem.Length - 1);
-            if (!term.StartsWith(stem))
+            if (!term.StartsWith(stem, StringComparison.Ordinal))
                 return false;
             return Array.IndexOf(m_Endings, term.Substring(stem.Length)) >= 0;
         }

@@ -77,12 +77,12 @@ namespace Dratalix.Morph
             if (wf.Case.IsNominative)
                 return w;
             if (wf.Number == MorphNumber.Plural)
-                return "ЕГОИХНИХИМИНИМИ".Contains(w) ? "ОНИ" : (w.StartsWith("Н") ? "МЫ" : "ВЫ");
+                return "ЕГОИХНИХИМИНИМИ".Contains(w) ? "ОНИ" : (w.StartsWith("Н", StringComparison.Ordinal) ? "МЫ" : "ВЫ");
             if (wf.Gender == MorphGender.Feminie)
                 return "ОНА";
             if (wf.Gender != MorphGender.Undefined)
                 return "ОН";
-            return w.StartsWith("М") ? "Я" : "ТЫ";
+            return w.StartsWith("М", StringComparison.Ordinal) ? "Я" : "ТЫ";
         }
 
         /// <summary>
@@ -166,11 +166,11 @@ namespace Dratalix.Morph
         /// </summary>
         static MorphWordForm _pastVerb(string term)
         {
-            string s = term.EndsWith("СЯ") || term.EndsWith("СЬ") ? term.Substring(0, term.Length - 2) : term;
+            string s = term.EndsWith("СЯ", StringComparison.Ordinal) || term.EndsWith("СЬ", StringComparison.Ordinal) ? term.Substring(0, term.Length - 2) : term;
             MorphGender gen;
-            if (s.Length >= 3 && s.EndsWith("Л") && ("АЯЕИЫУ".IndexOf(s[s.Length - 2]) >= 0 || s.EndsWith("ШЁЛ") || s.EndsWith("ШЕЛ")))
+            if (s.Length >= 3 && s.EndsWith("Л", StringComparison.Ordinal) && ("АЯЕИЫУ".IndexOf(s[s.Length - 2]) >= 0 || s.EndsWith("ШЁЛ", StringComparison.Ordinal) || s.EndsWith("ШЕЛ", StringComparison.Ordinal)))
                 gen = MorphGender.Masculine;
-            else if (s.Length >= 4 && s.EndsWith("ЛА") && ("АЯЕИЫУО".IndexOf(s[s.Length - 3]) >= 0 || s.EndsWith("ШЛА")))
+            else if (s.Length >= 4 && s.EndsWith("ЛА", StringComparison.Ordinal) && ("АЯЕИЫУО".IndexOf(s[s.Length - 3]) >= 0 || s.EndsWith("ШЛА", StringComparison.Ordinal)))
                 gen = MorphGender.Feminie;
             else
                 return null;

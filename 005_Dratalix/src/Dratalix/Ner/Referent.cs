@@ -100,7 +100,7 @@ namespace Dratalix.Ner
                 if (useCanBeEqualsForReferents && (s.Value is Referent) && (attrValue is Referent)
                     && (s.Value as Referent).CanBeEquals(attrValue as Referent, ReferentsEqualType.WithinOneText))
                     return s;
-                if ((s.Value is string) && (attrValue is string) && string.Compare(s.Value as string, attrValue as string, true) == 0)
+                if ((s.Value is string) && (attrValue is string) && string.Equals(s.Value as string, attrValue as string, StringComparison.OrdinalIgnoreCase))
                     return s;
             }
             return null;
@@ -334,7 +334,7 @@ namespace Dratalix.Ner
         /// <summary>
         /// Служебный атрибут (имя начинается с @)
         /// </summary>
-        public bool IsInternal { get { return this.TypeName != null && this.TypeName.StartsWith("@"); } }
+        public bool IsInternal { get { return this.TypeName != null && this.TypeName.StartsWith("@", StringComparison.Ordinal); } }
 
         /// <summary>
         /// Описание атрибута из модели данных

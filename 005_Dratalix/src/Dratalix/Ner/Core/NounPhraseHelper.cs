@@ -67,7 +67,7 @@ namespace Dratalix.Ner.Core
             if (term.Length < 4)
                 return false;
             foreach (string e in m_AdjEndings)
-                if (term.EndsWith(e))
+                if (term.EndsWith(e, StringComparison.Ordinal))
                     return true;
             return false;
         }

@@ -115,7 +115,7 @@ namespace Dratalix.Ner.Metadata
         /// </summary>
         public string ConvertInnerValueToOuterValue(string innerValue, MorphLang lang = null)
         {
-            int i = m_InnerValues.FindIndex(v => string.Compare(v, innerValue, true) == 0);
+            int i = m_InnerValues.FindIndex(v => string.Equals(v, innerValue, StringComparison.OrdinalIgnoreCase));
             if (i < 0)
                 return innerValue;
             string[] ext = m_OuterValues[i];
