@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace Dratalix.Ner.Test
 {
-    static class Program
+    public static class Program
     {
         /// <summary>
         /// Тестовый стенд SDK: инициализация SDK и анализаторов, главное окно
@@ -20,10 +20,20 @@ namespace Dratalix.Ner.Test
         /// <summary>
         /// Инициализировать SDK и все анализаторы (специфические попадают в выбор типа текста)
         /// </summary>
-        internal static void Initialize()
+        public static void Initialize()
         {
             ProcessorService.Initialize();
+            Dratalix.Ner.Money.MoneyAnalyzer.Initialize();
+            Dratalix.Ner.Denomination.DenominationAnalyzer.Initialize();
+            Dratalix.Ner.Uri.UriAnalyzer.Initialize();
+            Dratalix.Ner.Phone.PhoneAnalyzer.Initialize();
+            Dratalix.Ner.Date.DateAnalyzer.Initialize();
+            Dratalix.Ner.Bank.BankAnalyzer.Initialize();
+            Dratalix.Ner.Geo.GeoAnalyzer.Initialize();
+            Dratalix.Ner.Address.AddressAnalyzer.Initialize();
             Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+            Dratalix.Ner.Person.PersonAnalyzer.Initialize();
+            Dratalix.Ner.Keyword.KeywordAnalyzer.Initialize();
             Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
             GuiHelper.ProgramName = "Dratalix.Ner.Test";
         }

@@ -19,9 +19,7 @@ namespace Dratalix.Ner
         static void Main()
         {
             Application.EnableVisualStyles();
-            ProcessorService.Initialize();
-            Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
-            Dratalix.Ner.Literature.LiteratureAnalyzer.Initialize();
+            Dratalix.Ner.Test.Program.Initialize();
             Application.Run(new ExampleForm());
         }
     }

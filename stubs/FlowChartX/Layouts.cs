@@ -196,7 +196,7 @@ namespace MindFusion.FlowChartX.LayoutSystem
                 x[order[k]] = rad * Math.Cos(a);
                 y[order[k]] = rad * Math.Sin(a);
             }
-            double kd = NodeDistance, temp = NodeDistance * Math.Sqrt(n) / 2;
+            double kd = NodeDistance, temp = NodeDistance * 2;
             for (int it = 0; it < IterationCount; it++)
             {
                 double[] dx = new double[n], dy = new double[n];
@@ -219,6 +219,9 @@ namespace MindFusion.FlowChartX.LayoutSystem
                 }
                 for (int i = 0; i < n; i++)
                 {
+                    // a pull to the centre keeps unlinked parts from drifting apart
+                    dx[i] -= x[i] / 2;
+                    dy[i] -= y[i] / 2;
                     double d = Math.Sqrt(dx[i] * dx[i] + dy[i] * dy[i]);
                     if (d < 0.001)
                         continue;

@@ -19,8 +19,8 @@ namespace NerServer
         /// </summary>
         public static void Main(string[] args)
         {
-            ProcessorService.Initialize();
-            Dratalix.Ner.Org.OrganizationAnalyzer.Initialize();
+            // the same analyzers as the desk that sends the texts
+            Dratalix.Ner.Test.Program.Initialize();
             using (HttpListener listener = new HttpListener())
             {
                 listener.Prefixes.Add(args.Length > 0 ? args[0] : "http://localhost:1111/");
