@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Text;
 using System.Windows.Forms;
 using Dratalix.Morph;
 
@@ -24,6 +25,8 @@ namespace Dratalix.Ner
         int[] m_Shift;
         int m_Busy;
         bool m_Edited;
+        // кириллица пишется в RTF байтами 1251: после \u цвет фрагментов сбивается (Mono)
+        static readonly Encoding m_1251 = Encoding.GetEncoding(1251);
         List<TextAnnotation> m_Anns = new List<TextAnnotation>();
         List<TextAnnotation> m_Highlighted = new List<TextAnnotation>();
 
@@ -66,13 +69,40 @@ namespace Dratalix.Ner
                 m_Shift[i + 1] = m_Shift[i] + (m_Text[i] == '\r' && i + 1 < m_Text.Length && m_Text[i + 1] == '\n' ? 1 : 0);
             m_Anns = anns ?? new List<TextAnnotation>();
             m_Highlighted.Clear();
+            // the marked text is set at once as RTF: selecting and colouring each fragment is slow on long texts
+            bool[] marked = new bool[m_Text.Length + 1];
+            foreach (TextAnnotation a in m_Anns)
+            {
+                for (int i = Math.Max(0, a.BeginChar); i <= a.EndChar && i < m_Text.Length; i++)
+                    marked[i] = true;
+            }
+            StringBuilder rtf = new StringBuilder();
+            rtf.AppendFormat(@"{{\rtf1\ansi\ansicpg1251\deff0{{\fonttbl{{\f0\fcharset204 {0};}}}}{{\colortbl;\red{1}\green{2}\blue{3};}}\f0\fs{4} ",
+                this.Font.Name, AnnForeColor.R, AnnForeColor.G, AnnForeColor.B, (int)(this.Font.SizeInPoints * 2));
+            for (int i = 0; i < m_Text.Length; i++)
+            {
+                if (marked[i] != (i > 0 && marked[i - 1]))
+                    rtf.Append(marked[i] ? @"\cf1 " : @"\cf0 ");
+                char ch = m_Text[i];
+                if (ch == '\r' && i + 1 < m_Text.Length && m_Text[i + 1] == '\n')
+                    continue;
+                if (ch == '\n' || ch == '\r')
+                    rtf.Append("\\par\n");
+                else if (ch == '\\' || ch == '{' || ch == '}')
+                    rtf.Append('\\').Append(ch);
+                else if (ch > 127 && m_1251.GetString(m_1251.GetBytes(new char[] { ch }))[0] == ch)
+                    rtf.AppendFormat("\\'{0:x2}", m_1251.GetBytes(new char[] { ch })[0]);
+                else if (ch > 127)
+                    rtf.AppendFormat("\\u{0}?", (short)ch);
+                else
+                    rtf.Append(ch);
+            }
+            rtf.Append('}');
             m_Busy++;
-            m_Rich.Text = m_Text;
+            m_Rich.Rtf = rtf.ToString();
             m_Edited = false;
             if (m_Rich.TextLength == m_Text.Length)
                 Array.Clear(m_Shift, 0, m_Shift.Length);
-            foreach (TextAnnotation a in m_Anns)
-                this.Paint(a, AnnColor);
             m_Rich.Select(0, 0);
             m_Busy--;
         }
