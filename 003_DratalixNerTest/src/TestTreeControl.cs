@@ -24,6 +24,41 @@ namespace Dratalix.Ner.Test
             m_Drag.Dragged += m_Drag_Dragged;
             m_Drag.Dropped += m_Drag_Dropped;
             this.Controls.Add(m_Tree);
+            Application.Idle += this.Application_Idle;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Application.Idle -= this.Application_Idle;
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Названия, состояния и отметки изменений тестов меняются вне дерева: узлы догоняют их в простое
+        /// </summary>
+        void Application_Idle(object sender, EventArgs e)
+        {
+            UpdateNodes(m_Tree.Nodes);
+        }
+
+        static void UpdateNodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode tn in nodes)
+            {
+                Testing.Test t = tn.Tag as Testing.Test;
+                string txt = NodeText(t);
+                if (tn.Text != txt)
+                    tn.Text = txt;
+                Color col = t.State == TestState.Passed ? Color.Green : (t.State == TestState.Failed ? Color.Red : Color.Empty);
+                if (tn.ForeColor != col)
+                    tn.ForeColor = col;
+                UpdateNodes(tn.Nodes);
+            }
+        }
+
+        static string NodeText(Testing.Test t)
+        {
+            return t is RootTest && t.IsChanged ? t.ToString() + " *" : t.ToString();
         }
 
         TreeView m_Tree;
@@ -56,6 +91,7 @@ namespace Dratalix.Ner.Test
                     foreach (RootTest rt in value)
                         this.AddNode(m_Tree.Nodes, rt);
                 }
+                UpdateNodes(m_Tree.Nodes);
                 m_Tree.ExpandAll();
                 m_Tree.EndUpdate();
                 m_Ignore--;
@@ -64,15 +100,8 @@ namespace Dratalix.Ner.Test
 
         void AddNode(TreeNodeCollection nodes, Testing.Test t)
         {
-            string txt = t.ToString();
-            if (t is RootTest && t.IsChanged)
-                txt += " *";
-            TreeNode tn = nodes.Add(txt);
+            TreeNode tn = nodes.Add(NodeText(t));
             tn.Tag = t;
-            if (t.State == TestState.Passed)
-                tn.ForeColor = Color.Green;
-            else if (t.State == TestState.Failed)
-                tn.ForeColor = Color.Red;
             foreach (Testing.Test ch in t.Children)
                 this.AddNode(tn.Nodes, ch);
         }
