@@ -346,7 +346,7 @@ namespace Dratalix.Unitext.Gui
                         // flood the tree.
                         if (i + 1 >= 500)
                         {
-                            rr = nod.Nodes.Add(string.Format("Остальные {0} строк не выведены", tab.RowsCount - i));
+                            rr = nod.Nodes.Add(string.Format("Остальные {0} строк не выведены", tab.RowsCount - i - 1));
                             rr.SelectedImageIndex = rr.ImageIndex = 3;
                             break;
                         }

@@ -17,6 +17,8 @@ namespace TestTextExtraction
             InitializeComponent();
             if (this.DesignMode) 
                 return;
+            // Mono gives a TextBox a ContextMenu of its own, which hides the ContextMenuStrip.
+            this.textBox1.ContextMenu = null;
             if (File.Exists(TestTextExtraction.Properties.Settings.Default.LastFile ?? ""))
             {
                 this.openFileDialog1.InitialDirectory = Path.GetDirectoryName(TestTextExtraction.Properties.Settings.Default.LastFile);

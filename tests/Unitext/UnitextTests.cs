@@ -39,7 +39,7 @@ namespace Dratalix.Tests.Unitext
             Assert.Null(doc.ErrorMessage);
             Assert.Equal(FileFormat.Docx, doc.SourceFormat);
             string text = Text(doc);
-            Assert.Equal("Plain\r\nBold tail\r\nwide\t\r\ntall\tb\r\n\tc\r\n• one\r\n• two", text);
+            Assert.Equal("Plain\r\nBold tail\r\nwide\t\r\ntall\tb\r\n\tc\r\n• one\r\n• two\r\n", text);
             var tab = (UnitextTable)((UnitextContainer)doc.Content).Children.Find(x => x is UnitextTable);
             Assert.Same(tab.GetCell(0, 0), tab.GetCell(0, 1));
             Assert.Same(tab.GetCell(1, 0), tab.GetCell(2, 0));

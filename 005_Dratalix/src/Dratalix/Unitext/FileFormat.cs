@@ -5,22 +5,28 @@ namespace Dratalix.Unitext
     /// </summary>
     public enum FileFormat
     {
+        // Прежние имена тех же значений (объявлены первыми: так ToString выдаёт основные имена)
+        ISS = 1,
+        Test = 1,
+        CSV = 2,
+        Excel = 3,
+
         /// <summary>
         /// Не определён
         /// </summary>
-        Undefined,
+        Undefined = 0,
         /// <summary>
         /// Плоский текст
         /// </summary>
-        Txt,
+        Txt = 1,
         /// <summary>
         /// CSV в кодировке UTF-8 (или ASCII, UTF-16)
         /// </summary>
-        Csv,
+        Csv = 2,
         /// <summary>
         /// CSV в кодировке Windows-1251 (так его сохраняет Excel)
         /// </summary>
-        CsvWin,
+        CsvWin = 3,
         /// <summary>
         /// Книга Excel 97-2003
         /// </summary>
@@ -44,11 +50,5 @@ namespace Dratalix.Unitext
         /// Картинка (jpg, png, tif, bmp, gif)
         /// </summary>
         Image,
-
-        // Прежние имена тех же значений
-        CSV = Csv,
-        Excel = CsvWin,
-        Test = Txt,
-        ISS = Txt,
     }
 }

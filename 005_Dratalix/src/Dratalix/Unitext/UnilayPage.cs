@@ -120,7 +120,7 @@ namespace Dratalix.Unitext
         /// </summary>
         public byte[] ImageContent;
         /// <summary>
-        /// Номер слова в строке (0 - слово начинает новую строку)
+        /// Номер строки на странице (с 1; 0 - не задан, слово выводится с новой строки)
         /// </summary>
         public int LineNumber;
         /// <summary>

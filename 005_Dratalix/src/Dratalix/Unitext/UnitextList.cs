@@ -20,6 +20,12 @@ namespace Dratalix.Unitext
             get { return true; }
         }
 
+        protected override void AddPlaintext(StringBuilder res, GetPlaintextParam pars)
+        {
+            base.AddPlaintext(res, pars);
+            UnitextItem.BreakLine(res);
+        }
+
         public override string ToString()
         {
             return string.Format("List ({0})", this.Items.Count);

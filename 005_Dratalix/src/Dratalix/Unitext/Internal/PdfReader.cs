@@ -34,15 +34,17 @@ namespace Dratalix.Unitext.Internal
                         cnt.Add(new UnitextPagebreak());
                     if (pars.ExtractPageImageContent)
                         up.ImageContent = PdfReader.GetPageImage(page, pars.MaxImageSize);
+                    int lineNum = 0;
                     foreach (List<Word> line in PdfReader.GetLines(page))
                     {
+                        lineNum++;
                         UnitextPlaintext txt = new UnitextPlaintext() { Text = "", Layout = new List<UnilayRectangle>() };
                         Word prev = null;
                         foreach (Word w in line)
                         {
                             UnilayRectangle r = new UnilayRectangle()
                             {
-                                Page = up, Text = w.Text, LineNumber = txt.Layout.Count,
+                                Page = up, Text = w.Text, LineNumber = lineNum,
                                 Left = w.BoundingBox.Left, Right = w.BoundingBox.Right,
                                 Top = page.Height - w.BoundingBox.Top, Bottom = page.Height - w.BoundingBox.Bottom,
                             };
