@@ -2,10 +2,9 @@ using System.ComponentModel;
 
 using ITS;
 using ITS.Ex;
-using ITS.Logic;
-using EP;
+using Dratalix;
 
-using EP.Morphology;
+using Dratalix.Morph;
 
 namespace CLASS.localization
 {
