@@ -20,7 +20,7 @@ namespace CLASS
         public MainForm(string indexPath)
         {
             this.Text = GuiHelper.ProgramName + " " + EngineService.Version;
-            this.Size = new System.Drawing.Size(1000, 700);
+            this.Size = new System.Drawing.Size(1250, 850);
             ToolStrip ts = new ToolStrip();
             ts.Items.Add("Открыть индекс", null, (s, e) => this._openIndex());
             ts.Items.Add(this.m_Index);
@@ -28,6 +28,8 @@ namespace CLASS
             this._addTab("Вторичный индекс", this.m_SecIndexControl);
             this._addTab("Тестирование", this.m_ClassMany);
             this._addTab("Настройки", this.m_Config);
+            // Вторичный индекс показывает рубрики, обученные на первой вкладке
+            this.m_Tabs.SelectedIndexChanged += (s, e) => { if (this.m_Tabs.SelectedIndex == 1) this.m_SecIndexControl.UpdateAll(); };
             // Изменённые настройки сразу сохраняются в индексе
             this.m_Config.PropertyValueChanged += (s, e) => Program.Engine.Config.Save();
             this.Controls.Add(this.m_Tabs);

@@ -22,7 +22,7 @@ namespace ITS
             this.m_Grid.AllowUserToDeleteRows = false;
             this.m_Grid.RowHeadersVisible = false;
             this.m_Grid.SelectionMode = DataGridViewSelectionMode.CellSelect;
-            this.m_Grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Биграмма", Width = 250, ReadOnly = true });
+            this.m_Grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Биграмма", AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill, ReadOnly = true });
             this.m_Grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Вхождений", ReadOnly = true, ValueType = typeof(int) });
             this.m_Grid.Columns.Add(this.m_Persons = new DataGridViewTextBoxColumn { HeaderText = "Персоны", ReadOnly = true, ValueType = typeof(int) });
             this.m_Grid.Columns.Add(this.m_Sign = new DataGridViewTextBoxColumn { HeaderText = "Значимость" });
@@ -85,14 +85,15 @@ namespace ITS
             if (!this.Correction.BigrsCoef.TryGetValue(b.Id1, out dic))
                 this.Correction.BigrsCoef.Add(b.Id1, dic = new SortedDictionary<int, float>());
             float val = 0;
+            string txt = cell.Value == null ? "" : cell.Value.ToString();
             // Пустое значение снимает корректировку
-            if (string.IsNullOrEmpty(cell.Value as string))
+            if (string.IsNullOrEmpty(txt))
             {
                 dic.Remove(b.Id2);
                 cell.Value = b.Signific;
                 cell.Style.BackColor = this.m_Grid.DefaultCellStyle.BackColor;
             }
-            else if (Dratalix.Util.MiscHelper.TryParseFloat(cell.Value.ToString(), ref val))
+            else if (Dratalix.Util.MiscHelper.TryParseFloat(txt, ref val))
             {
                 dic[b.Id2] = val;
                 cell.Style.BackColor = System.Drawing.Color.LightGreen;

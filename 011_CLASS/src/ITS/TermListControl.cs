@@ -360,19 +360,19 @@ namespace ITS {
 
             if (e.ColumnIndex == columnSpel.Index)
             {
-                row.Cells[columnSpel.Name].Value = term.Spelling;
+                _setValue(row.Cells[columnSpel.Name], term.Spelling);
             }
             else if (e.ColumnIndex == columnCurse.Index)
             {
-                row.Cells[columnCurse.Name].Value = term.IsCurse;
+                _setValue(row.Cells[columnCurse.Name], term.IsCurse);
             }
             else if (e.ColumnIndex == columnTotalCount.Index)
             {
-                row.Cells[columnTotalCount.Name].Value = term.TotalCount;
+                _setValue(row.Cells[columnTotalCount.Name], term.TotalCount);
             }
             else if (e.ColumnIndex == columnPersons.Index)
             {
-                row.Cells[columnPersons.Name].Value = term.PersonsCount;
+                _setValue(row.Cells[columnPersons.Name], term.PersonsCount);
             }
             else if (e.ColumnIndex == columnSign.Index)
             {
@@ -380,7 +380,7 @@ namespace ITS {
 
                 if (Correction == null)
                 {
-                    row.Cells[columnSign.Name].Value = coef;
+                    _setValue(row.Cells[columnSign.Name], coef);
                 }
                 else
                 {
@@ -388,21 +388,30 @@ namespace ITS {
                     // Other terms show the engine's significance with the default background.
                     if (Correction.TermsCoef.ContainsKey(term.Id))
                     {
-                        row.Cells[columnSign.Name].Value = Correction.TermsCoef[term.Id];
+                        _setValue(row.Cells[columnSign.Name], Correction.TermsCoef[term.Id]);
                         row.Cells[columnSign.Name].Style.BackColor = System.Drawing.Color.LightGreen;
                     }
                     else
                     {
-                        row.Cells[columnSign.Name].Value = term.Signific;
+                        _setValue(row.Cells[columnSign.Name], term.Signific);
                         row.Cells[columnSign.Name].Style.BackColor = dataGridView1.DefaultCellStyle.BackColor;
                     }
                 }
             }
             else if (e.ColumnIndex == columnSamples.Index)
             {
-                row.Cells[columnSamples.Name].Value = term.Samples;
+                _setValue(row.Cells[columnSamples.Name], term.Samples);
             }
 
+        }
+
+        /// <summary>
+        /// A cell's value is set only when it differs: setting it repaints the cell, which would paint again
+        /// </summary>
+        static void _setValue(DataGridViewCell cell, object value)
+        {
+            if (!object.Equals(cell.Value, value))
+                cell.Value = value;
         }
 
         void _sort(int columnIndex, SortOrder sort, bool doWait)

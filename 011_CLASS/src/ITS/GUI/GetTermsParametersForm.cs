@@ -29,7 +29,7 @@ namespace ITS.GUI
                 frm.Size = new System.Drawing.Size(420, 320);
                 frm.AcceptButton = ok;
                 frm.CancelButton = cancel;
-                frm.StartPosition = FormStartPosition.CenterParent;
+                frm.StartPosition = FormStartPosition.CenterScreen;
                 if (frm.ShowDialog() != DialogResult.OK)
                     return false;
             }
