@@ -123,9 +123,9 @@ namespace Dratalix.Address.Gui
                 }
             }
             byte[] data = Encoding.UTF8.GetBytes(sb.ToString());
-            // The result is written at the stream's current position, and m_Begin and m_Len record
-            // that range so GetResult can seek back and read exactly these bytes. Anything later
-            // written over this range would corrupt the reload.
+            // The result is appended at the stream's end, and m_Begin and m_Len record that range so
+            // GetResult can seek back and read exactly these bytes.
+            m_Stream.Seek(0, SeekOrigin.End);
             m_Begin = m_Stream.Position;
             m_Stream.Write(data, 0, data.Length);
             m_Len = data.Length;
