@@ -88,7 +88,7 @@ namespace AddressServer
         static string Handle(GarIndex index, string cmd, System.Collections.Specialized.NameValueCollection query, string body)
         {
             StringBuilder res = new StringBuilder();
-            using (XmlWriter xml = XmlWriter.Create(res))
+            using (XmlWriter xml = XmlWriter.Create(res, new XmlWriterSettings() { OmitXmlDeclaration = true }))
             {
                 if (cmd == "stat")
                 {

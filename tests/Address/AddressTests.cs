@@ -82,8 +82,8 @@ namespace Dratalix.Tests.Address
         [Fact]
         public void ParserNarrowsCandidatesByParentsContextAndState()
         {
-            // two streets "Садовая": the house number picks the one that has it
-            TextAddress res = Parse("Энск, ул. Садовая, д. 1");
+            // words without types; two streets "Садовая": the house number picks the one that has it
+            TextAddress res = Parse("Энск Садовая 1");
             Assert.Equal(100, res.Coef);
             Assert.Equal(new[] { "a8", "h6" }, new[] { res.Items[1].Gars[0].Id, res.Items[2].Gars[0].Id });
             Assert.Single(res.Items[1].Gars);

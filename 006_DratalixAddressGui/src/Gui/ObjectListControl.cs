@@ -27,8 +27,9 @@ namespace Dratalix.Address.Gui.Gui
             this.m_List.MultiSelect = false;
             this.m_List.VirtualMode = true;
             foreach (string col in columns)
-                this.m_List.Columns.Add(col, col.Length < 8 ? 70 : 250);
-            this.m_List.RetrieveVirtualItem += (s, e) => e.Item = new ListViewItem(this.GetTexts(this.m_Target[e.ItemIndex]));
+                this.m_List.Columns.Add(col, this.m_List.Columns.Count == 0 ? 70 : 220);
+            // the target list may be emptied by its owner before it is set again
+            this.m_List.RetrieveVirtualItem += (s, e) => e.Item = new ListViewItem(e.ItemIndex < this.m_Target.Count ? this.GetTexts(this.m_Target[e.ItemIndex]) : new string[] { "" });
             this.m_List.SelectedIndexChanged += (s, e) => this.CurrentChanged?.Invoke(this, EventArgs.Empty);
             this.Controls.Add(this.m_List);
         }

@@ -136,11 +136,11 @@ namespace Dratalix.Address.Internal
                     cur.Words.Add(toks[i]);
                 }
             }
-            // номера после наименования: "ул. Ленина 5" - отдельный элемент
+            // номера после наименования: "ул. Ленина 5", "Садовая 1" - отдельный элемент
             for (int i = 0; i < res.Count; i++)
             {
                 Part p = res[i];
-                if (p.Kw == null || p.Kw.Level >= AddrLevel.Plot)
+                if (p.Kw != null && p.Kw.Level >= AddrLevel.Plot)
                     continue;
                 int j = p.Words.Count;
                 while (j > 1 && char.IsDigit(p.Words[j - 1][0]))
@@ -163,8 +163,10 @@ namespace Dratalix.Address.Internal
             AddrObject prev = null;
             int unmatched = 0;
             List<string> free = new List<string>();
-            foreach (Part p in this._split(text))
+            List<Part> parts = this._split(text);
+            for (int pi = 0; pi < parts.Count; pi++)
             {
+                Part p = parts[pi];
                 string name = string.Join(" ", p.Words.ToArray());
                 string norm = GarIndex.NormalizeName(name);
                 string alpha2;
@@ -183,6 +185,16 @@ namespace Dratalix.Address.Internal
                 AddrObject it = new AddrObject() { Level = p.Kw == null ? AddrLevel.Undefined : p.Kw.Level, Typ = p.Kw?.Typ, Text = name };
                 List<GarObject> cands = m_Index == null ? new List<GarObject>() :
                     (isNum ? this._findNumbers(it, parents.Count > 0 ? parents : m_Context) : this._findNames(it, parents));
+                if (cands.Count == 0 && p.Kw == null && !isNum && p.Words.Count > 1)
+                {
+                    // слова без типов: "Энск Садовая" - пробуем по одному
+                    Part rest = new Part();
+                    rest.Words.AddRange(p.Words.GetRange(1, p.Words.Count - 1));
+                    p.Words.RemoveRange(1, p.Words.Count - 1);
+                    parts.Insert(pi + 1, rest);
+                    pi--;
+                    continue;
+                }
                 if (cands.Count == 0)
                 {
                     if (p.Kw == null && !isNum)
