@@ -352,12 +352,12 @@ namespace Dratalix.Address.Gui
 					}
 					else if (tsbLevel.SelectedIndex == 5)
 					{
-						if (gg.Level != GarLevel.House)
+						if (gg.Level != GarLevel.Estate)
 							continue;
 					}
 					else if (tsbLevel.SelectedIndex == 6)
 					{
-						if (gg.Level != GarLevel.Estate)
+						if (gg.Level != GarLevel.House)
 							continue;
 					}
 				}
