@@ -7,16 +7,6 @@ using System.IO;
 namespace Dratalix.Address
 {
     /// <summary>
-    /// Картинка (содержимое PNG и декодированный образ)
-    /// </summary>
-    public class ImageWrapper
-    {
-        public string Id;
-        public byte[] Content;
-        public object Image { get; set; }
-    }
-
-    /// <summary>
     /// Названия уровней и картинки для интерфейса
     /// </summary>
     public static class AddressHelper
