@@ -1,5 +1,6 @@
 // Заменитель морфологического словаря: словаря нет, слово само является своей нормальной формой.
-// Известны только служебные слова (предлоги, союзы, местоимения, частицы и некоторые наречия).
+// Известны только служебные слова (предлоги, союзы, местоимения, частицы и некоторые наречия)
+// и правильные формы глаголов прошедшего времени единственного числа (по окончанию -л, -ла).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -76,12 +77,12 @@ namespace Dratalix.Morph
             if (wf.Case.IsNominative)
                 return w;
             if (wf.Number == MorphNumber.Plural)
-                return "ЕГОИХНИХИМИНИМИ".Contains(w) ? "ОНИ" : (w.StartsWith("Н") ? "МЫ" : "ВЫ");
+                return "ЕГОИХНИХИМИНИМИ".Contains(w) ? "ОНИ" : (w.StartsWith("Н", StringComparison.Ordinal) ? "МЫ" : "ВЫ");
             if (wf.Gender == MorphGender.Feminie)
                 return "ОНА";
             if (wf.Gender != MorphGender.Undefined)
                 return "ОН";
-            return w.StartsWith("М") ? "Я" : "ТЫ";
+            return w.StartsWith("М", StringComparison.Ordinal) ? "Я" : "ТЫ";
         }
 
         /// <summary>
@@ -148,8 +149,36 @@ namespace Dratalix.Morph
                     mt.WordForms.Add(wf);
             }
             else
-                mt.WordForms.Add(new MorphWordForm() { NormalCase = term, NormalFull = term, Language = mt.Language });
+            {
+                MorphWordForm verb = mt.CharInfo.IsAllLower && mt.CharInfo.IsCyrillicLetter ? _pastVerb(term) : null;
+                mt.WordForms.Add(verb ?? new MorphWordForm() { NormalCase = term, NormalFull = term, Language = mt.Language });
+            }
             return mt;
+        }
+
+        // существительные с такими же окончаниями, как у глаголов прошедшего времени
+        static readonly HashSet<string> m_NotVerbs = new HashSet<string>(("ОТДЕЛ РАЗДЕЛ ПРЕДЕЛ ЗАЛ ВОКЗАЛ КАНАЛ ЖУРНАЛ СИГНАЛ КАПИТАЛ МАТЕРИАЛ ФИНАЛ ИДЕАЛ " +
+            "ПЕРСОНАЛ ФИЛИАЛ ГЕНЕРАЛ АДМИРАЛ ОРИГИНАЛ ИНТЕРВАЛ ПОДВАЛ ПЕРЕВАЛ СТУЛ ГУЛ КАРАУЛ ТЫЛ ПЫЛ ШКОЛА СИЛА ДЕЛА СКАЛА СТРЕЛА ПЧЕЛА " +
+            "ПИЛА ЖИЛА ШКАЛА МОГИЛА ЮЛА").Split(' '));
+
+        /// <summary>
+        /// Форма глагола прошедшего времени единственного числа по окончанию (СКАЗАЛ, СКАЗАЛА, УЛЫБНУЛСЯ), иначе null
+        /// </summary>
+        static MorphWordForm _pastVerb(string term)
+        {
+            string s = term.EndsWith("СЯ", StringComparison.Ordinal) || term.EndsWith("СЬ", StringComparison.Ordinal) ? term.Substring(0, term.Length - 2) : term;
+            MorphGender gen;
+            if (s.Length >= 3 && s.EndsWith("Л", StringComparison.Ordinal) && ("АЯЕИЫУ".IndexOf(s[s.Length - 2]) >= 0 || s.EndsWith("ШЁЛ", StringComparison.Ordinal) || s.EndsWith("ШЕЛ", StringComparison.Ordinal)))
+                gen = MorphGender.Masculine;
+            else if (s.Length >= 4 && s.EndsWith("ЛА", StringComparison.Ordinal) && ("АЯЕИЫУО".IndexOf(s[s.Length - 3]) >= 0 || s.EndsWith("ШЛА", StringComparison.Ordinal)))
+                gen = MorphGender.Feminie;
+            else
+                return null;
+            if (m_NotVerbs.Contains(s) || (gen == MorphGender.Feminie && m_NotVerbs.Contains(s.Substring(0, s.Length - 1))))
+                return null;
+            MorphWordForm res = new MorphWordForm() { NormalCase = term, NormalFull = term, IsInDictionary = true, Gender = gen, Number = MorphNumber.Singular, Language = MorphLang.RU };
+            res.Class.IsVerb = true;
+            return res;
         }
     }
 
