@@ -141,10 +141,10 @@ namespace Dratalix.Tests.Address
             List<string> local = new List<string>();
             foreach (string t in texts)
                 local.Add(AddressTestsHelper.Describe(Parse(t)));
+            Assert.False(AddressService.SetServerUri(string.Format("http://localhost:{0}/", port)));
             HttpListener server = AddressServer.Program.Start(Sample, port);
             try
             {
-                Assert.False(AddressService.SetServerUri(string.Format("http://localhost:{0}/", port + 1)));
                 Assert.True(AddressService.SetServerUri(string.Format("http://localhost:{0}/", port)));
                 List<TextAddress> remote = AddressService.ProcessSingleAddressTexts(new List<string>(texts), MainForm.CreateParams("99"));
                 Assert.Equal(local, remote.ConvertAll(AddressTestsHelper.Describe));

@@ -49,7 +49,7 @@ namespace Dratalix.Address
             {
                 _request(uri, "stat", null, null);
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is XmlException)
             {
                 return false;
             }

@@ -72,11 +72,6 @@ namespace Dratalix.Address
             return string.Join(delim, res.ToArray());
         }
 
-        public override string ToString()
-        {
-            return this.GetFullPath(", ");
-        }
-
         public void Serialize(XmlWriter xml, string tag = null)
         {
             xml.WriteStartElement(tag ?? "address");
