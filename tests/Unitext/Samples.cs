@@ -63,11 +63,18 @@ namespace Dratalix.Tests.Unitext
             return "<w:tbl>" + string.Concat(rows.Split('/').Select(r => "<w:tr>" + string.Concat(r.Split('|').Select(c => "<w:tc>" + P(c) + "</w:tc>")) + "</w:tr>")) + "</w:tbl>";
         }
 
-        public static void Docx(string path, string body)
+        /// <summary>A docx; numbering: the w:abstractNum and w:num elements of its numbering part, if any</summary>
+        public static void Docx(string path, string body, string numbering = null)
         {
-            Zip(path, "[Content_Types].xml", string.Format(Ct, "<Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/>"),
+            const string w = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"";
+            var parts = new System.Collections.Generic.List<string> {
+                "[Content_Types].xml", string.Format(Ct, "<Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/>" +
+                "<Override PartName=\"/word/numbering.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.numbering+xml\"/>"),
                 "_rels/.rels", Rels("officeDocument|word/document.xml"),
-                "word/document.xml", "<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>" + body + "</w:body></w:document>");
+                "word/document.xml", "<w:document " + w + "><w:body>" + body + "</w:body></w:document>" };
+            if (numbering != null)
+                parts.AddRange(new[] { "word/_rels/document.xml.rels", Rels("numbering|numbering.xml"), "word/numbering.xml", "<w:numbering " + w + ">" + numbering + "</w:numbering>" });
+            Zip(path, parts.ToArray());
         }
 
         /// <summary>A one-page pdf with lines of Helvetica text, each at (x, y) in points</summary>

@@ -34,12 +34,14 @@ namespace Dratalix.Tests.Unitext
                 "<w:tbl><w:tr><w:tc><w:tcPr><w:gridSpan w:val=\"2\"/></w:tcPr>" + Samples.P("wide") + "</w:tc></w:tr>" +
                 "<w:tr><w:tc><w:tcPr><w:vMerge w:val=\"restart\"/></w:tcPr>" + Samples.P("tall") + "</w:tc><w:tc>" + Samples.P("b") + "</w:tc></w:tr>" +
                 "<w:tr><w:tc><w:tcPr><w:vMerge/></w:tcPr>" + Samples.P("") + "</w:tc><w:tc>" + Samples.P("c") + "</w:tc></w:tr></w:tbl>" +
-                Samples.P("one").Replace("<w:p>", "<w:p>" + numPr) + Samples.P("two").Replace("<w:p>", "<w:p>" + numPr));
+                Samples.P("one").Replace("<w:p>", "<w:p>" + numPr) + Samples.P("two").Replace("<w:p>", "<w:p>" + numPr),
+                "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:numFmt w:val=\"decimal\"/><w:lvlText w:val=\"%1.\"/></w:lvl></w:abstractNum>" +
+                "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>");
             var doc = UnitextService.CreateDocument(path, null, new CreateDocumentParam() { LoadDocumentStructure = true });
             Assert.Null(doc.ErrorMessage);
             Assert.Equal(FileFormat.Docx, doc.SourceFormat);
             string text = Text(doc);
-            Assert.Equal("Plain\r\nBold tail\r\nwide\t\r\ntall\tb\r\n\tc\r\n• one\r\n• two\r\n", text);
+            Assert.Equal("Plain\r\nBold tail\r\nwide\t\r\ntall\tb\r\n\tc\r\n1. one\r\n2. two\r\n", text);
             var tab = (UnitextTable)((UnitextContainer)doc.Content).Children.Find(x => x is UnitextTable);
             Assert.Same(tab.GetCell(0, 0), tab.GetCell(0, 1));
             Assert.Same(tab.GetCell(1, 0), tab.GetCell(2, 0));

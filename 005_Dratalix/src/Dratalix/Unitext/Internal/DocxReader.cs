@@ -169,7 +169,7 @@ namespace Dratalix.Unitext.Internal
             ParagraphProperties pp = p.ParagraphProperties;
             SortedDictionary<string, string> pcss = new SortedDictionary<string, string>();
             if (pp?.Justification?.Val != null)
-                pcss["text-align"] = pp.Justification.Val.Value.ToString().ToLower();
+                pcss["text-align"] = pp.Justification.Val.InnerText;
             if (pp?.ParagraphStyleId?.Val != null)
                 pcss["name"] = pp.ParagraphStyleId.Val.Value;
             // элементы абзаца с их оформлением
@@ -260,9 +260,9 @@ namespace Dratalix.Unitext.Internal
             int? absId = inst?.AbstractNumId?.Val?.Value;
             AbstractNum abs = num?.Elements<AbstractNum>().FirstOrDefault(a => a.AbstractNumberId?.Value == absId);
             Level lv = abs?.Elements<Level>().FirstOrDefault(l => l.LevelIndex?.Value == lev);
-            string fmt = lv?.NumberingFormat?.Val?.Value.ToString();
+            string fmt = lv?.NumberingFormat?.Val?.InnerText;
             string txt = lv?.LevelText?.Val?.Value;
-            if (fmt == null || fmt == NumberFormatValues.Bullet.ToString() || txt == null)
+            if (fmt == null || fmt == "bullet" || txt == null)
                 return "•";
             for (int i = 0; i <= lev; i++)
             {
