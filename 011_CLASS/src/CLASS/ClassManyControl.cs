@@ -1011,6 +1011,9 @@ namespace CLASS
                 List<RubricStat2> li = RubricStat2.Create(m_List, 50);
                 foreach (RubricStat2 rs in li)
                 {
+                    // a group whose top ranks are all equal has no curve
+                    if (rs.Counts == null)
+                        continue;
                     for (int i = 0; i < rs.Counts.Length; i++)
                     {
                         sb.AppendFormat("\"{0}\";{1};{2};{3}\r\n", rs.Name, Math.Round(rs.Values[i],2), rs.Counts[i], rs.OkPers[i]); 
