@@ -15,7 +15,8 @@ namespace Dratalix.Ner.Test
         {
             m_Graph = new GraphViewControl() { Dock = DockStyle.Fill };
             m_Graph.CurrentElementChanged += (s, e) => { if (CurrentChanged != null) CurrentChanged(this, EventArgs.Empty); };
-            ToolStrip ts = new ToolStrip();
+            // the chart exists only after the first drawing: zoom and layout wait for it
+            ToolStrip ts = m_Tools = new ToolStrip() { Enabled = false };
             m_View = new ToolStripComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, ToolTipText = "Раскладка графа" };
             m_View.Items.AddRange(new object[] { "Матрица", "Иерархия", "Пружина" });
             m_View.SelectedIndex = 0;
@@ -33,6 +34,7 @@ namespace Dratalix.Ner.Test
 
         GraphViewControl m_Graph;
         ToolStripComboBox m_View;
+        ToolStrip m_Tools;
         List<Referent> m_List;
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -53,6 +55,8 @@ namespace Dratalix.Ner.Test
             {
                 m_List = value;
                 m_Graph.Objects = value;
+                if (value != null)
+                    m_Tools.Enabled = true;
             }
         }
 
