@@ -30,10 +30,8 @@ namespace Dratalix.Ner
         List<TextAnnotation> m_Anns = new List<TextAnnotation>();
         List<TextAnnotation> m_Highlighted = new List<TextAnnotation>();
 
-        // фон и цвет шрифта (фон не везде отображается, поэтому меняется и цвет)
-        static readonly Color AnnColor = Color.FromArgb(255, 255, 200);
+        // цвет размеченных и подсвеченных фрагментов (цвет фона Mono не отображает)
         static readonly Color AnnForeColor = Color.Blue;
-        static readonly Color HighColor = Color.FromArgb(255, 160, 160);
         static readonly Color HighForeColor = Color.Red;
 
         /// <summary>
@@ -107,14 +105,13 @@ namespace Dratalix.Ner
             m_Busy--;
         }
 
-        void Paint(TextAnnotation a, Color back)
+        void Mark(TextAnnotation a, Color color)
         {
             int b = Math.Max(0, Math.Min(a.BeginChar, m_Text.Length));
             int e = Math.Max(b, Math.Min(a.EndChar + 1, m_Text.Length));
             m_Busy++;
             m_Rich.Select(b - m_Shift[b], (e - m_Shift[e]) - (b - m_Shift[b]));
-            m_Rich.SelectionBackColor = back;
-            m_Rich.SelectionColor = back == HighColor ? HighForeColor : (back == AnnColor ? AnnForeColor : m_Rich.ForeColor);
+            m_Rich.SelectionColor = color;
             m_Busy--;
         }
 
@@ -127,16 +124,16 @@ namespace Dratalix.Ner
                 return;
             foreach (TextAnnotation a in m_Highlighted)
             {
-                this.Paint(a, m_Rich.BackColor);
+                this.Mark(a, m_Rich.ForeColor);
                 foreach (TextAnnotation aa in m_Anns)
                 {
                     if (aa.BeginChar <= a.EndChar && a.BeginChar <= aa.EndChar)
-                        this.Paint(aa, AnnColor);
+                        this.Mark(aa, AnnForeColor);
                 }
             }
             m_Highlighted = new List<TextAnnotation>(anns);
             foreach (TextAnnotation a in m_Highlighted)
-                this.Paint(a, HighColor);
+                this.Mark(a, HighForeColor);
             if (m_Highlighted.Count > 0)
             {
                 int b = Math.Max(0, Math.Min(m_Highlighted[0].BeginChar, m_Text.Length));
