@@ -50,6 +50,7 @@ namespace Dratalix.Ner
         Analyzer m_CurAnalyzer;
         int m_WeightBefore;
         int m_WeightTotal;
+        int m_LastPercent;
 
         /// <summary>
         /// Прервать обработку (анализатор остановится при ближайшем сообщении о прогрессе)
@@ -83,7 +84,9 @@ namespace Dratalix.Ner
                     pos = max;
                 int w = a == m_CurAnalyzer ? Math.Max(a.ProgressWeight, 1) : 0;
                 int perc = (int)((m_WeightBefore + (long)w * pos / max) * 100 / m_WeightTotal);
-                this._progress(perc, a.Caption);
+                // сообщается только изменение процента: обработчик (GUI) не вызывается на каждый токен
+                if (perc != m_LastPercent)
+                    this._progress(m_LastPercent = perc, a.Caption);
             }
             return !m_Breaked;
         }
@@ -114,6 +117,7 @@ namespace Dratalix.Ner
                 if (m_Breaked)
                     break;
                 m_CurAnalyzer = a;
+                m_LastPercent = -1;
                 this.OnMessage(a.Caption);
                 a.Process(kit);
                 m_WeightBefore += Math.Max(a.ProgressWeight, 1);

@@ -88,11 +88,13 @@ namespace Dratalix.Ner.Uri
         internal static void EmbedMatches(Analyzer analyzer, AnalysisKit kit, Regex regex, Func<Match, Referent> create)
         {
             AnalyzerData ad = kit.GetAnalyzerData(analyzer);
+            // совпадения идут по возрастанию позиций: поиск токенов продолжается с места, где остановился
+            Token t = kit.FirstToken;
             foreach (Match m in regex.Matches(kit.Sofa.Text))
             {
                 int end = m.Index + m.Length - 1;
                 Token b = null, e = null;
-                for (Token t = kit.FirstToken; t != null && t.BeginChar <= end; t = t.Next)
+                for (; t != null && t.BeginChar <= end; t = t.Next)
                 {
                     if (t.EndChar < m.Index)
                         continue;
