@@ -18,13 +18,13 @@ namespace Dratalix.Ner.Test
         }
 
         ListBox m_List;
-        List<string> m_Items;
+        List<object> m_Items;
 
         /// <summary>
         /// Сообщения протокола
         /// </summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public List<string> TargetList
+        public List<object> TargetList
         {
             get { return m_Items; }
             set

@@ -72,6 +72,12 @@ namespace Dratalix.Tests.NerDesk
                 ListView tokens = Field<Dratalix.Ner.GUI.TokensControl>(otc, "tokensControl1").Controls.OfType<ListView>().Single();
                 tokens.Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == "Директор").Selected = true;
                 Assert.Equal(69, Highlighted(text).Single().BeginChar);
+
+                // the history tab: an entity's line highlights its occurrence
+                Field<TabControl>(otc, "tabControl1").SelectedIndex = 4;
+                ListBox history = Field<HistoryControl>(otc, "historyControl1").Controls.OfType<ListBox>().Single();
+                history.SelectedItem = dep;
+                Assert.Equal("отдел № 5", Highlighted(text).Single().GetText());
                 form.Close();
             }
         }

@@ -46,7 +46,7 @@ namespace Dratalix.Ner
         public event ProgressChangedEventHandler Progress;
 
         volatile bool m_Breaked;
-        List<string> m_Log;
+        List<object> m_Log;
         Analyzer m_CurAnalyzer;
         int m_WeightBefore;
         int m_WeightTotal;
@@ -120,6 +120,10 @@ namespace Dratalix.Ner
                 m_LastPercent = -1;
                 this.OnMessage(a.Caption);
                 a.Process(kit);
+                // в протокол попадают выделенные анализатором сущности (по ним подсвечивается текст)
+                AnalyzerData data = kit.FindAnalyzerData(a.Name);
+                if (data != null)
+                    m_Log.AddRange(data.Referents);
                 m_WeightBefore += Math.Max(a.ProgressWeight, 1);
                 this.OnAnalyzerProgress(a, 0, 1);
             }
@@ -241,9 +245,9 @@ namespace Dratalix.Ner
         /// </summary>
         public MorphLang BaseLanguage { get; set; }
         /// <summary>
-        /// Протокол обработки
+        /// Протокол обработки: сообщения и выделенные сущности
         /// </summary>
-        public List<string> Log = new List<string>();
+        public List<object> Log = new List<object>();
         /// <summary>
         /// Обработка была прервана
         /// </summary>
