@@ -62,6 +62,20 @@ namespace Dratalix.Unitext
             return this.Children;
         }
 
+        /// <summary>
+        /// Убрать завершающий переход на новую строку; контейнер из одного элемента заменить им (пустой - null)
+        /// </summary>
+        internal UnitextItem Simplify()
+        {
+            if (this.Children.Count > 0 && this.Children[this.Children.Count - 1] is UnitextNewline)
+                this.Children.RemoveAt(this.Children.Count - 1);
+            if (this.Children.Count == 0)
+                return null;
+            if (this.Children.Count == 1)
+                return this.Children[0];
+            return this;
+        }
+
         protected override void WriteXmlAttrs(XmlWriter xml)
         {
             if (this.Typ != UnitextContainerType.Undefined)

@@ -89,7 +89,7 @@ namespace Dratalix.Unitext.Internal
                 UnitextContainer cnt = new UnitextContainer();
                 this.ReadBlocks(root, cnt);
                 UnitextPagesectionItem it = new UnitextPagesectionItem() { IsFooter = r is FooterReference, Parent = sec };
-                it.SetContent(DocxReader.Simplify(cnt));
+                it.SetContent(cnt.Simplify());
                 sec.Items.Add(it);
             }
             if (sec.Items.Count > 0)
@@ -138,7 +138,7 @@ namespace Dratalix.Unitext.Internal
                         UnitextContainer cnt = new UnitextContainer();
                         this.ReadBlocks(tc, cnt);
                         this.m_List = null;
-                        tab.AddCell(row, row, col, col + span - 1, DocxReader.Simplify(cnt)).StyledFrag = this.m_Frag;
+                        tab.AddCell(row, row, col, col + span - 1, cnt.Simplify()).StyledFrag = this.m_Frag;
                     }
                     col += span;
                 }
@@ -148,20 +148,6 @@ namespace Dratalix.Unitext.Internal
             }
             this.m_Frag = frag0;
             return tab;
-        }
-
-        /// <summary>
-        /// Убрать завершающий переход на новую строку; контейнер из одного элемента заменить им
-        /// </summary>
-        static UnitextItem Simplify(UnitextContainer cnt)
-        {
-            if (cnt.Children.Count > 0 && cnt.Children[cnt.Children.Count - 1] is UnitextNewline)
-                cnt.Children.RemoveAt(cnt.Children.Count - 1);
-            if (cnt.Children.Count == 0)
-                return null;
-            if (cnt.Children.Count == 1)
-                return cnt.Children[0];
-            return cnt;
         }
 
         void ReadParagraph(Paragraph p, UnitextContainer cnt)
@@ -319,7 +305,7 @@ namespace Dratalix.Unitext.Internal
                         hc.Add(kp.Key);
                     }
                     UnitextHyperlink hl = new UnitextHyperlink();
-                    hl.SetContent(DocxReader.Simplify(hc));
+                    hl.SetContent(hc.Simplify());
                     if (h.Id?.Value != null)
                         hl.Href = this.m_Main.HyperlinkRelationships.FirstOrDefault(x => x.Id == h.Id.Value)?.Uri.ToString();
                     else if (h.Anchor?.Value != null)
@@ -356,7 +342,7 @@ namespace Dratalix.Unitext.Internal
             this.ReadBlocks(fn, cnt);
             this.m_Frag = frag0;
             this.m_List = list0;
-            res.SetContent(DocxReader.Simplify(cnt));
+            res.SetContent(cnt.Simplify());
             return res;
         }
 

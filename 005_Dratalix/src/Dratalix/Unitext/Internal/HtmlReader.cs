@@ -116,9 +116,7 @@ namespace Dratalix.Unitext.Internal
                 if (it is UnitextPlaintext pt)
                     pt.Text = pt.Text.Trim();
             }
-            if (cnt.Children.Count == 1)
-                return cnt.Children[0];
-            return cnt.Children.Count == 0 ? null : cnt;
+            return cnt.Simplify();
         }
 
         static UnitextList ReadList(HtmlNode n)
