@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml;
+
+using Dratalix.Util;
 
 namespace Dratalix.Unitext
 {
@@ -39,10 +40,10 @@ namespace Dratalix.Unitext
             foreach (UnilayRectangle r in this.Rects)
             {
                 xml.WriteStartElement("rect");
-                xml.WriteAttributeString("l", r.Left.ToString(CultureInfo.InvariantCulture));
-                xml.WriteAttributeString("t", r.Top.ToString(CultureInfo.InvariantCulture));
-                xml.WriteAttributeString("r", r.Right.ToString(CultureInfo.InvariantCulture));
-                xml.WriteAttributeString("b", r.Bottom.ToString(CultureInfo.InvariantCulture));
+                xml.WriteAttributeString("l", r.Left.OutDouble());
+                xml.WriteAttributeString("t", r.Top.OutDouble());
+                xml.WriteAttributeString("r", r.Right.OutDouble());
+                xml.WriteAttributeString("b", r.Bottom.OutDouble());
                 if (r.LineNumber > 0)
                     xml.WriteAttributeString("line", r.LineNumber.ToString());
                 if (r.NoWhitespaceBefore)
@@ -73,11 +74,10 @@ namespace Dratalix.Unitext
                 if (x.LocalName != "rect")
                     continue;
                 UnilayRectangle r = new UnilayRectangle() { Page = this };
-                double d;
-                double.TryParse(UnitextItem.GetAttr(x, "l"), NumberStyles.Float, CultureInfo.InvariantCulture, out d); r.Left = d;
-                double.TryParse(UnitextItem.GetAttr(x, "t"), NumberStyles.Float, CultureInfo.InvariantCulture, out d); r.Top = d;
-                double.TryParse(UnitextItem.GetAttr(x, "r"), NumberStyles.Float, CultureInfo.InvariantCulture, out d); r.Right = d;
-                double.TryParse(UnitextItem.GetAttr(x, "b"), NumberStyles.Float, CultureInfo.InvariantCulture, out d); r.Bottom = d;
+                MiscHelper.TryParseDouble(UnitextItem.GetAttr(x, "l"), out r.Left);
+                MiscHelper.TryParseDouble(UnitextItem.GetAttr(x, "t"), out r.Top);
+                MiscHelper.TryParseDouble(UnitextItem.GetAttr(x, "r"), out r.Right);
+                MiscHelper.TryParseDouble(UnitextItem.GetAttr(x, "b"), out r.Bottom);
                 r.LineNumber = UnitextItem.GetIntAttr(x, "line");
                 r.NoWhitespaceBefore = UnitextItem.GetAttr(x, "nows") == "true";
                 r.Ignored = UnitextItem.GetAttr(x, "ignored") == "true";
