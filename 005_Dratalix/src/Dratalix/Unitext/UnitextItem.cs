@@ -277,13 +277,5 @@ namespace Dratalix.Unitext
             res.FromXml(xml);
             return res;
         }
-
-        public override string ToString()
-        {
-            string txt = this.GetPlaintextString().Trim();
-            if (txt.Length > 100)
-                txt = txt.Substring(0, 100) + "...";
-            return string.Format("{0}: {1}", this.XmlName, txt.Replace("\r\n", " ").Replace('\n', ' ').Replace('\t', ' '));
-        }
     }
 }
