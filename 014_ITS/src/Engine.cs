@@ -10,12 +10,10 @@ using ITS.Load;
 using ITS.Repository;
 using ITS.Internal;
 
-
 using ITS.Tags;
 
 using Dratalix.Util;
 using Dratalix.Morph;
-using Dratalix.Unitext;
 using Dratalix.Unitext;
 
 using FixRecordsBuffer = EP.Repository.FixRecordBaseTable.FixRecordsBuffer;

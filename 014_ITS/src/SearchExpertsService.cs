@@ -6,7 +6,6 @@ using Dratalix.Morph;
 using Dratalix.Unitext;
 using EP.Repository;
 using Dratalix.Util;
-using Dratalix.Morph;
 using ITS.Ex;
 using ITS.Repository;
 using ITS.Internal;
