@@ -258,6 +258,14 @@ namespace EP.Repository
         /// </summary>
         protected virtual long GarbageSize
         {
+            get { return this.DataGarbageSize; }
+        }
+
+        /// <summary>
+        /// Мусор в файле данных, без буферов наследников
+        /// </summary>
+        private long DataGarbageSize
+        {
             get { return this.m_Data == null ? 0 : this.m_Data.Length - this.m_LiveBytes; }
         }
 
@@ -266,7 +274,7 @@ namespace EP.Repository
         /// </summary>
         public bool NeedOptimize(int percent, bool withBuffers = true)
         {
-            long garbage = withBuffers ? this.GarbageSize : this.m_Data == null ? 0 : this.m_Data.Length - this.m_LiveBytes;
+            long garbage = withBuffers ? this.GarbageSize : this.DataGarbageSize;
             return garbage > 0 && garbage * 100 > (long)percent * this.m_LiveBytes;
         }
 
@@ -277,7 +285,7 @@ namespace EP.Repository
         {
             if (this.m_Data == null || this.m_ReadOnly) return false;
             this.Flush();
-            long garbage = this.m_Data.Length - this.m_LiveBytes;
+            long garbage = this.DataGarbageSize;
             if (garbage <= 0 || garbage * 100 < (long)percent * this.m_LiveBytes) return false;
             List<int> keys = new List<int>(this.m_Keys.Keys);
             keys.Sort();
