@@ -24,16 +24,13 @@ namespace Dratalix.Address.Internal
             AreaAttributes aa = obj.Attrs as AreaAttributes;
             if (aa == null)
                 throw new ArgumentException("Не адресный объект: " + obj.Id);
-            this.Status = GarStatus.Unknoun;
             string name = aa.Names.Count > 0 ? aa.Names[0] : "";
             if (!m_Good.IsMatch(name))
                 this.Status = GarStatus.Error;
             else if (aa.Types.Count == 0 || AddressParser.FindKeyword(aa.Types[0]) == null)
                 this.Status = GarStatus.Warn;
-            else if (NumberAnalyzer.HasTwin(obj))
-                this.Status = GarStatus.Ok2;
-            else if (obj.Status == GarStatus.Submerged || obj.Status == GarStatus.Demolished)
-                this.Status = obj.Status;
+            else
+                this.Status = NumberAnalyzer.StateStatus(obj);
         }
     }
 
@@ -54,6 +51,14 @@ namespace Dratalix.Address.Internal
                 return GarStatus.Error;
             if (!m_Good.IsMatch(num))
                 return GarStatus.Warn;
+            return StateStatus(obj);
+        }
+
+        /// <summary>
+        /// Статус объекта без замечаний к написанию: Ok2 - двойник у того же родителя, затоплен или снесён - как был
+        /// </summary>
+        internal static GarStatus StateStatus(GarObject obj)
+        {
             if (HasTwin(obj))
                 return GarStatus.Ok2;
             if (obj.Status == GarStatus.Submerged || obj.Status == GarStatus.Demolished)
