@@ -284,9 +284,9 @@ namespace Dratalix.Address.Internal
         List<GarObject> _narrow(List<GarObject> list, Predicate<GarObject> cond, string message)
         {
             List<GarObject> res = list.FindAll(cond);
-            if (res.Count > 0 || list.Count == 0)
-                return res.Count > 0 ? res : list;
-            if (message != null)
+            if (res.Count > 0)
+                return res;
+            if (list.Count > 0 && message != null)
             {
                 m_Penalty += 10;
                 if (m_Res.ErrorMessage == null)
