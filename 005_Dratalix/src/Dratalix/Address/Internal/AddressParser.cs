@@ -274,7 +274,8 @@ namespace Dratalix.Address.Internal
             }
             if (it.Level != AddrLevel.Undefined)
                 res = this._narrow(res, it.CanBeEqualsGLevel, "Тип объекта не совпадает");
-            res = this._narrow(res, c => GarIndex.NormalizeName(c.Name) == GarIndex.NormalizeName(it.Text), "Найдено по прежнему наименованию");
+            string norm = GarIndex.NormalizeName(it.Text);
+            res = this._narrow(res, c => GarIndex.NormalizeName(c.Name) == norm, "Найдено по прежнему наименованию");
             return this._narrow(res, c => !c.Expired, "Объект неактуален");
         }
 
