@@ -274,7 +274,8 @@ namespace Dratalix.Address.Internal
             }
             if (it.Level != AddrLevel.Undefined)
                 res = this._narrow(res, it.CanBeEqualsGLevel, "Тип объекта не совпадает");
-            res = this._narrow(res, c => GarIndex.NormalizeName(c.Name) == GarIndex.NormalizeName(it.Text), "Найдено по прежнему наименованию");
+            string norm = GarIndex.NormalizeName(it.Text);
+            res = this._narrow(res, c => GarIndex.NormalizeName(c.Name) == norm, "Найдено по прежнему наименованию");
             return this._narrow(res, c => !c.Expired, "Объект неактуален");
         }
 
@@ -284,9 +285,9 @@ namespace Dratalix.Address.Internal
         List<GarObject> _narrow(List<GarObject> list, Predicate<GarObject> cond, string message)
         {
             List<GarObject> res = list.FindAll(cond);
-            if (res.Count > 0 || list.Count == 0)
-                return res.Count > 0 ? res : list;
-            if (message != null)
+            if (res.Count > 0)
+                return res;
+            if (list.Count > 0 && message != null)
             {
                 m_Penalty += 10;
                 if (m_Res.ErrorMessage == null)
