@@ -88,10 +88,14 @@ namespace Dratalix.Ner
                     rtf.Append("\\par\n");
                 else if (ch == '\\' || ch == '{' || ch == '}')
                     rtf.Append('\\').Append(ch);
-                else if (ch > 127 && m_1251.GetString(m_1251.GetBytes(new char[] { ch }))[0] == ch)
-                    rtf.AppendFormat("\\'{0:x2}", m_1251.GetBytes(new char[] { ch })[0]);
                 else if (ch > 127)
-                    rtf.AppendFormat("\\u{0}?", (short)ch);
+                {
+                    byte[] code = m_1251.GetBytes(new char[] { ch });
+                    if (m_1251.GetString(code)[0] == ch)
+                        rtf.AppendFormat("\\'{0:x2}", code[0]);
+                    else
+                        rtf.AppendFormat("\\u{0}?", (short)ch);
+                }
                 else
                     rtf.Append(ch);
             }
