@@ -23,7 +23,6 @@ namespace MindFusion.FlowChartX
         public string Text { get; set; }
         public string ToolTip { get; set; }
         public Color FillColor { get; set; } = Color.White;
-        internal FlowChart Chart;
     }
 
     /// <summary>Блок: прямоугольник с картинкой и/или текстом</summary>
@@ -52,8 +51,6 @@ namespace MindFusion.FlowChartX
                     MainGroup.MainMoved(value.X - old.X, value.Y - old.Y);
             }
         }
-
-        internal PointF Center { get { return new PointF(m_Rect.X + m_Rect.Width / 2, m_Rect.Y + m_Rect.Height / 2); } }
     }
 
     /// <summary>Стрелка между двумя блоками</summary>

@@ -86,7 +86,7 @@ namespace MindFusion.FlowChartX
 
         public Box CreateBox(float x, float y, float width, float height)
         {
-            Box b = new Box() { Chart = this };
+            Box b = new Box();
             b.TextFormat = (StringFormat)this.TextFormat.Clone();
             b.BoundingRect = new RectangleF(x, y, width, height);
             m_Boxes.Add(b);
@@ -103,7 +103,7 @@ namespace MindFusion.FlowChartX
 
         public Arrow CreateArrow(Box origin, Box destination)
         {
-            Arrow a = new Arrow() { Chart = this, Origin = origin, Destination = destination, Style = this.ArrowStyle };
+            Arrow a = new Arrow() { Origin = origin, Destination = destination, Style = this.ArrowStyle };
             m_Arrows.Add(a);
             this.Invalidate();
             return a;
@@ -162,7 +162,6 @@ namespace MindFusion.FlowChartX
 
         const float PixPerMm = 96f / 25.4f;
         int ToPixels(float mm) { return (int)(mm * PixPerMm * m_Zoom / 100); }
-        float ToDoc(int pix) { return pix / (PixPerMm * m_Zoom / 100); }
 
         RectangleF ToView(RectangleF r, Point offset)
         {
