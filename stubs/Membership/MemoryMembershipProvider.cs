@@ -26,10 +26,12 @@ namespace Stubs.Membership
         public override void Initialize(string name, NameValueCollection config)
         {
             int len;
-            if (config != null && int.TryParse(config["minRequiredPasswordLength"], out len))
-                m_MinPassword = len;
             if (config != null)
+            {
+                if (int.TryParse(config["minRequiredPasswordLength"], out len))
+                    m_MinPassword = len;
                 config.Remove("minRequiredPasswordLength");
+            }
             base.Initialize(name ?? "MemoryMembershipProvider", config);
         }
 
