@@ -177,13 +177,13 @@ namespace Microsoft.Glee.GraphViewerGdi
             {
                 foreach (var ge in this.m_Geom.Edges)
                 {
+                    if (ge.Curve == null)
+                        continue;
                     Drawing.Edge e = (Drawing.Edge)ge.UserData;
                     System.Drawing.Color col = _color(e.EdgeAttr.Color, e == this.SelectedObject ? System.Drawing.Color.Orange : System.Drawing.Color.Black);
                     using (Pen pen = new Pen(col, (float)Math.Max(1, e.EdgeAttr.LineWidth * this.m_Zoom)))
                     using (Brush br = new SolidBrush(col))
                     {
-                        if (ge.Curve == null)
-                            continue;
                         g.DrawLines(pen, this._points(ge.Curve));
                         this._arrow(g, br, ge.Curve.End, ge.EdgeGeometry.TargetArrowhead, false);
                         this._arrow(g, br, ge.Curve.Start, ge.EdgeGeometry.SourceArrowhead, e.EdgeAttr.ArrowHeadAtSource == ArrowStyle.Diamond);
