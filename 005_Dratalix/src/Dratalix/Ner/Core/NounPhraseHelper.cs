@@ -34,11 +34,6 @@ namespace Dratalix.Ner.Core
         /// Прилагательные
         /// </summary>
         public List<MetaToken> Adjectives = new List<MetaToken>();
-
-        public override string GetNormalCaseText(MorphClass mc = null, MorphNumber num = MorphNumber.Undefined, MorphGender gen = MorphGender.Undefined, bool keepChars = false)
-        {
-            return MiscHelper.GetTextValue(this.BeginToken, this.EndToken, keepChars ? GetTextAttr.KeepRegister : GetTextAttr.No);
-        }
     }
 
     /// <summary>
