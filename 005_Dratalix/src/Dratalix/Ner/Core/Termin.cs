@@ -16,11 +16,7 @@ namespace Dratalix.Ner.Core
         public Termin(string source = null, MorphLang lang = null, bool sourceIsNormal = false)
         {
             this.Lang = lang ?? new MorphLang();
-            if (source != null)
-            {
-                this.AddVariant(source, false);
-                this.CanonicText = string.Join(" ", m_Variants[0].Words);
-            }
+            this.AddVariant(source, false);
         }
 
         List<TerminVariant> m_Variants = new List<TerminVariant>();
