@@ -138,6 +138,11 @@ namespace Dratalix.Ner.Literature.Internal
         class AttrInfo
         {
             public string Word;
+            /// <summary>
+            /// Слово с Е вместо Ё и его основа (с беглой гласной: ОТЕЦ - ОТЦ)
+            /// </summary>
+            public string Key;
+            public string Stem;
             public MorphGender Gender;
             public CharacterType Typ;
             public CharacterAge Age;
@@ -169,7 +174,11 @@ namespace Dratalix.Ner.Literature.Internal
                 string[] pp = d.Split(':');
                 foreach (string w in pp[0].Split(','))
                 {
-                    AttrInfo a = new AttrInfo() { Word = w, Gender = pp[1] == "м" ? MorphGender.Masculine : MorphGender.Feminie };
+                    AttrInfo a = new AttrInfo() { Word = w, Key = w.Replace('Ё', 'Е'), Gender = pp[1] == "м" ? MorphGender.Masculine : MorphGender.Feminie };
+                    a.Stem = GetStem(a.Key);
+                    // беглая гласная: ОТЕЦ - ОТЦА
+                    if (a.Stem.EndsWith("ЕЦ", StringComparison.Ordinal))
+                        a.Stem = a.Stem.Substring(0, a.Stem.Length - 2) + "Ц";
                     a.Typ = pp[2] == "Ж" ? CharacterType.Animal : (pp[2] == "М" ? CharacterType.Mythic : CharacterType.Man);
                     a.Age = pp[3] == "С" ? CharacterAge.Old : (pp[3] == "Д" ? CharacterAge.Child : (pp[3] == "Ю" ? CharacterAge.Young : CharacterAge.Undefined));
                     a.Subtyp = pp[4] == "Э" ? CharItemAttrSubtype.Emotion : (pp[4] == "Г" ? CharItemAttrSubtype.Mister : (pp[4] == "П" ? CharItemAttrSubtype.PersonAfter : CharItemAttrSubtype.NounInDict));
@@ -210,14 +219,9 @@ namespace Dratalix.Ner.Literature.Internal
             string term = tt.Term.Replace('Ё', 'Е');
             foreach (AttrInfo a in m_Attrs)
             {
-                string w = a.Word.Replace('Ё', 'Е');
-                if (term == w)
+                if (term == a.Key)
                     return a;
-                string stem = GetStem(w);
-                // беглая гласная: ОТЕЦ - ОТЦА
-                if (stem.EndsWith("ЕЦ", StringComparison.Ordinal))
-                    stem = stem.Substring(0, stem.Length - 2) + "Ц";
-                if (term.StartsWith(stem, StringComparison.Ordinal) && Array.IndexOf(m_NounEndings, term.Substring(stem.Length)) >= 0 && term.Length > stem.Length)
+                if (term.StartsWith(a.Stem, StringComparison.Ordinal) && Array.IndexOf(m_NounEndings, term.Substring(a.Stem.Length)) >= 0 && term.Length > a.Stem.Length)
                     return a;
             }
             return null;
