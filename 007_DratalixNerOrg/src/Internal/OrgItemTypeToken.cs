@@ -30,6 +30,10 @@ namespace Dratalix.Ner.Org.Internal
         class TypeItem
         {
             public string[] Words;
+            /// <summary>
+            /// Основы слов (null - слово сравнивается только целиком)
+            /// </summary>
+            public string[] Stems;
             public string Typ;
             public OrgProfile Profile;
         }
@@ -63,7 +67,10 @@ namespace Dratalix.Ner.Org.Internal
                 string[] vars = pp[0].Split('/');
                 OrgProfile prof = pp[1] == "U" ? OrgProfile.Unit : (pp[1] == "F" ? OrgProfile.Finance : (pp[1] == "S" ? OrgProfile.Education : (pp[1] == "G" ? OrgProfile.State : OrgProfile.Enterprise)));
                 foreach (string v in vars)
-                    res.Add(new TypeItem() { Words = v.Split(' '), Typ = vars[0].ToLower(), Profile = prof });
+                {
+                    string[] words = v.Split(' ');
+                    res.Add(new TypeItem() { Words = words, Stems = Array.ConvertAll(words, _stem), Typ = vars[0].ToLower(), Profile = prof });
+                }
             }
             // длинные варианты проверяются первыми
             res.Sort((a, b) => b.Words.Length.CompareTo(a.Words.Length));
@@ -73,9 +80,22 @@ namespace Dratalix.Ner.Org.Internal
         static readonly string[] m_Endings = new string[] { "", "А", "Я", "У", "Ю", "Е", "И", "Ы", "ОЙ", "ЕЙ", "ОМ", "ЕМ", "АМ", "ЯМ", "АХ", "ЯХ", "АМИ", "ЯМИ", "ОВ", "ЕВ", "Ь", "Й", "О", "ИЮ", "ИИ", "ИЯ", "ИЕЙ", "ИЕ", "ИЕМ", "ИЙ", "ИЯМ", "ИЯХ", "ИЯМИ", "ІЇ", "ІЮ" };
 
         /// <summary>
+        /// Основа слова типа без конечных гласных (null - короткое слово сравнивается только целиком)
+        /// </summary>
+        static string _stem(string word)
+        {
+            if (word.Length < 4 || word.ToUpper() != word)
+                return null;
+            string stem = word;
+            while (stem.Length > 3 && ("АЕИОУЫЭЮЯЬЙІЇЄ".IndexOf(stem[stem.Length - 1]) >= 0))
+                stem = stem.Substring(0, stem.Length - 1);
+            return stem;
+        }
+
+        /// <summary>
         /// Слово текста - форма слова типа: основа та же, окончание из списка (словаря нет)
         /// </summary>
-        static bool _isForm(Token t, string word)
+        static bool _isForm(Token t, string word, string stem)
         {
             TextToken tt = t as TextToken;
             if (tt == null || !tt.Chars.IsLetter)
@@ -83,12 +103,7 @@ namespace Dratalix.Ner.Org.Internal
             string term = tt.Term;
             if (term == word)
                 return true;
-            if (word.Length < 4 || word.ToUpper() != word)
-                return false;
-            string stem = word;
-            while (stem.Length > 3 && ("АЕИОУЫЭЮЯЬЙІЇЄ".IndexOf(stem[stem.Length - 1]) >= 0))
-                stem = stem.Substring(0, stem.Length - 1);
-            if (!term.StartsWith(stem, StringComparison.Ordinal))
+            if (stem == null || !term.StartsWith(stem, StringComparison.Ordinal))
                 return false;
             return Array.IndexOf(m_Endings, term.Substring(stem.Length)) >= 0;
         }
@@ -112,7 +127,7 @@ namespace Dratalix.Ner.Org.Internal
                 bool abbr = it.Words.Length == 1 && it.Words[0].Length <= 4 && it.Profile != OrgProfile.Unit && it.Words[0] != "БАНК" && it.Words[0] != "СУД" && it.Words[0] != "ЦЕХ" && it.Words[0] != "ФОНД";
                 for (int i = 0; i < it.Words.Length; i++, tt = tt.Next)
                 {
-                    if (tt == null || !_isForm(tt, it.Words[i]) || (i > 0 && tt.IsNewlineBefore))
+                    if (tt == null || !_isForm(tt, it.Words[i], it.Stems[i]) || (i > 0 && tt.IsNewlineBefore))
                         break;
                     end = tt;
                     if (i < it.Words.Length - 1)
