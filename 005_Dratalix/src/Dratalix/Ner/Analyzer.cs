@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Dratalix.Ner.Core;
 using Dratalix.Ner.Metadata;
 
@@ -91,6 +92,39 @@ namespace Dratalix.Ner
         {
             if (kit != null && kit.Processor != null)
                 kit.Processor.OnMessage(this.Name + ": " + message);
+        }
+
+        /// <summary>
+        /// Для каждого совпадения, начинающегося и кончающегося на границах токенов, создать сущность и
+        /// встроить в цепочку её метатокен
+        /// </summary>
+        internal void EmbedMatches(AnalysisKit kit, Regex regex, Func<Match, Referent> create)
+        {
+            AnalyzerData ad = kit.GetAnalyzerData(this);
+            // совпадения идут по возрастанию позиций: поиск токенов продолжается с места, где остановился
+            Token t = kit.FirstToken;
+            foreach (Match m in regex.Matches(kit.Sofa.Text))
+            {
+                int end = m.Index + m.Length - 1;
+                Token b = null, e = null;
+                for (; t != null && t.BeginChar <= end; t = t.Next)
+                {
+                    if (t.EndChar < m.Index)
+                        continue;
+                    if (b == null)
+                        b = t;
+                    e = t;
+                }
+                if (b == null || b.BeginChar != m.Index || e.EndChar != end)
+                    continue;
+                Referent r = create(m);
+                if (r == null)
+                    continue;
+                r = ad.RegisterReferent(r);
+                ReferentToken rt = new ReferentToken(r, b, e, kit);
+                r.AddOccurenceOfRefTok(rt);
+                kit.EmbedToken(rt);
+            }
         }
 
         public override string ToString()

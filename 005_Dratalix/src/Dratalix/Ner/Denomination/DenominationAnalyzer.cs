@@ -49,7 +49,7 @@ namespace Dratalix.Ner.Denomination
 
         public override void Process(AnalysisKit kit)
         {
-            Dratalix.Ner.Uri.UriAnalyzer.EmbedMatches(this, kit, m_Regex, m => new DenominationReferent() { Value = m.Value.ToUpper() });
+            this.EmbedMatches(kit, m_Regex, m => new DenominationReferent() { Value = m.Value.ToUpper() });
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Dratalix.Ner.Phone
 
         public override void Process(AnalysisKit kit)
         {
-            Dratalix.Ner.Uri.UriAnalyzer.EmbedMatches(this, kit, m_Regex, m =>
+            this.EmbedMatches(kit, m_Regex, m =>
             {
                 string num = Regex.Replace(m.Groups["code"].Value + m.Groups["num"].Value, @"\D", "");
                 // без разделителей и кода короткие числа - не телефоны

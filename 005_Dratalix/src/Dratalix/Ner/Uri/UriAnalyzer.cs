@@ -1,6 +1,5 @@
 // Stand-in for the SDK's URI analyzer: finds e-mail addresses and web addresses (scheme://..., www....) by a
 // regular expression, with nothing of the full analyzer's other URI kinds.
-using System;
 using System.Text.RegularExpressions;
 using Dratalix.Ner.Core;
 
@@ -64,7 +63,7 @@ namespace Dratalix.Ner.Uri
 
         public override void Process(AnalysisKit kit)
         {
-            EmbedMatches(this, kit, m_Regex, m =>
+            this.EmbedMatches(kit, m_Regex, m =>
             {
                 UriReferent r = new UriReferent();
                 if (m.Groups["mail"].Success)
@@ -79,39 +78,6 @@ namespace Dratalix.Ner.Uri
                 }
                 return r;
             });
-        }
-
-        /// <summary>
-        /// Для каждого совпадения, начинающегося и кончающегося на границах токенов, создать сущность и
-        /// встроить в цепочку её метатокен
-        /// </summary>
-        internal static void EmbedMatches(Analyzer analyzer, AnalysisKit kit, Regex regex, Func<Match, Referent> create)
-        {
-            AnalyzerData ad = kit.GetAnalyzerData(analyzer);
-            // совпадения идут по возрастанию позиций: поиск токенов продолжается с места, где остановился
-            Token t = kit.FirstToken;
-            foreach (Match m in regex.Matches(kit.Sofa.Text))
-            {
-                int end = m.Index + m.Length - 1;
-                Token b = null, e = null;
-                for (; t != null && t.BeginChar <= end; t = t.Next)
-                {
-                    if (t.EndChar < m.Index)
-                        continue;
-                    if (b == null)
-                        b = t;
-                    e = t;
-                }
-                if (b == null || b.BeginChar != m.Index || e.EndChar != end)
-                    continue;
-                Referent r = create(m);
-                if (r == null)
-                    continue;
-                r = ad.RegisterReferent(r);
-                ReferentToken rt = new ReferentToken(r, b, e, kit);
-                r.AddOccurenceOfRefTok(rt);
-                kit.EmbedToken(rt);
-            }
         }
     }
 }
