@@ -18,16 +18,16 @@ namespace Dratalix.Tests.ITS
         const string Staff = @"<staff>
   <department><name>Разработка</name><extid>dev</extid></department>
   <department><name>Группа баз данных</name><extid>db</extid><parextid>dev</parextid></department>
-  <person><extid>iivanov</extid><dep>db</dep><attr name='surname' val='Иванов'/><attr name='email' val='ivanov@firm.ru'/><attr name='phone' val='+7 (495) 123-45-67'/><photo>{0}</photo></person>
+  <person><extid>iivanov</extid><dep>db</dep><attr name='surname' val='Иванов'/><attr name='email' val='ivanov@firm.ru'/><attr name='phone' val='8 (812) 123-45-67'/><photo>{0}</photo></person>
   <person><extid>apetrova</extid><dep>dev</dep><attr name='surname' val='Петрова'/><attr name='email' val='petrova@firm.ru'/><attr name='phone' val='+7 (495) 765-43-21'/></person>
   <user><samaccountname>psidorov</samaccountname><userprincipalname>psidorov@firm.ru</userprincipalname><sn>Sidorov</sn><givenname>Petr</givenname><displayname>Сидоров Пётр Ильич</displayname><mail>sidorov@firm.ru</mail><mobile>8 916 111-22-33</mobile></user>
   <post><name>Ведущий программист</name><person>iivanov</person><dep>db</dep></post>
-  <call><from>+7 (495) 123-45-67</from><to>+7 (495) 765-43-21</to><date>2026-11-10T10:00:00</date><dur>300</dur></call>
+  <call><from>8 812 123 45 67</from><to>+7 (495) 765-43-21</to><date>2026-11-10T10:00:00</date><dur>300</dur></call>
 </staff>";
 
         const string Cdr = "cdrRecordType,callId,dateTimeOrigination,callingPartyNumber,originalCalledPartyNumber,duration,a,b,c,pkid\n" +
             "INTEGER,INTEGER,INTEGER,VARCHAR,VARCHAR,INTEGER,VARCHAR,VARCHAR,INTEGER,VARCHAR\n" +
-            "1,1,1794830400,\"84951234567\",\"89161112233\",240,x,y,0,a\n1,2,1794830500,\"89161112233\",\"84957654321\",2,x,y,0,b\n";
+            "1,1,1794830400,\"88121234567\",\"89161112233\",240,x,y,0,a\n1,2,1794830500,\"89161112233\",\"84957654321\",2,x,y,0,b\n";
 
         static byte[] Jpeg()
         {

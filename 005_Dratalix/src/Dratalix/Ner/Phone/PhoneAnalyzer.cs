@@ -70,12 +70,18 @@ namespace Dratalix.Ner.Phone
 
         public override string Caption { get { return "Телефоны"; } }
 
-        static readonly Regex m_Regex = new Regex(@"(?<!\d)(?:\+\s?(?<cc>\d{1,3})[\s-]*|(?<tr>8)[\s-]*(?=\(|\d{3}[\s-]*\d))?(?:\(\s*(?<code>\d{3,5})\s*\)[\s-]*|(?<code>\d{3,5})[\s-]+)?(?<num>\d{7,11}|\d{1,3}[\s-]?\d{2}[\s-]?\d{2})(?!\d)(?:\s*(?:доб|ext)\.?\s*(?<add>\d{1,5}))?",
+        // 8 перед ровно девятью цифрами - начало десятизначного номера (812...), а не выход на межгород
+        static readonly Regex m_Regex = new Regex(@"(?<!\d)(?:\+\s?(?<cc>\d{1,3})[\s-]*|(?<tr>8)(?!\d{9}(?!\d))[\s-]*(?=\(|\d{3}[\s-]*\d))?(?:\(\s*(?<code>\d{3,5})\s*\)[\s-]*|(?<code>\d{3,5})[\s-]+)?(?<num>\d{7,11}|\d{1,3}[\s-]?\d{2}[\s-]?\d{2})(?!\d)(?:\s*(?:доб|ext)\.?\s*(?<add>\d{1,5}))?",
             RegexOptions.IgnoreCase);
 
         public static void Initialize()
         {
             ProcessorService.RegisterAnalyzer(new PhoneAnalyzer());
+        }
+
+        public override Referent CreateReferent(string type)
+        {
+            return type == PhoneReferent.OBJ_TYPENAME ? new PhoneReferent() : null;
         }
 
         public override void Process(AnalysisKit kit)
