@@ -266,7 +266,11 @@ namespace Dratalix.Ner
             this.Cursor = Cursors.WaitCursor;
             try
             {
-                this.Result = ServerService.ProcessOnServer(ep0, this.m_Proc, txt, la);
+                // m_Proc lives only during a local run: the server gets the analyzers of the chosen text type
+                string an = null;
+                this.m_SpecAnals.TryGetValue(this.toolStripComboBoxTextType.Text, out an);
+                using (Processor proc = ProcessorService.CreateSpecificProcessor(an))
+                    this.Result = ServerService.ProcessOnServer(ep0, proc, txt, la);
                 List<Dratalix.Ner.TextAnnotation> res = new List<Dratalix.Ner.TextAnnotation>();
                 foreach (Dratalix.Ner.Referent r in this.Result.Entities)
                 {

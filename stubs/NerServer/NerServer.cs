@@ -1,6 +1,7 @@
 // Stand-in for the SDK's processing server (the real one is not part of the project): an HTTP
-// server that answers "GET /version" with the SDK version and "POST /process?lang=.." (the text in
-// UTF-8) with the entities found by the SDK, as XML that Dratalix.Ner.ServerService reads back.
+// server that answers "GET /version" with the SDK version and "POST /process?lang=..&spec=.." (the text in
+// UTF-8; spec: the specific analyzers to add to the general ones) with the entities found by the SDK,
+// as XML that Dratalix.Ner.ServerService reads back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +50,7 @@ namespace NerServer
                         text = rd.ReadToEnd();
                     MorphLang lang;
                     MorphLang.TryParse(ctx.Request.QueryString["lang"], out lang);
-                    using (Processor proc = ProcessorService.CreateProcessor())
+                    using (Processor proc = ProcessorService.CreateSpecificProcessor(ctx.Request.QueryString["spec"]))
                         res = ResultToXml(proc.Process(new SourceOfAnalysis(text), null, lang));
                 }
                 else

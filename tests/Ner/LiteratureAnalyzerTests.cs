@@ -10,7 +10,7 @@ namespace Dratalix.Tests.Ner
 {
     public class LiteratureAnalyzerTests
     {
-        const string Story = "Иван Морозов\nВесенний дождь\n\nГлава 1\n\n" +
+        internal const string Story = "Иван Морозов\nВесенний дождь\n\nГлава 1\n\n" +
             "Анна стояла у окна и смотрела на дорогу. Она ждала брата.\n" +
             "— Пётр, ты пришёл! — сказала Анна.\n" +
             "— Здравствуй, Анна, — ответил Пётр. Он снял шляпу и улыбнулся.\n" +

@@ -20,8 +20,7 @@ namespace Dratalix.Tests.NerDesk
 
         static NerDeskTests()
         {
-            ProcessorService.Initialize();
-            OrganizationAnalyzer.Initialize();
+            Dratalix.Ner.Test.Program.Initialize();
         }
 
         static T Field<T>(object obj, string name)
@@ -95,14 +94,22 @@ namespace Dratalix.Tests.NerDesk
             {
                 string url = "http://localhost:" + port;
                 Assert.Equal(ProcessorService.Version, ServerService.GetServerVersion(url));
-                using (Processor proc = ProcessorService.CreateProcessor())
-                {
-                    AnalysisResult local = proc.Process(new SourceOfAnalysis(Text), null, null);
-                    AnalysisResult remote = ServerService.ProcessOnServer(url, proc, Text, null);
-                    Assert.Equal(local.Entities.Select(r => r.ToString() + r.Occurrence.Count), remote.Entities.Select(r => r.ToString() + r.Occurrence.Count));
-                    Referent dep = remote.Entities.Single(r => r.ParentReferent != null);
-                    Assert.Contains(dep.ParentReferent, remote.Entities);
-                }
+                // the general analyzers on a text with a phone and an e-mail, and the literature analyzer that the text type "Литература" adds
+                foreach (string spec in new[] { null, Dratalix.Ner.Literature.LiteratureAnalyzer.ANALYZER_NAME })
+                    using (Processor proc = ProcessorService.CreateSpecificProcessor(spec))
+                    {
+                        string text = spec == null ? Text + " Тел. 8 (812) 765-43-21, a.kuznetsova@gpn.ru" : Dratalix.Tests.Ner.LiteratureAnalyzerTests.Story;
+                        Func<Referent, string> show = r => r.GetType().Name + ": " + r + " " + r.Occurrence.Count;
+                        List<string> local = proc.Process(new SourceOfAnalysis(text), null, null).Entities.Select(show).ToList();
+                        AnalysisResult remote = ServerService.ProcessOnServer(url, proc, text, null);
+                        Assert.Equal(local, remote.Entities.Select(show));
+                        Assert.Subset(new HashSet<string>(local), new HashSet<string>(spec == null ? new[] { "PhoneReferent: 8127654321 1", "UriReferent: a.kuznetsova@gpn.ru 1" }
+                            : new[] { "TextPeaceReferent: Глава 1 1", "CharacterReferent: Анна (жен.) 8" }));
+                        if (spec != null)
+                            continue;
+                        Referent dep = remote.Entities.Single(r => r.ParentReferent != null);
+                        Assert.Contains(dep.ParentReferent, remote.Entities);
+                    }
                 Assert.Null(ServerService.GetServerVersion("http://localhost:" + (port + 1)));
             }
             finally

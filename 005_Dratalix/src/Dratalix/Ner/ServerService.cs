@@ -9,7 +9,7 @@ using Dratalix.Morph;
 namespace Dratalix.Ner
 {
     /// <summary>
-    /// Обработка текста на сервере SDK (HTTP: GET адрес/version, POST адрес/process?lang=..)
+    /// Обработка текста на сервере SDK (HTTP: GET адрес/version, POST адрес/process?lang=..&amp;spec=..)
     /// </summary>
     public static class ServerService
     {
@@ -34,9 +34,10 @@ namespace Dratalix.Ner
         /// </summary>
         public static AnalysisResult ProcessOnServer(string address, Processor proc, string text, MorphLang lang = null)
         {
-            string xml;
+            // сервер обрабатывает теми же специфическими анализаторами, что есть в proc
+            string xml, spec = string.Join(";", new List<Analyzer>(proc.Analyzers).FindAll(a => a.IsSpecific).ConvertAll(a => a.Name));
             using (WebClient web = new WebClient() { Encoding = Encoding.UTF8 })
-                xml = web.UploadString(string.Format("{0}/process?lang={1}", address.TrimEnd('/'), lang == null ? "" : lang.ToString()), text);
+                xml = web.UploadString(string.Format("{0}/process?lang={1}&spec={2}", address.TrimEnd('/'), lang == null ? "" : lang.ToString(), spec), text);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
             AnalysisResult res = new AnalysisResult() { Sofa = new SourceOfAnalysis(text) };

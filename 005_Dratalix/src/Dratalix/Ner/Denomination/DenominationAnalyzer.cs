@@ -47,6 +47,11 @@ namespace Dratalix.Ner.Denomination
             ProcessorService.RegisterAnalyzer(new DenominationAnalyzer());
         }
 
+        public override Referent CreateReferent(string type)
+        {
+            return type == DenominationReferent.OBJ_TYPENAME ? new DenominationReferent() : null;
+        }
+
         public override void Process(AnalysisKit kit)
         {
             this.EmbedMatches(kit, m_Regex, m => new DenominationReferent() { Value = m.Value.ToUpper() });

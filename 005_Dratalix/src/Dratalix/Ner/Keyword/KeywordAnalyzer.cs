@@ -38,6 +38,11 @@ namespace Dratalix.Ner.Keyword
             ProcessorService.RegisterAnalyzer(new KeywordAnalyzer());
         }
 
+        public override Referent CreateReferent(string type)
+        {
+            return type == KeywordReferent.OBJ_TYPENAME ? new KeywordReferent() : null;
+        }
+
         public override void Process(AnalysisKit kit)
         {
             AnalyzerData ad = kit.GetAnalyzerData(this);

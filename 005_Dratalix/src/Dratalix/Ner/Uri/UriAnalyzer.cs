@@ -61,6 +61,11 @@ namespace Dratalix.Ner.Uri
             ProcessorService.RegisterAnalyzer(new UriAnalyzer());
         }
 
+        public override Referent CreateReferent(string type)
+        {
+            return type == UriReferent.OBJ_TYPENAME ? new UriReferent() : null;
+        }
+
         public override void Process(AnalysisKit kit)
         {
             this.EmbedMatches(kit, m_Regex, m =>
