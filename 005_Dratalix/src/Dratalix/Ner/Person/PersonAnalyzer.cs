@@ -1,6 +1,6 @@
 // Stand-in for the SDK's person analyzer: it finds only a full name written as three capitalised words, one of
 // them a patronymic (Фамилия Имя Отчество or Имя Отчество Фамилия), with a lower-case word right before it (a
-// post) in its occurrence, and no name dictionary.
+// post, not a verb) in its occurrence, and no name dictionary.
 using System;
 using System.Text;
 using Dratalix.Morph;
@@ -123,7 +123,8 @@ namespace Dratalix.Ner.Person
                 if (!_isName(t) || !_isName(t2) || !_isName(t3))
                     continue;
                 PersonReferent r = new PersonReferent();
-                if (_isSecname(t3))
+                // за отчеством ещё имя с заглавной: это Имя Отчество Фамилия со следующего слова
+                if (_isSecname(t3) && !_isName(t3.Next))
                 {
                     r.AddSlot(PersonReferent.ATTR_LASTNAME, (t as TextToken).Term, false);
                     r.AddSlot(PersonReferent.ATTR_FIRSTNAME, (t2 as TextToken).Term, false);
@@ -138,9 +139,9 @@ namespace Dratalix.Ner.Person
                 else
                     continue;
                 r = ad.RegisterReferent(r) as PersonReferent;
-                // стоящее прямо перед именем слово в нижнем регистре (должность, "сотрудник") входит в вхождение
+                // стоящее прямо перед именем слово в нижнем регистре (должность, "сотрудник"), но не глагол, входит в вхождение
                 TextToken prev = t.Previous as TextToken;
-                Token begin = prev != null && prev.Chars.IsLetter && prev.Chars.IsAllLower && LanguageHelper.IsCyrillic(prev.Term) ? prev : t;
+                Token begin = prev != null && prev.Chars.IsLetter && prev.Chars.IsAllLower && LanguageHelper.IsCyrillic(prev.Term) && !prev.Morph.Class.IsVerb ? prev : t;
                 ReferentToken rt = new ReferentToken(r, begin, t3, kit);
                 r.AddOccurenceOfRefTok(rt);
                 kit.EmbedToken(rt);
