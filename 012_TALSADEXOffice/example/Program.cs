@@ -31,12 +31,22 @@ namespace TALSADEX.Office.Example
             EventHandler opened = (s, e) => status.Text = "DocumentOpened: " + name();
             Action<string> open = path =>
             {
-                if (excel)
-                    book.TargetFile = path;
-                else
-                    word.TargetFile = path;
-                if (string.IsNullOrEmpty(path))
-                    status.Text = name() ?? "no document";
+                try
+                {
+                    if (excel)
+                        book.TargetFile = path;
+                    else
+                        word.TargetFile = path;
+                    // the Word control keeps a load's error to itself: its document is then not the file
+                    if (!string.IsNullOrEmpty(path) && name() != path)
+                        throw new IOException(path + " was not loaded");
+                    if (string.IsNullOrEmpty(path))
+                        status.Text = name() ?? "no document";
+                }
+                catch (Exception ex)
+                {
+                    status.Text = "Not opened: " + ex.Message;
+                }
             };
             tools.Items.Add("Open", null, (s, e) => open(file));
             if (!excel)
