@@ -35,19 +35,20 @@ namespace Dratalix.Tests.Address
         {
             GarObject room = AddressService.GetObject("r1");
             GarObject street = AddressService.GetObject("a7");
+            GarObject snt = AddressService.GetObject("a12");
             string path = Path.GetTempFileName();
-            File.WriteAllText(path, string.Format("{0};{1};100\r\n{2};{3};100\r\n{2};{1};100\r\nг. Москва, ул. Тверская;x;100\r\nпросто текст;x;100\r\n",
-                room.GetFullPath(" ", true, null), room.Guid, street.GetFullPath(" ", true, null), street.Guid));
+            File.WriteAllText(path, string.Format("{0};{1};100\r\n{2};{3};100\r\n{2};{1};100\r\nг. Москва, ул. Тверская;x;100\r\nпросто текст;x;100\r\n{4};{5};100\r\n",
+                room.GetFullPath(" ", true, null), room.Guid, street.GetFullPath(" ", true, null), street.Guid, snt.GetFullPath(" ", true, null), snt.Guid));
             AutotestsFile file = new AutotestsFile();
             file.Open(path);
             file.Save(path);
             file = new AutotestsFile();
             file.Open(path);
-            Assert.Equal(5, file.Autotests.Count);
+            Assert.Equal(6, file.Autotests.Count);
             Assert.Equal("обл. Тестовая р-н Северный г. Энск ул. Ленина д. 5 кв. 7", file.Autotests[0].Text);
             foreach (Autotest t in file.Autotests)
                 t.Process();
-            Assert.Equal(new[] { AutotestStatus.Ok, AutotestStatus.Ok, AutotestStatus.Error, AutotestStatus.Error, AutotestStatus.Error },
+            Assert.Equal(new[] { AutotestStatus.Ok, AutotestStatus.Ok, AutotestStatus.Error, AutotestStatus.Error, AutotestStatus.Error, AutotestStatus.Ok },
                 file.Autotests.ConvertAll(t => t.Status).ToArray());
             Assert.Equal("r1", file.Autotests[0].RealObject.Id);
             Assert.Equal("a7", file.Autotests[2].RealObject.Id);

@@ -42,6 +42,7 @@ namespace Dratalix.Address.Internal
             _addKw(AddrLevel.Territory, "мкр.", "МКР МИКРОРАЙОН");
             _addKw(AddrLevel.Territory, "тер.", "ТЕР ТЕРРИТОРИЯ");
             _addKw(AddrLevel.Territory, "кв-л", "КВ-Л КВАРТАЛ");
+            _addKw(AddrLevel.Territory, "снт", "СНТ");
             _addKw(AddrLevel.Street, "ул.", "УЛ УЛИЦА");
             _addKw(AddrLevel.Street, "пр-кт", "ПР-КТ ПР-Т ПР ПРОСПЕКТ");
             _addKw(AddrLevel.Street, "пер.", "ПЕР ПЕРЕУЛОК");
