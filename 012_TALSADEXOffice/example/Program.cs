@@ -37,11 +37,11 @@ namespace TALSADEX.Office.Example
                         book.TargetFile = path;
                     else
                         word.TargetFile = path;
-                    // the Word control keeps a load's error to itself: its document is then not the file
-                    if (!string.IsNullOrEmpty(path) && name() != path)
-                        throw new IOException(path + " was not loaded");
                     if (string.IsNullOrEmpty(path))
                         status.Text = name() ?? "no document";
+                    // the Word control keeps a load's error to itself: its document is then not the file
+                    else if (name() != path)
+                        throw new IOException(path + " was not loaded");
                 }
                 catch (Exception ex)
                 {

@@ -105,10 +105,8 @@ namespace Dratalix.Tests.NerDesk
                         Assert.Equal(local, remote.Entities.Select(show));
                         Assert.Subset(new HashSet<string>(local), new HashSet<string>(spec == null ? new[] { "PhoneReferent: 8127654321 1", "UriReferent: a.kuznetsova@gpn.ru 1" }
                             : new[] { "TextPeaceReferent: Глава 1 1", "CharacterReferent: Анна (жен.) 8" }));
-                        if (spec != null)
-                            continue;
-                        Referent dep = remote.Entities.Single(r => r.ParentReferent != null);
-                        Assert.Contains(dep.ParentReferent, remote.Entities);
+                        if (spec == null)
+                            Assert.Contains(remote.Entities.Single(r => r.ParentReferent != null).ParentReferent, remote.Entities);
                     }
                 Assert.Null(ServerService.GetServerVersion("http://localhost:" + (port + 1)));
             }
