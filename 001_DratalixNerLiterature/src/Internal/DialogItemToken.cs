@@ -157,9 +157,10 @@ namespace Dratalix.Ner.Literature.Internal
                             t = t.Next;
                         }
                         // The inner loop already moved t past the bracket, so the outer t.Next
-                        // would skip one token unless the loop stops here.
+                        // would skip one token unless t steps back one token here.
                         if (t == null)
                             break;
+                        t = t.Previous;
                         continue;
                     }
                 }
@@ -324,7 +325,7 @@ namespace Dratalix.Ner.Literature.Internal
                     return null;
                 if (dlg0.FirstEx != null && dlg0.FirstEx == dlg.SecondEx)
                     return null;
-                if (dlg.SecondEx != null && dlg0.SecondEx == dlg.FirstEx)
+                if (dlg0.SecondEx != null && dlg0.SecondEx == dlg.FirstEx)
                     return null;
                 if (dlg.Speaker == null && dlg0.Speaker != null)
                 {
@@ -380,7 +381,7 @@ namespace Dratalix.Ner.Literature.Internal
                         // An oblique-case character not after a preposition is an addressee
                         // candidate, but once a verb is found only when it directly follows the
                         // verb or the speaker.
-                        if ((t.Morph.Case.IsDative || t.Morph.Case.IsGenitive || t.Morph.Case.IsAccusative) && !t.Previous.Morph.Class.IsPreposition)
+                        if ((t.Morph.Case.IsDative || t.Morph.Case.IsGenitive || t.Morph.Case.IsAccusative) && (t.Previous == null || !t.Previous.Morph.Class.IsPreposition))
                         {
                             if (wantToSpeak == null)
                                 preLeft = t;
