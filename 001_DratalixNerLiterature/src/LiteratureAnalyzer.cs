@@ -165,8 +165,11 @@ namespace Dratalix.Ner.Literature
                 cv.TotalCount++;
                 ReferentToken rt = new ReferentToken(cv, mt.BeginToken, mt.EndToken, null);
                 rt.Morph = mt.Morph;
+                bool isFirstSpan = mt.BeginToken == first;
                 kit.EmbedToken(rt);
                 t = rt;
+                if (isFirstSpan)
+                    first = rt;
                 // Embedding replaces the tokens at a chapter boundary, so the chapter is rebound
                 // to the new token.
                 if (begins.ContainsKey(t.BeginChar))
