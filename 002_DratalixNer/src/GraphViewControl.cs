@@ -209,6 +209,8 @@ namespace Dratalix.Ner
             {
                 if (this.DesignMode)
                     return;
+                if (flowChart == null)
+                    return;
                 // Only selected boxes are cleared before the lookup. A value not in Links leaves
                 // nothing selected.
                 flowChart.Selection.Boxes.Clear();
