@@ -289,6 +289,25 @@ namespace Dratalix.Ner
             
         }
 
+        private static bool IsInCycle(TreeNodeWrapper w)
+        {
+            List<TreeNodeWrapper> seen = new List<TreeNodeWrapper>();
+            List<TreeNodeWrapper> stack = new List<TreeNodeWrapper>(w.Parents);
+            while (stack.Count > 0)
+            {
+                TreeNodeWrapper x = stack[stack.Count - 1];
+                stack.RemoveAt(stack.Count - 1);
+                if (x == w)
+                    return true;
+                if (seen.Contains(x))
+                    continue;
+                seen.Add(x);
+                if (x.Parents != null)
+                    stack.AddRange(x.Parents);
+            }
+            return false;
+        }
+
         /// <summary>
         /// Преобразовать результат иерархии типов в иерархию для TreeView
         /// </summary>
@@ -305,8 +324,8 @@ namespace Dratalix.Ner
                 // A null language is replaced by MorphLang.Unknown for the display text.
                 dic.Add(tag, new TreeNodeWrapper() { Source = r, Display = r.ToStringEx(false, lang == null ? MorphLang.Unknown : lang, 0) });
                 // The referent's Tag is overwritten with the node key ("1", "2", ...). Parent
-                // links are later resolved through this Tag, so referents outside objs are found
-                // only if their Tag happens to be such a key.
+                // links are later resolved through this Tag, and a key left by an earlier call on
+                // a referent outside objs leads to a node of another source, which is not linked.
                 r.Tag = tag;
             }
             foreach (TreeNodeWrapper w in dic.Values)
@@ -322,7 +341,7 @@ namespace Dratalix.Ner
                     TreeNodeWrapper twr;
                     // A referent that points to itself is not linked, so no node becomes its own
                     // parent.
-                    if (tag != null && dic.TryGetValue(tag, out twr) && twr != w)
+                    if (tag != null && dic.TryGetValue(tag, out twr) && twr != w && twr.Source == tomy)
                     {
                         if (twr.Children == null)
                             twr.Children = new List<TreeNodeWrapper>();
@@ -347,7 +366,7 @@ namespace Dratalix.Ner
                         {
                             string tag = (s.Value as Referent).Tag as string;
                             TreeNodeWrapper twr2;
-                            if (tag != null && dic.TryGetValue(tag, out twr2))
+                            if (tag != null && dic.TryGetValue(tag, out twr2) && twr2.Source == s.Value)
                             {
                                 if (w.Children == null)
                                     w.Children = new List<TreeNodeWrapper>();
@@ -393,6 +412,9 @@ namespace Dratalix.Ner
                             xx = xx.Parents[0];
                         }
                     }
+                    // A node that can reach itself through any of its parents is flagged too.
+                    if (w.Error == null && IsInCycle(w))
+                        w.Error = "Circle dep";
                 }
             }
             List<TreeNodeWrapper> res = new List<TreeNodeWrapper>();
@@ -449,7 +471,8 @@ namespace Dratalix.Ner
                     {
                         // The group caption is the child count and the type caption, for example
                         // "(3) Person".
-                        tr.Display = string.Format("({0}) {1}", tr.Children == null ? 0 : tr.Children.Count, tr.Source.InstanceOf.Caption);
+                        if (dic.ContainsValue(tr))
+                            tr.Display = string.Format("({0}) {1}", tr.Children == null ? 0 : tr.Children.Count, tr.Source.InstanceOf.Caption);
                         if (sorting)
                         {
                             // Sorting happens only here, so with groupByTypes false the sorting
