@@ -220,7 +220,7 @@ namespace Dratalix.Unitext.Gui
             float mulh = (float)this.panel1.Height / (float)(this.m_Height > 0 ? this.m_Height : this.pictureBox1.Height);
             if (mulw > mulh)
                 mulw = mulh;
-			this.pictureBox1.Size = new Size((int)(this.pictureBox1.Width * mulw), (int)(this.pictureBox1.Height * mulw) - 8);
+			this.pictureBox1.Size = new Size((int)((this.m_Width > 0 ? this.m_Width : this.pictureBox1.Width) * mulw), (int)((this.m_Height > 0 ? this.m_Height : this.pictureBox1.Height) * mulw) - 8);
 			this.m_FitOnLoad = true;
 		}
         /// <summary>
@@ -280,7 +280,7 @@ namespace Dratalix.Unitext.Gui
                 // frames over them, so text is never hidden by an image.
                 foreach (UnilayRectangle r in this.m_Page.Rects)
                 {
-                    if (r.Text == null)
+                    if (r.ImageContent == null)
                         continue;
                     double x1 = r.Left * this.pictureBox1.Width;
                     x1 /= this.m_Width;
