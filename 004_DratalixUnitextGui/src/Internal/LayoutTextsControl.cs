@@ -144,10 +144,15 @@ namespace Dratalix.Unitext.Gui.Internal
                             // A new line starts when the line number changes or is 0; otherwise
                             // words are separated by a space unless NoWhitespaceBefore is set.
                             if (this.m_Page.Rects[i - 1].LineNumber != r.LineNumber || r.LineNumber == 0)
+                            {
                                 richText.AppendText("\n");
+                                this.m_Map.Add(null);
+                            }
                             else if (!r.NoWhitespaceBefore)
+                            {
                                 richText.AppendText(" ");
-                            this.m_Map.Add(null);
+                                this.m_Map.Add(null);
+                            }
                         }
                         for(int ii = 0; ii < r.Text.Length; ii++)
                         {
