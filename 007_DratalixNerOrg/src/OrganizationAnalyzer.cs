@@ -23,7 +23,7 @@ namespace Dratalix.Ner.Org
         /// </summary>
         private ReferentToken TryAttachOrgBefore(Token t)
         { 
-            if (t == null || t.Previous == null || (t.Previous is ReferentToken)) 
+            if (t == null || t.Previous == null || ((t.Previous is ReferentToken) && !(t.Previous.GetReferent() is OrganizationReferent))) 
                 return null;
             OrganizationReferent v0 = t.GetReferent() as OrganizationReferent;
             int lev = t.Previous.EndChar;
