@@ -92,7 +92,9 @@ namespace Dratalix.Tests.Class
                 Assert.Equal(50F, cl.Config.PercentFirstSecond);
                 Assert.Equal(3, cl.Config.SecIndexCoef);
                 Assert.True(cl.Config.BigrammMorphcontrol);
-                Assert.Equal(2.5, cl.GetRubrics().Single(r => r.Name == "Спорт").MinTP);
+                RubricInfo sport = cl.GetRubrics().Single(r => r.Name == "Спорт");
+                Assert.Equal(2.5, sport.MinTP);
+                Assert.Equal(0.5, sport.Lev);
             }
         }
 

@@ -156,6 +156,7 @@ namespace CLASS.Internal
         /// </summary>
         public void Start()
         {
+            this.Dispose();
             this.Open(this.m_IndexPath);
         }
 
@@ -409,6 +410,8 @@ namespace CLASS.Internal
                                 ri.MinTP = temp;
                             if (this.m_Config.RubMinBp.TryGetValue(ri.Name, out temp))
                                 ri.MinBP = temp;
+                            if (this.m_Config.RubLev.TryGetValue(ri.Name, out temp))
+                                ri.Lev = temp;
                         }
                     }
                 }
