@@ -105,7 +105,7 @@ namespace CLASS.Internal
                 byte[] bts = Encoding.UTF8.GetBytes(sb.ToString());
                 fs.Write(bts, 0, bts.Length);
 
-                for ( int i = 0; i < rubrics.Count; i++)
+                for ( int i = 0; i < rubrics.Count && i < m_Rubrics; i++)
                 {
                     // Rows per rubric and kind; e.g. 120 rows with 3 rubrics give 120 / 6 = 20
                     // values (0..19).
