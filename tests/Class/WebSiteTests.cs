@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.SessionState;
 using CLASS;
 using CLASS.Controllers;
 using Xunit;
@@ -20,6 +21,16 @@ namespace Dratalix.Tests.Class
         {
             MvcApplication.Engine = ClassifierTests.Train(Path.Combine(m_Dir, "Index"));
             MvcApplication.AppPath = m_Dir;
+            HttpContext.Current = Visitor("1");
+        }
+
+        /// <summary>A visitor's request with its own session, which keeps an upload's text for the next page</summary>
+        static HttpContext Visitor(string sessionId)
+        {
+            var ctx = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            SessionStateUtility.AddHttpSessionStateToContext(ctx, new HttpSessionStateContainer(sessionId, new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            return ctx;
         }
 
         public void Dispose()
@@ -49,11 +60,18 @@ namespace Dratalix.Tests.Class
             Assert.Contains("<td>МАТЧ</td>", (string)res.ViewData["Detail"]);
             Assert.Contains("<td>Экономика</td>", ((ContentResult)new HomeController().AnalyzeMin("Курс рубля и ставка банка")).Content);
 
-            // an uploaded file is classified by its text; an empty one returns to Index with its message
-            var up = (RedirectToRouteResult)new HomeController().FileUpload(new PostedFile("t.txt", System.Text.Encoding.UTF8.GetBytes("Банк поднял ставку, курс рубля упал.")));
+            // an uploaded file is classified by its text, for its visitor alone; an empty one returns to Index with its message
+            // a file named like one of the site's is not written over it
+            File.WriteAllText(Path.Combine(m_Dir, "Web.config"), "<configuration/>");
+            var up = (RedirectToRouteResult)new HomeController().FileUpload(new PostedFile("Web.config", System.Text.Encoding.UTF8.GetBytes("Банк поднял ставку, курс рубля упал.")));
             Assert.Equal("Analyze", up.RouteValues["action"]);
+            Assert.Equal("<configuration/>", File.ReadAllText(Path.Combine(m_Dir, "Web.config")));
+            Assert.Single(Directory.GetFiles(m_Dir));
+            HttpContext uploader = HttpContext.Current;
+            HttpContext.Current = Visitor("2");
+            Assert.StartsWith("По данным компании", (string)((ViewResult)new HomeController().Index()).ViewData["Text"]);
+            HttpContext.Current = uploader;
             Assert.Contains("<td>Экономика</td>", (string)((ViewResult)new HomeController().Analyze(null)).ViewData["Result"]);
-            Assert.False(File.Exists(Path.Combine(m_Dir, "t.txt")));
             up = (RedirectToRouteResult)new HomeController().FileUpload(new PostedFile("e.txt", new byte[0]));
             Assert.Equal("Index", up.RouteValues["action"]);
             Assert.Equal("Не удалось извлечь текст из файла e.txt", ((ViewResult)new HomeController().Index()).ViewData["Text"]);

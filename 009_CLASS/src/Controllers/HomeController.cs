@@ -17,7 +17,11 @@ namespace CLASS.Controllers
 
         public static bool CanClearIndex = true;
 
-        private static string UploadText = null;
+        private static string UploadText
+        {
+            get { return System.Web.HttpContext.Current.Session["UploadText"] as string; }
+            set { System.Web.HttpContext.Current.Session["UploadText"] = value; }
+        }
 
         public static string Title
         {
@@ -183,7 +187,7 @@ namespace CLASS.Controllers
 
                     String fileName = Path.GetFileName(uploadFile.FileName);
                     String appPath = MvcApplication.AppPath;
-                    String path = Path.Combine(appPath, fileName);
+                    String path = Path.Combine(appPath, Guid.NewGuid().ToString("N") + Path.GetExtension(fileName));
 
                     uploadFile.SaveAs(path);
                     txt = TextHelper.ExtractText(path, null, true);
