@@ -85,7 +85,7 @@ namespace Dratalix.Tests.Class
         [Fact]
         public void TestRunsACsvInTheBackground()
         {
-            string csv = "Спорт;" + string.Join("\r\nСпорт;", ClassifierTests.Sport) + "\r\nЭкономика;Курс рубля и ставка банка растут.\r\nЭкономика;Вратарь забил гол в матче.";
+            string csv = "Спорт;" + string.Join("\r\nСпорт;", ClassifierTests.Sport) + "\r\nЭкономика;Курс рубля; ставка банка растут.\r\nЭкономика;Вратарь забил гол в матче.";
             new TestController().Load(new PostedFile("t.csv", System.Text.Encoding.UTF8.GetBytes(csv)));
             for (int i = 0; i < 100 && TestController.LoadingPercent >= 0; i++)
                 Thread.Sleep(100);

@@ -232,8 +232,7 @@ namespace CLASS.Controllers
             if (uploadFile != null && uploadFile.ContentLength > 0)
             {
                 m_FileName = Path.GetFileName(uploadFile.FileName);
-                string appPath = MvcApplication.AppPath;
-                string path = Path.Combine(appPath, m_FileName);
+                string path = Path.Combine(Path.GetTempPath(), m_FileName);
 
                 if (System.IO.File.Exists(path))
                     System.IO.File.Delete(path);
@@ -268,7 +267,7 @@ namespace CLASS.Controllers
                             if (data[j] == '\r' || data[j] == '\n')
                                 break;
 
-                            if (data[j] == ';')
+                            if (data[j] == ';' && rc == null)
                             {
                                 rc = data.Substring(i, j - i);
                                 start = j + 1;
