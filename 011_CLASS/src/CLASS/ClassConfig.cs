@@ -82,7 +82,7 @@ namespace CLASS
                     else if (root.LocalName == "SignNotZero") cfg.Loading.NonzeroSignificAlgorithm = SignNotZero = root.InnerText == "true";
                     else if (root.LocalName == "AlgoClass") cfg.Search.AlgoClass = AlgoClass = root.InnerText == "true";
                     else if (root.LocalName == "SpecTerms") cfg.Loading.UserTerms = m_SpecTermsList = root.InnerText;
-                    else if (root.LocalName == "BigrammControl") cfg.Loading.BigramTyp = root.InnerText == "true" ? LoadConfig.BigramManageType.MorphoControl : LoadConfig.BigramManageType.TwoWord;
+                    else if (root.LocalName == "BigrammControl") cfg.Loading.BigramTyp = (BigrammMorphcontrol = root.InnerText == "true") ? LoadConfig.BigramManageType.MorphoControl : LoadConfig.BigramManageType.TwoWord;
                     else if (root.LocalName == "UseDerivates") m_UseDerivates = cfg.Loading.UseDerivateNormalization = root.InnerText == "true";
                     else if (root.LocalName == "MaxTextLength") { float f; if (MiscHelper.TryParseFloat(root.InnerText, out f)) MaxTextLength = (int)f; }
                     else if (root.LocalName == "SecIndexCoef") { float f; if (MiscHelper.TryParseFloat(root.InnerText, out f)) SecIndexCoef = (int)f; }
