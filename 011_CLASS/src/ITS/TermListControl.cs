@@ -291,9 +291,16 @@ namespace ITS {
             // entry.
             if (i < m_Parts.Count)
             {
-                p = m_Parts[i];
-                m_Params.FirstIndex = p.MinId;
-                m_Terms = m_Target.GetTerms(m_Params);
+                try
+                {
+                    p = m_Parts[i];
+                    m_Params.FirstIndex = p.MinId;
+                    m_Terms = m_Target.GetTerms(m_Params);
+                }
+                catch (Exception exc)
+                {
+                    MessageBox.Show(exc.Message);
+                }
             }
             else
             {
@@ -304,7 +311,18 @@ namespace ITS {
                     m_Params.FirstIndex = m_Parts[m_Parts.Count - 1].MaxId + 1;
                     m_Terms = m_Target.GetTerms(m_Params);
 
-                    if (m_Terms != null)
+                    if (m_Terms != null && m_Terms.Count == 0)
+                    {
+                        // Nothing follows the last part: the "next portion" entry is dropped and
+                        // the last part is shown again.
+                        m_Ignore = 1;
+                        toolStripComboBoxParts.Items.RemoveAt(i);
+                        toolStripComboBoxParts.SelectedIndex = i - 1;
+                        m_Ignore = 0;
+                        m_Params.FirstIndex = m_Parts[i - 1].MinId;
+                        m_Terms = m_Target.GetTerms(m_Params);
+                    }
+                    else if (m_Terms != null)
                     {
                         p = new Part
                         {
