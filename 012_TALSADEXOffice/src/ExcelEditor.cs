@@ -209,7 +209,7 @@ namespace TALSADEX.Office
 
                 m_WordAppln.Visible = true;
                 int old = WinAPI.GetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE);
-                int nw = old & 0x00C00000 & ~0x00080000 & ~0x00040000;
+                int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
                 WinAPI.SetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE, nw);
 
                 WinAPI.WINDOWPLACEMENT placement;
@@ -236,7 +236,7 @@ namespace TALSADEX.Office
                 }
 
                 int old = WinAPI.GetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE);
-                int nw = old & 0x00C00000 & ~0x00080000 & ~0x00040000;
+                int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
                 WinAPI.SetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE, nw);
 
                 WinAPI.WINDOWPLACEMENT placement;
@@ -247,8 +247,13 @@ namespace TALSADEX.Office
                 placement.showCmd = 3;
                 WinAPI.SetWindowPlacement(this.m_WordWindowHandle, ref placement);
 
-                if (m_Document != null)
-                    m_Document.Activate();
+                // a second COM error here is not raised out of ShowEditor
+                try
+                {
+                    if (m_Document != null)
+                        m_Document.Activate();
+                }
+                catch (COMException) { }
                 // We're attaching new documents so we need to 
                 // reset the options below on every attach.
                 this.ApplyDefaultSettings();
