@@ -117,15 +117,22 @@ namespace TALSADEX.Office
             set
             {
                 m_TargetFile = value;
-                // Only returns early when both the editor and the value are null; a non-null value
-                // set before Load reaches m_Editor.LoadFile with a null editor.
-                if (m_Editor == null && value == null)
+                // Returns early while the editor does not exist yet; the path is kept in
+                // m_TargetFile and loaded by Load.
+                if (m_Editor == null)
                     return;
                 // Any WorkbookOpen raised while LoadFile runs is ignored through this flag,
-                // because DocumentOpened is raised once just below.
+                // because DocumentOpened is raised once just below; it is reset even if LoadFile
+                // throws.
                 m_IgnoreDocOpened = 1;
-                m_Document = m_Editor.LoadFile(this.m_TargetFile);
-                m_IgnoreDocOpened = 0;
+                try
+                {
+                    m_Document = m_Editor.LoadFile(this.m_TargetFile);
+                }
+                finally
+                {
+                    m_IgnoreDocOpened = 0;
+                }
                 // A null TargetFile closes the current workbook without raising DocumentOpened.
                 if (m_DocumentOpened != null && m_TargetFile != null)
                     m_DocumentOpened(this, EventArgs.Empty);
@@ -180,6 +187,8 @@ namespace TALSADEX.Office
             SizeChanged += new EventHandler(this.WordHostControl_SizeChanged);
             VisibleChanged += new EventHandler(this.WordHostControl_SizeChanged);
             Paint += new PaintEventHandler(this.MSWordControl_Paint);
+            if (m_TargetFile != null)
+                this.TargetFile = m_TargetFile;
         }
 
         /// <summary>
@@ -206,7 +215,8 @@ namespace TALSADEX.Office
             // Re-assigning the path reloads it through the editor, so Document points at the
             // workbook the user just opened.
             this.TargetFile = m_TargetFile;
-            m_DocumentOpened(this, EventArgs.Empty);                   
+            if (m_TargetFile == null)
+                m_DocumentOpened(this, EventArgs.Empty);                   
         }
             
         /// <summary>
