@@ -106,11 +106,16 @@ namespace TALSADEX.Office
                     this.m_TargetFile = value;
 
                     // Raised around LoadFile so the DocumentOpen event that Open fires is ignored;
-                    // if LoadFile throws, the catch below skips the reset and the flag stays at 1
-                    // for all instances.
+                    // the flag is reset to 0 even if LoadFile throws.
                     MSWordControl.m_IgnoreDocOpened = 1;
-                    this.m_Document = m_Editor.LoadFile(this.m_TargetFile);
-                    MSWordControl.m_IgnoreDocOpened = 0;
+                    try
+                    {
+                        this.m_Document = m_Editor.LoadFile(this.m_TargetFile);
+                    }
+                    finally
+                    {
+                        MSWordControl.m_IgnoreDocOpened = 0;
+                    }
 
                     // An empty string loads a blank document but raises no DocumentOpened; a null
                     // name raises none either.

@@ -73,6 +73,8 @@ namespace Dratalix.Tests.Office
                 Assert.False(File.Exists(ctl.Document.FullName));
                 ctl.TargetFile = null;
                 Assert.Null(ctl.Document);
+                // a file that fails to load does not stop the control from following later opens
+                ctl.TargetFile = Path.Combine(m_Dir, "missing.docx");
 
                 // a document the user opens inside Word is closed and reloaded through TargetFile
                 Word.Application app = ctl.Application;
