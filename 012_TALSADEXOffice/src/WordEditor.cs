@@ -354,8 +354,8 @@ namespace TALSADEX.Office
                 catch { }
 
                 int l = WinAPI.GetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE);
-                // keep only the caption bits, without system menu and sizing border
-                int newL = l & 0x00C00000 & ~0x00080000 & ~0x00040000;
+                // no caption, system menu or sizing border
+                int newL = l & ~0x00C00000 & ~0x00080000 & ~0x00040000;
 
                 WinAPI.SetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE, newL);
 
@@ -386,10 +386,15 @@ namespace TALSADEX.Office
                 }
                 else
                 {
-                    this.m_WordAppln.Options.LabelSmartTags = true;
+                    // a second COM error here is not raised out of ShowEditor
+                    try
+                    {
+                        this.m_WordAppln.Options.LabelSmartTags = true;
+                    }
+                    catch { }
                     int l = WinAPI.GetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE);
-                    // keep only the caption bits, without system menu and sizing border
-                    int newL = l & 0x00C00000 & ~0x00080000 & ~0x00040000;
+                    // no caption, system menu or sizing border
+                    int newL = l & ~0x00C00000 & ~0x00080000 & ~0x00040000;
 
                     WinAPI.SetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE, newL);
 
@@ -405,8 +410,12 @@ namespace TALSADEX.Office
 
 
                     WinAPI.SetWindowPlacement(this.m_WordWindowHandle, ref wPlache);
-                    if (this.m_Document != null)
-                        m_Document.Activate();
+                    try
+                    {
+                        if (this.m_Document != null)
+                            m_Document.Activate();
+                    }
+                    catch { }
 
 
                     ApplyDefaultSettings();
