@@ -296,7 +296,7 @@ namespace ITS
                                 // from the start of the mention is within PersonsTermsDist. With a
                                 // limit of 5, index 15 gives distance 5 and index 8 gives 2, so
                                 // both are kept; index 3 gives 7 and stops the walk.
-                                for (int i = i_first_term; i >= 0; i--)
+                                for (int i = i_first_term; i >= 0 && i < comex.TermEntries.Count; i--)
                                 {
                                     int d = ee.FirstIndex - comex.TermEntries[i].Index;
                                     if (d < 0)
