@@ -50,7 +50,7 @@ namespace ITS.Internal {
             {
                 if (Particulars == null)
                     return null;
-                List<EntityEx> res = new List<EntityEx>(Particulars);
+                List<EntityEx> res = new List<EntityEx>();
                 this._getAllParticulars(res, this);
                 return res;
             }
@@ -64,18 +64,19 @@ namespace ITS.Internal {
         {
             if (e.Particulars == null)
                 return;
+            List<EntityEx> added = new List<EntityEx>();
             foreach (EntityEx p in e.Particulars)
             {
                 // All children of a level are added before descending, so a child already in the
                 // list is not walked again.
                 if (!res.Contains(p) && p != this)
+                {
                     res.Add(p);
+                    added.Add(p);
+                }
             }
-            foreach (EntityEx p in e.Particulars)
-            {
-                if (!res.Contains(p) && p != this)
-                    this._getAllParticulars(res, p);
-            }
+            foreach (EntityEx p in added)
+                this._getAllParticulars(res, p);
         }
 
         /// <summary>
