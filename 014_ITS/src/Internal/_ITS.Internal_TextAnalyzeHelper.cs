@@ -269,7 +269,7 @@ namespace ITS.Internal
                             Term tmp1 = data.AddTerm(str1);
                             tmp1.AddSample(sofa.Substring(t.BeginChar, tt.EndChar + 1 - t.BeginChar));
                             t.Tag = tmp1;
-                            words.Add(new EntryItem() { Term = tmp1, Index = lastWordIndex, BeginChar = t.BeginChar + lastWordBegChar, EndChar = lastWordBegChar + tt.EndChar + 1 - t.BeginChar });
+                            words.Add(new EntryItem() { Term = tmp1, Index = lastWordIndex, BeginChar = t.BeginChar + lastWordBegChar, EndChar = lastWordBegChar + tt.EndChar });
                             // Continues after the matched user term, so its inner tokens are not
                             // indexed again.
                             t = tt.EndToken;
@@ -291,7 +291,7 @@ namespace ITS.Internal
                             Term tmp1 = data.AddTerm(str1);
                             tmp1.AddSample(sofa.Substring(t.BeginChar, tt.EndChar + 1 - t.BeginChar));
                             t.Tag = tmp1;
-                            words.Add(new EntryItem() { Term = tmp1, Index = lastWordIndex, BeginChar = t.BeginChar + lastWordBegChar, EndChar = lastWordBegChar + tt.EndChar + 1 - t.BeginChar });
+                            words.Add(new EntryItem() { Term = tmp1, Index = lastWordIndex, BeginChar = t.BeginChar + lastWordBegChar, EndChar = lastWordBegChar + tt.EndChar });
                             t = tt;
                         }
                         else if (t is TextToken)
