@@ -51,6 +51,8 @@ namespace Dratalix.Tests.ITS
             using (LocalRepository r = Open(dir))
             {
                 r.BigramsPersons.Add(5, 30, 2, 1, 0);
+                r.BigramsPersons.Add(5, 30, 2, 0, 2);
+                r.BigramsPersons.Add(5, 30, 2, 0, 3);
                 r.BigramsPersons.Add(5, 20, 7, 1, 0);
                 r.BigramsPersons.Add(5, 20, 1, 2, 0);
                 r.BigramsPersons.Flush();
@@ -69,6 +71,7 @@ namespace Dratalix.Tests.ITS
                 Assert.Equal(new[] { 1, 7 }, new[] { buf.GetInt(1, 0), buf.GetInt(1, 1) });
                 Assert.Equal(4, buf.GetInt(2, 1));
                 Assert.Equal(1, buf.GetInt(3, 1));
+                Assert.Equal(5, buf.GetInt(3, 2));
                 Assert.Equal(0, buf.Find(20));
                 Assert.Equal(2, buf.Find(30));
                 Assert.Equal(-1, buf.Find(25));

@@ -80,10 +80,10 @@ namespace ITS.Repository
             Stat st;
             if(s.TryGetValue(person, out st))
             {
-                // Send counts are accumulated, but Received is replaced by the latest value. Coef
+                // Send and Received counts are accumulated. Coef
                 // keeps its first value.
                 st.Send += sendCount;
-                st.Received = receivedCount;
+                st.Received += receivedCount;
                 s[person] = st;
             }
             else
