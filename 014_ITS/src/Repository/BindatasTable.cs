@@ -82,9 +82,9 @@ namespace ITS.Repository
 
         public int GetDataSize(int key)
         {
-            // Only the header is read here, enough for the ids, a short type string and the
-            // length.
-            byte[] data = this.ReadKeyData(key, 4 * 4 + 2 + 2);
+            // The whole record is read, since the type string before the length may be of any
+            // size.
+            byte[] data = this.ReadKeyData(key);
             if (data == null) return -1;
             Record r = new Record();
             if (!r.Restore(data, true)) return -1;
