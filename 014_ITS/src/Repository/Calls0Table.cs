@@ -78,7 +78,7 @@ namespace ITS.Repository
             {
                 // If a batch reads nothing the cursor jumps over the whole window, so fetching
                 // still moves towards the maximum key.
-                this.m_FetchLastId = this.m_FetchLastId + maxCount;
+                this.m_FetchLastId = this.m_FetchLastId + maxCount - 1;
                 return rt;
             }
             foreach (KeyValuePair<int, byte[]> kp in res)
