@@ -96,7 +96,7 @@ namespace ITS.Repository
             {
                 // When no data is returned, the cursor skips the whole requested range so the scan
                 // keeps moving.
-                m_FetchLastId += maxCount;
+                m_FetchLastId += maxCount - 1;
                 return conts;
             }
             foreach (KeyValuePair<int, byte[]> r in res)
