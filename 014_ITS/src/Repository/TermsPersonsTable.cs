@@ -24,6 +24,7 @@ namespace ITS.Repository
         {
             public int Send;
             public int Received;
+            public float Coef;
         }
 
         int m_BufCount = 0;
@@ -36,7 +37,7 @@ namespace ITS.Repository
             foreach (var p in this.m_Buf)
             {
                 foreach (var t1 in p.Value)
-                    this.AddFixRecord(p.Key, t1.Key, t1.Value.Send, t1.Value.Received, 0, 0, 0, 0);
+                    this.AddFixRecord(p.Key, t1.Key, t1.Value.Send, t1.Value.Received, t1.Value.Coef, 0, 0, 0);
             }
             this.m_Buf.Clear();
             this.m_BufCount = 0;
@@ -78,10 +79,10 @@ namespace ITS.Repository
             Stat cnt;
             if (!vok.TryGetValue(personId, out cnt))
             {
-                vok.Add(personId, new Stat() { Send = sendCount, Received = receivedCount });
+                vok.Add(personId, new Stat() { Send = sendCount, Received = receivedCount, Coef = f });
                 m_BufCount++;
             }
-            else vok[personId] = new Stat() { Send = sendCount + cnt.Send, Received = receivedCount + cnt.Received };
+            else vok[personId] = new Stat() { Send = sendCount + cnt.Send, Received = receivedCount + cnt.Received, Coef = f };
             // Past a million distinct pairs the buffer is written and flushed.
             if (this.m_BufCount > 1000000)
                 this._saveBuf();
