@@ -127,7 +127,7 @@ namespace ITS.Repository
       var rzs=new List<Term>();
       if(recs==null)
       {
-        this.m_FetchLastId+=maxCount;
+        this.m_FetchLastId+=maxCount-1;
         return rzs;
       }
       foreach(var rec in recs)
