@@ -257,7 +257,7 @@ namespace ITS
                 {
                     foreach (var pee in ll)
                     {
-                        if (pee.DepartmentId == 0)
+                        if (pee.DepartmentId == 0 && pee.Id > 0)
                         {
                             pee.DepartmentId = d0.Id;
                             // The Org attribute is replaced so it holds the department name rather
