@@ -330,8 +330,8 @@ namespace ITS
                 m_Changed = true;
                 m_TempBufTerms.Add(ei.Spelling, ei);
 
-                // Add throws if the spelling is already in the map.
-                m_SpellingId.Add(ei.Spelling, ei.Id);
+                // The spelling maps to the id of the newly uploaded record.
+                m_SpellingId[ei.Spelling] = ei.Id;
                 if (!m_IdSpelling.ContainsKey(ei.Id))
                     m_IdSpelling.Add(ei.Id, ei.Spelling);
                 Denoms.AddTerm(ei.Spelling);
@@ -370,7 +370,10 @@ namespace ITS
             lock (this)
             {
                 // A reload leaves the code manager as it is.
-                _loadAllTerms(false);
+                lock (m_Index.Terms)
+                {
+                    _loadAllTerms(false);
+                }
             }
         }
 
@@ -511,7 +514,7 @@ namespace ITS
                         string baseStr = FindTermSpelling(r.BaseKey);
                         if (baseStr == null)
                             continue;
-                        for (int i = 0; i < r.Count; i++)
+                        for (int i = 0; i < r.Count && (p.MaxCount <= 0 || res.Count < p.MaxCount); i++)
                         {
                             // Each record holds, per pair, the total count, persons count,
                             // significance and second term id in fixed columns.
