@@ -203,6 +203,7 @@ namespace Dratalix.Ner
             catch (Exception ex) 
             {
                 this.Cursor = Cursors.Default;
+                this.textControl1.SetText(txt, null, null);
                 MessageBox.Show(ex.ToString());
             }
             this.toolStripProgressBar1.Visible = false;
