@@ -220,6 +220,7 @@ namespace Dratalix.Ner.Test
                 // On success the cursor is reset by UpdateTabData, so only the failure path resets
                 // it here.
                 this.Cursor = Cursors.Default;
+                textControl1.SetText(txt, null, null);
                 MessageBox.Show(ex.ToString());
             }
             // These cleanup steps run after both success and failure. The processor is disposed
