@@ -195,9 +195,14 @@ namespace TestTextExtraction
 
             this.uniTextHtmlControl1.OutStyles = checkBoxOutStyle.Checked;
             this.uniTextHtmlControl1.Target = doc;
-            // The page list gets a target only when the document has pages.
+            // Without pages the page list and the page view are cleared.
             if (doc.Pages.Count > 0)
                 this.unilayPageListControl1.Target = doc.Pages;
+            else
+            {
+                this.unilayPageControl1.Target = null;
+                this.unilayPageListControl1.Target = null;
+            }
             this._updateInfo(doc);
         }
 
