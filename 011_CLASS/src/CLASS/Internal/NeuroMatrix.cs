@@ -77,7 +77,7 @@ namespace CLASS.Internal
 
         byte[] buf = Encoding.UTF8.GetBytes(sb.ToString());
         fs.Write(buf, 0, buf.Length);
-        for (int rub = 0; rub < rubrics.Count; rub++)
+        for (int rub = 0; rub < rubrics.Count && rub < m_Rubrics; rub++)
         {
           // Buckets per rubric per half; for example 4 rubrics with MaxVal 9 give 80 rows, 80 /
           // (2*4) = 10 buckets.
