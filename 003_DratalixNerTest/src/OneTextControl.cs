@@ -227,6 +227,7 @@ namespace Dratalix.Ner.Test
             {
                 // On success UpdateTabData has already restored the default cursor.
                 this.Cursor = Cursors.Default;
+                textControl1.SetText(txt, null, null);
                 MessageBox.Show(ex.ToString());
             }
             // Runs after both success and failure. The status label stays visible with the last
