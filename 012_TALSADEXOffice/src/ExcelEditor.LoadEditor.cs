@@ -11,17 +11,17 @@ namespace TALSADEX.Office
         /// </summary>
         public void LoadEditor()
         {
-            this.m_WordAppln = new Microsoft.Office.Interop.Excel.Application();
+            this.m_ExcelAppln = new Microsoft.Office.Interop.Excel.Application();
             this.m_CodeName = "TALSADEX " + Guid.NewGuid().ToString("N");
-            this.m_WordAppln.Caption = this.m_CodeName;
-            this.m_WordWindowHandle = WinAPI.FindWindow("XLMAIN", this.m_CodeName);
-            this.m_WordWnd = this.m_WordWindowHandle;
-            this.m_WordProcessID = WinAPI.GetWindowThreadProcessId(this.m_WordWnd);
+            this.m_ExcelAppln.Caption = this.m_CodeName;
+            this.m_ExcelWindowHandle = WinAPI.FindWindow("XLMAIN", this.m_CodeName);
+            this.m_ExcelWnd = this.m_ExcelWindowHandle;
+            this.m_ExcelProcessID = WinAPI.GetWindowThreadProcessId(this.m_ExcelWnd);
 
-            this.m_Open = new AppEvents_WorkbookOpenEventHandler(this.m_WordAppln_WorkbookOpen);
-            this.m_Deactivate = new AppEvents_WindowDeactivateEventHandler(this.m_WordAppln_WindowDeactivate);
-            ((AppEvents_Event)this.m_WordAppln).WorkbookOpen += this.m_Open;
-            ((AppEvents_Event)this.m_WordAppln).WindowDeactivate += this.m_Deactivate;
+            this.m_Open = new AppEvents_WorkbookOpenEventHandler(this.m_ExcelAppln_WorkbookOpen);
+            this.m_Deactivate = new AppEvents_WindowDeactivateEventHandler(this.m_ExcelAppln_WindowDeactivate);
+            ((AppEvents_Event)this.m_ExcelAppln).WorkbookOpen += this.m_Open;
+            ((AppEvents_Event)this.m_ExcelAppln).WindowDeactivate += this.m_Deactivate;
             this.IsLoaded = true;
         }
     }

@@ -13,12 +13,12 @@ namespace TALSADEX.Office
         /// <summary>
         /// The Excel application
         /// </summary>
-        private Microsoft.Office.Interop.Excel.Application m_WordAppln;
+        private Microsoft.Office.Interop.Excel.Application m_ExcelAppln;
 
         /// <summary>
         /// The window handle for the Excel instance 
         /// </summary>
-        protected UInt32 m_WordWindowHandle = 0;
+        protected UInt32 m_ExcelWindowHandle = 0;
 
         /// <summary>
         /// Control container for the Excel editor
@@ -33,22 +33,22 @@ namespace TALSADEX.Office
         /// <summary>
         /// The process ID of the current Excel instance
         /// </summary>
-        private UInt32 m_WordProcessID;
+        private UInt32 m_ExcelProcessID;
         /// <summary>
         /// Excel host that reparents the Excel main window into a Windows Forms control and manages
         /// the workbook shown in it.
         /// </summary>
         private bool m_CanClose = false;
         protected bool m_ValidClose = false;
-        private UInt32 m_WordWnd;
+        private UInt32 m_ExcelWnd;
         private bool m_DocWasLoaded;
         public void Update()
         {
             try
             {
                 // Errors are ignored because the COM server may already be gone.
-                if (m_WordAppln != null)
-                    m_WordAppln.ScreenUpdating = true;
+                if (m_ExcelAppln != null)
+                    m_ExcelAppln.ScreenUpdating = true;
             }
             catch
             {
@@ -58,8 +58,8 @@ namespace TALSADEX.Office
         {
             try
             {
-                if (m_WordAppln != null)
-                    m_WordAppln.ScreenUpdating = false;
+                if (m_ExcelAppln != null)
+                    m_ExcelAppln.ScreenUpdating = false;
             }
             catch
             {
@@ -71,7 +71,7 @@ namespace TALSADEX.Office
         /// </summary>
         public Microsoft.Office.Interop.Excel.Application Word
         {
-            get { return m_WordAppln; }
+            get { return m_ExcelAppln; }
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace TALSADEX.Office
                 object isVisible = false;
                 // Positional arguments map to UpdateLinks and ReadOnly of Workbooks.Open, so the
                 // workbook opens editable.
-                m_Document = m_WordAppln.Workbooks.Open(fileName, readOnly, isVisible);
+                m_Document = m_ExcelAppln.Workbooks.Open(fileName, readOnly, isVisible);
             }
             if (m_Document == null)
                 return null;
@@ -148,22 +148,22 @@ namespace TALSADEX.Office
         /// </summary>
         private void _clearEvents()
         {
-            if (m_WordAppln != null)
+            if (m_ExcelAppln != null)
             {
                 // Unhooked through the event interface, as ComAwareEventInfo is not implemented on Mono.
                 if (m_Open != null)
-                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_WordAppln).WorkbookOpen -= m_Open;
+                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_ExcelAppln).WorkbookOpen -= m_Open;
                 if (m_Deactivate != null)
-                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_WordAppln).WindowDeactivate -= m_Deactivate;
+                    ((Microsoft.Office.Interop.Excel.AppEvents_Event)m_ExcelAppln).WindowDeactivate -= m_Deactivate;
                 m_Open = null;
                 m_Deactivate = null;
             }
         }
-        private void m_WordAppln_WindowDeactivate(Workbook Wb, Window Wn)
+        private void m_ExcelAppln_WindowDeactivate(Workbook Wb, Window Wn)
         {
         }
 
-        private void m_WordAppln_WorkbookOpen(Workbook Wb)
+        private void m_ExcelAppln_WorkbookOpen(Workbook Wb)
         {
             string doc = Wb.FullName;
             if (DocumentOpened != null)
@@ -175,10 +175,10 @@ namespace TALSADEX.Office
         {
             try
             {
-                int old = WinAPI.GetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE);
+                int old = WinAPI.GetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE);
                 // clear WS_CAPTION, WS_SYSMENU and WS_THICKFRAME
                 int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
-                WinAPI.SetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE, nw);
+                WinAPI.SetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE, nw);
             }
             catch (COMException)
             {
@@ -198,29 +198,29 @@ namespace TALSADEX.Office
                 {
                     LoadEditor();
                 }
-                if (m_WordAppln == null)
+                if (m_ExcelAppln == null)
                 {
                     MessageBox.Show("MS Excel application not loaded");
                     return;
                 }
                 // Makes Excel's main window a child of the host control so it is drawn inside the
                 // form.
-                WinAPI.SetParent(this.m_WordWindowHandle, (int)this.ContainerHandle);
+                WinAPI.SetParent(this.m_ExcelWindowHandle, (int)this.ContainerHandle);
 
-                m_WordAppln.Visible = true;
-                int old = WinAPI.GetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE);
+                m_ExcelAppln.Visible = true;
+                int old = WinAPI.GetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE);
                 int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
-                WinAPI.SetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE, nw);
+                WinAPI.SetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE, nw);
 
                 WinAPI.WINDOWPLACEMENT placement;
                 placement = new WinAPI.WINDOWPLACEMENT();
                 placement.length = Marshal.SizeOf(typeof(WinAPI.WINDOWPLACEMENT));
-                WinAPI.GetWindowPlacement(this.m_WordWindowHandle, ref placement);
+                WinAPI.GetWindowPlacement(this.m_ExcelWindowHandle, ref placement);
                 placement.ptMaxPosition = new WinAPI.POINT(0, 0);
                 // 3 is SW_SHOWMAXIMIZED, filling the host with the maximized position at the
                 // container's origin.
                 placement.showCmd = 3;
-                WinAPI.SetWindowPlacement(this.m_WordWindowHandle, ref placement);
+                WinAPI.SetWindowPlacement(this.m_ExcelWindowHandle, ref placement);
                 // We're attaching new documents so we need to 
                 // reset the options below on every attach.
                 this.ApplyDefaultSettings();
@@ -229,23 +229,23 @@ namespace TALSADEX.Office
             {
                 // A COM failure after Excel started still applies the same window layout so the
                 // embedded view stays usable.
-                if (m_WordAppln == null)
+                if (m_ExcelAppln == null)
                 {
                     MessageBox.Show("MS Excel application not loaded:\r\n" + ex.ToString());
                     return;
                 }
 
-                int old = WinAPI.GetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE);
+                int old = WinAPI.GetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE);
                 int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
-                WinAPI.SetWindowLong(this.m_WordWnd, WinAPI.GWL_STYLE, nw);
+                WinAPI.SetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE, nw);
 
                 WinAPI.WINDOWPLACEMENT placement;
                 placement = new WinAPI.WINDOWPLACEMENT();
                 placement.length = Marshal.SizeOf(typeof(WinAPI.WINDOWPLACEMENT));
-                WinAPI.GetWindowPlacement(this.m_WordWindowHandle, ref placement);
+                WinAPI.GetWindowPlacement(this.m_ExcelWindowHandle, ref placement);
                 placement.ptMaxPosition = new WinAPI.POINT(0, 0);
                 placement.showCmd = 3;
-                WinAPI.SetWindowPlacement(this.m_WordWindowHandle, ref placement);
+                WinAPI.SetWindowPlacement(this.m_ExcelWindowHandle, ref placement);
 
                 // a second COM error here is not raised out of ShowEditor
                 try
@@ -274,28 +274,28 @@ namespace TALSADEX.Office
                 flags &= ~0x0020u;
                 // Size is set without moving, reordering or activating; Height and Width come from
                 // the host control.
-                WinAPI.SetWindowPos(m_WordWnd, ((IntPtr)this.ContainerHandle).ToInt32(), 0, 0, Width, Height, flags);
-                if (m_WordAppln != null)
-                    m_WordAppln.ScreenUpdating = true;
+                WinAPI.SetWindowPos(m_ExcelWnd, ((IntPtr)this.ContainerHandle).ToInt32(), 0, 0, Width, Height, flags);
+                if (m_ExcelAppln != null)
+                    m_ExcelAppln.ScreenUpdating = true;
             }
             catch
             {
                 // A failure with no workbook open is taken to mean Excel is gone, so the reference
                 // is dropped and later calls skip it.
                 if (m_Document == null)
-                    m_WordAppln = null;
+                    m_ExcelAppln = null;
             }
         }
         public void Activate()
         {
-            if (m_WordAppln != null)
+            if (m_ExcelAppln != null)
             {
-                m_WordAppln.ScreenUpdating = true;
+                m_ExcelAppln.ScreenUpdating = true;
                 if (m_Document != null)
                 {
                     // Focus is given to Excel only when a workbook is loaded.
-                    WinAPI.SetFocus(m_WordWnd);
-                    WinAPI.SetForegroundWindow(m_WordWnd);
+                    WinAPI.SetFocus(m_ExcelWnd);
+                    WinAPI.SetForegroundWindow(m_ExcelWnd);
                 }
             }
         }
@@ -303,13 +303,13 @@ namespace TALSADEX.Office
         {
             try
             {
-                if (m_WordAppln != null)
+                if (m_ExcelAppln != null)
                 {
                     this._clearEvents();
                     // Quit is tried first; the process is killed below only when its ID was
                     // recorded.
-                    m_WordAppln.Quit();
-                    m_WordAppln = null;
+                    m_ExcelAppln.Quit();
+                    m_ExcelAppln = null;
                 }
             }
             catch (Exception)
@@ -318,7 +318,7 @@ namespace TALSADEX.Office
             }
             try
             {
-                if (this.m_WordProcessID != 0)
+                if (this.m_ExcelProcessID != 0)
                 {
                     System.Diagnostics.Process[] proc = Process.GetProcesses();
                     if (proc != null)
@@ -329,7 +329,7 @@ namespace TALSADEX.Office
                             {
                                 // Kills only the process whose ID matches the one recorded for
                                 // this instance, never other Excel processes.
-                                if (process.Id == (int)this.m_WordProcessID)
+                                if (process.Id == (int)this.m_ExcelProcessID)
                                 {
                                     process.Kill();
                                     break;
@@ -340,7 +340,7 @@ namespace TALSADEX.Office
                             }
                         }
                     }
-                    m_WordProcessID = 0;
+                    m_ExcelProcessID = 0;
                     m_DocWasLoaded = false;
                 }
             }

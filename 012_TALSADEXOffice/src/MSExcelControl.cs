@@ -48,7 +48,7 @@ namespace TALSADEX.Office
             }
             // Runs on both the disposing and finalizer paths, so the hosted Excel instance is shut
             // down even when Dispose is not called explicitly.
-            _wordDispose();
+            _excelDispose();
             base.Dispose(disposing);
         }
 
@@ -65,7 +65,7 @@ namespace TALSADEX.Office
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Name = "WordHostControl";
-            this.Load += new System.EventHandler(this.WordHostControl_Load);
+            this.Load += new System.EventHandler(this.ExcelHostControl_Load);
             this.ResumeLayout(false);
 
         }
@@ -94,7 +94,7 @@ namespace TALSADEX.Office
                 m_Editor.BanUpdating();
         }
 
-        private void _wordDispose()
+        private void _excelDispose()
         {
             try
             {
@@ -169,7 +169,7 @@ namespace TALSADEX.Office
 
         #region PrivateMethods
 
-        private void WordHostControl_Load(object sender, EventArgs e)
+        private void ExcelHostControl_Load(object sender, EventArgs e)
         {
             // In design mode no Excel instance is started; a repeated Load keeps the existing
             // editor.
@@ -184,9 +184,9 @@ namespace TALSADEX.Office
             m_Editor.ShowEditor();
             // VisibleChanged reuses the size handler so the embedded window is fitted again when
             // the control is shown.
-            SizeChanged += new EventHandler(this.WordHostControl_SizeChanged);
-            VisibleChanged += new EventHandler(this.WordHostControl_SizeChanged);
-            Paint += new PaintEventHandler(this.MSWordControl_Paint);
+            SizeChanged += new EventHandler(this.ExcelHostControl_SizeChanged);
+            VisibleChanged += new EventHandler(this.ExcelHostControl_SizeChanged);
+            Paint += new PaintEventHandler(this.MSExcelControl_Paint);
             if (m_TargetFile != null)
                 this.TargetFile = m_TargetFile;
         }
@@ -222,11 +222,11 @@ namespace TALSADEX.Office
         /// <summary>
         /// Painting refits the window one pixel smaller than the control on each paint.
         /// </summary>
-        private void MSWordControl_Paint(object sender, PaintEventArgs e)
+        private void MSExcelControl_Paint(object sender, PaintEventArgs e)
         {
             m_Editor.Resize(this.Height - 1, this.Width - 1);
         }
-        private void WordHostControl_SizeChanged(object sender, EventArgs e)
+        private void ExcelHostControl_SizeChanged(object sender, EventArgs e)
         {
             if (m_Editor != null)
                 m_Editor.Resize(this.Height, this.Width);
@@ -246,7 +246,7 @@ namespace TALSADEX.Office
             }
         }
         /// <summary>
-        /// Same teardown as _wordDispose; failures are swallowed so closing the host never throws.
+        /// Same teardown as _excelDispose; failures are swallowed so closing the host never throws.
         /// </summary>
         private void CleanUp()
         {
