@@ -179,8 +179,6 @@ namespace TALSADEX.Office
             }
             m_Editor = new ExcelEditor(this);
             m_Editor.DocumentOpened += new EventHandler(m_Editor_DocumentOpened);
-            Type oType = this.m_Editor.GetType();
-            object[] attribs = oType.GetCustomAttributes(false);
             m_Editor.ShowEditor();
             // VisibleChanged reuses the size handler so the embedded window is fitted again when
             // the control is shown.
