@@ -216,11 +216,13 @@ namespace Dratalix.Unitext.Gui
 		{
             // Scale by the smaller ratio so the whole page fits. Example: panel 500x700, page
             // 1000x2000 gives 0.5 and 0.35, so 0.35 is used: 1000x2000 -> 350x692.
-            float mulw = (float)this.panel1.Width / (float)(this.m_Width > 0 ? this.m_Width : this.pictureBox1.Width);
-            float mulh = (float)this.panel1.Height / (float)(this.m_Height > 0 ? this.m_Height : this.pictureBox1.Height);
+            int width = this.m_Width > 0 ? this.m_Width : this.pictureBox1.Width;
+            int height = this.m_Height > 0 ? this.m_Height : this.pictureBox1.Height;
+            float mulw = (float)this.panel1.Width / (float)width;
+            float mulh = (float)this.panel1.Height / (float)height;
             if (mulw > mulh)
                 mulw = mulh;
-			this.pictureBox1.Size = new Size((int)((this.m_Width > 0 ? this.m_Width : this.pictureBox1.Width) * mulw), (int)((this.m_Height > 0 ? this.m_Height : this.pictureBox1.Height) * mulw) - 8);
+			this.pictureBox1.Size = new Size((int)(width * mulw), (int)(height * mulw) - 8);
 			this.m_FitOnLoad = true;
 		}
         /// <summary>
