@@ -208,9 +208,7 @@ namespace TALSADEX.Office
                 WinAPI.SetParent(this.m_ExcelWindowHandle, (int)this.ContainerHandle);
 
                 m_ExcelAppln.Visible = true;
-                int old = WinAPI.GetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE);
-                int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
-                WinAPI.SetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE, nw);
+                this.ApplyDefaultSettings();
 
                 WinAPI.WINDOWPLACEMENT placement;
                 placement = new WinAPI.WINDOWPLACEMENT();
@@ -235,9 +233,7 @@ namespace TALSADEX.Office
                     return;
                 }
 
-                int old = WinAPI.GetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE);
-                int nw = old & ~(0x00C00000 | 0x00080000 | 0x00040000);
-                WinAPI.SetWindowLong(this.m_ExcelWnd, WinAPI.GWL_STYLE, nw);
+                this.ApplyDefaultSettings();
 
                 WinAPI.WINDOWPLACEMENT placement;
                 placement = new WinAPI.WINDOWPLACEMENT();

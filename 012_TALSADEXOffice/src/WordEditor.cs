@@ -353,11 +353,7 @@ namespace TALSADEX.Office
                 }
                 catch { }
 
-                int l = WinAPI.GetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE);
-                // no caption, system menu or sizing border
-                int newL = l & ~0x00C00000 & ~0x00080000 & ~0x00040000;
-
-                WinAPI.SetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE, newL);
+                ApplyDefaultSettings();
 
 
                 WinAPI.WINDOWPLACEMENT wPlache = new WinAPI.WINDOWPLACEMENT();
@@ -392,11 +388,7 @@ namespace TALSADEX.Office
                         this.m_WordAppln.Options.LabelSmartTags = true;
                     }
                     catch { }
-                    int l = WinAPI.GetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE);
-                    // no caption, system menu or sizing border
-                    int newL = l & ~0x00C00000 & ~0x00080000 & ~0x00040000;
-
-                    WinAPI.SetWindowLong(m_WordWnd, (int)WinAPI.GWL.GWL_STYLE, newL);
+                    ApplyDefaultSettings();
 
 
                     WinAPI.WINDOWPLACEMENT wPlache = new WinAPI.WINDOWPLACEMENT();
