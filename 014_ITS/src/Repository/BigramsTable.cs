@@ -80,8 +80,7 @@ namespace ITS.Repository
             Stat st;
             if(s.TryGetValue(person, out st))
             {
-                // Send and Received counts are accumulated. Coef
-                // keeps its first value.
+                // Send and Received counts are accumulated; Coef keeps its first value.
                 st.Send += sendCount;
                 st.Received += receivedCount;
                 s[person] = st;
