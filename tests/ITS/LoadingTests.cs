@@ -78,6 +78,12 @@ namespace Dratalix.Tests.ITS
                 Assert.NotNull(e.GetTermsTermsInfo(1, 0));
                 Assert.Equal("Сидоров Пётр Ильич", e.SearchFileExperts("q.txt", Encoding.UTF8.GetBytes("налог и баланс"))[0].Spelling);
             }
+            // время в CDR - секунды UTC: в поясе +5:30 звонок в 12:00 UTC идёт в 17:30
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+            TimeZoneInfo.ClearCachedData();
+            try { Assert.Equal(new DateTime(2026, 11, 16, 17, 30, 0), CDRHelper.Load(null, Encoding.ASCII.GetBytes(Cdr))[0].Date); }
+            finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
             Directory.Delete(dir, true);
         }
 
