@@ -33,6 +33,17 @@ namespace Dratalix.Tests.Sdk
         }
 
         [Fact]
+        public void EmptyHeaderCellKeepsLaterValuesUnderTheirNames()
+        {
+            using (var csv = Open("Город;;Улица;\nМосква;1;Тверская\n", new UTF8Encoding(false)))
+            {
+                Assert.Equal(new[] { "Город", "", "Улица" }, csv.Fields);
+                Assert.True(csv.ReadNext());
+                Assert.Equal("Тверская", csv.GetVal("Улица"));
+            }
+        }
+
+        [Fact]
         public void QuotedValuesKeepDelimitersQuotesAndLineBreaks()
         {
             using (var csv = Open("A;B;A\n\"x;y\";\"he said \"\"hi\"\"\nnext\";dup\n", new UTF8Encoding(false)))

@@ -101,8 +101,8 @@ namespace Dratalix.Address.Internal
             if (!string.IsNullOrEmpty(first))
             {
                 string val;
-                // Empty header cells are skipped, so Fields can end up shorter than the number of
-                // columns in a row. In that case later values shift onto the wrong names.
+                // Empty header cells are kept as empty names, so Fields[i] stays the name of
+                // column i in each row.
                 foreach (string f in first.Split(Delim))
                 {
                     val = f;
@@ -110,12 +110,11 @@ namespace Dratalix.Address.Internal
                     {
                         if (val[0] == '"' && val[val.Length - 1] == '"')
                             val = val.Substring(1, val.Length - 2).Replace("\"\"", "\"");
-                        Fields.Add(val);
                     }
+                    Fields.Add(val);
                 }
             }
-            // Empty names are never added by the loop above, so this guard is a no-op with the
-            // current code.
+            // A header line ending with the delimiter gives no last column.
             if (Fields.Count > 0 && string.IsNullOrEmpty(Fields[Fields.Count - 1])) Fields.RemoveAt(Fields.Count - 1);
         }
 
