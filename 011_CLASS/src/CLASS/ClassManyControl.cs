@@ -637,7 +637,7 @@ namespace CLASS
 
                         allLen += txt.Length;
 
-                        TextWrapper tw = TextWrapper.Create(txt, rubName, 500, checkBoxNeuro.Checked);
+                        TextWrapper tw = TextWrapper.Create(txt, ri.Name, 500, checkBoxNeuro.Checked);
                         if (tw == null)
                             continue;
                         tw.FileName = f;
@@ -751,7 +751,7 @@ namespace CLASS
                             float k = 0;
                             foreach (RubricInfo ri1 in tw.Result)
                             {
-                                if (ri1.InternalInfo.RankTP > k)
+                                if (ri1.InternalInfo != null && ri1.InternalInfo.RankTP > k)
                                     k = ri1.InternalInfo.RankTP; 
                             }
                             foreach (RubricInfo ri1 in tw.Result)
@@ -759,7 +759,10 @@ namespace CLASS
                                 if (ri1.Name == ri.Name)
                                 {
                                     was = true;
-                                    sb.AppendFormat("{0};", Math.Round(k == 0 ? (double)ri1.InternalInfo.RankTP : (double)(ri1.InternalInfo.RankTP / k), 3));
+                                    if (ri1.InternalInfo == null)
+                                        sb.AppendFormat("?;");
+                                    else
+                                        sb.AppendFormat("{0};", Math.Round(k == 0 ? (double)ri1.InternalInfo.RankTP : (double)(ri1.InternalInfo.RankTP / k), 3));
                                     break;
                                 }
 
@@ -773,7 +776,7 @@ namespace CLASS
                             float k = 0;
                             foreach (RubricInfo ri1 in tw.Result)
                             {
-                                if (ri1.InternalInfo.RankBP > k)
+                                if (ri1.InternalInfo != null && ri1.InternalInfo.RankBP > k)
                                     k = ri1.InternalInfo.RankBP;
                             }
                             foreach (RubricInfo ri1 in tw.Result)
@@ -781,7 +784,10 @@ namespace CLASS
                                 if (ri1.Name == ri.Name)
                                 {
                                     was = true;
-                                    sb.AppendFormat("{0};", Math.Round(k == 0 ? (double)ri1.InternalInfo.RankBP : (double)(ri1.InternalInfo.RankBP / k), 3));
+                                    if (ri1.InternalInfo == null)
+                                        sb.AppendFormat("?;");
+                                    else
+                                        sb.AppendFormat("{0};", Math.Round(k == 0 ? (double)ri1.InternalInfo.RankBP : (double)(ri1.InternalInfo.RankBP / k), 3));
                                     break;
                                 }
                             }
